@@ -1,0 +1,16 @@
+using UnityEngine;
+using System;
+
+/// <summary>
+/// Four text tables of 50 entries each, stored as an asset.
+/// </summary>
+[Serializable]
+public class ContentTextDatabase : ScriptableObject {
+	public string[] mgp_status_lang = new string[50];
+	
+	public string[] mgp_error_lang = new string[50];
+	
+	public string[] mgpb_status_lang = new string[50];
+	
+	public string[] mgpb_error_lang = new string[50];
+}

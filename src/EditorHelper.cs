@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class EditorHelper : MonoBehaviour 
+{
+	void Start () 
+	{
+	}
+}

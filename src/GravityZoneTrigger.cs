@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class GravityZoneTrigger : MonoBehaviour {
+
+	void OnTriggerEnter (Collider other) {
+		// Only layer 8 objects receive the message. DontRequireReceiver avoids an error when
+		// nothing handles it.
+		if(other.gameObject.layer == 8)
+		other.SendMessage("EnterGravZone", SendMessageOptions.DontRequireReceiver);
+	}
+
+	void OnTriggerExit (Collider other) {
+		if(other.gameObject.layer == 8)
+		other.SendMessage("LeaveGravZone", SendMessageOptions.DontRequireReceiver);
+	}
+}

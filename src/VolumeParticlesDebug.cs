@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no fields or behavior.
+/// </summary>
+public class VolumeParticlesDebug : MonoBehaviour
+{
+}
