@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using PRIRITIXAnalyticsNamespace;
 using UnityEngine;
 
 public class ChallengeManager : MonoBehaviour
@@ -421,7 +420,7 @@ public class ChallengeManager : MonoBehaviour
         NetworkTrafficManager.QueueLocalRPCUpdate(0, "OnNewClientTime", NetworkSerializer.sFloat(challengeTimer), true);
         NetworkTrafficManager.QueueLocalRPCUpdate(0, "OnClientEventNotification", NetworkSerializer.sString(CombatManager._localPlayerMgr.pilotName + " finished: " + finalTimeFormatted));
         
-        if (UDPManager.isServer == null && currentChallenge.challengeType != Challenge.ChallengeType.lesson)
+        if (UDPManager.isServer == null && currentChallenge.challengeType != Challenge.ChallengeType.tutorial)
         {
             menuMgr.EventNotification(NetworkSerializer.sString("Challenge completed! " + finalTimeFormatted));
         }
@@ -429,7 +428,7 @@ public class ChallengeManager : MonoBehaviour
         // Puts the gates back to idle with only the start gate active, ready for the next run.
         InitializeGates();
 
-        if (currentChallenge.challengeType != Challenge.ChallengeType.lesson)
+        if (currentChallenge.challengeType != Challenge.ChallengeType.tutorial)
         {   
 			if (newBestTime)
             {
@@ -445,7 +444,7 @@ public class ChallengeManager : MonoBehaviour
         }
         GetComponent<AudioSource>().PlayOneShot(finishSfx);
 
-        if (currentChallenge.challengeType == Challenge.ChallengeType.lesson)
+        if (currentChallenge.challengeType == Challenge.ChallengeType.tutorial)
         {
             bool beatTarget = false;
             // A lesson counts as passed only when the time is strictly below bronzeTime; an equal

@@ -1155,7 +1155,7 @@ public class CombatManager : MonoBehaviour {
 			// Check if we should start depositing
 			if (!targetFlag.isDepositing) {
 				// don't start depositing if the enemy is holding their flag
-				if (opposingFlag.currentStatus == Flag.status.idle) {
+				if (opposingFlag.currentStatus == Flag.status.home) {
 					// Check if the flag us away at a stand or at the base
 					if (targetFlag.currentStatus == Flag.status.away || targetFlag.currentStatus == Flag.status.held) {
 						// Start depositing
@@ -1163,7 +1163,7 @@ public class CombatManager : MonoBehaviour {
 					}
 				}
 			} else {
-				if (opposingFlag.currentStatus != Flag.status.idle) {  // This is for if our flag already started depositing, but then the enemy decides to pickup their flag
+				if (opposingFlag.currentStatus != Flag.status.home) {  // This is for if our flag already started depositing, but then the enemy decides to pickup their flag
 					targetFlag.StopDepositing();
 				}
 			}
@@ -1389,7 +1389,7 @@ public class CombatManager : MonoBehaviour {
 			
 			float timeRemaining = gameTimer - deadline;
 			float tickRate = (teamOneStageProgress/timeRemaining) * Time.deltaTime;
-			if (activeTeamOneFlag.currentStatus == Flag.status.idle) {  // no autotick while some has the flag
+			if (activeTeamOneFlag.currentStatus == Flag.status.home) {  // no autotick while some has the flag
 				if (acceleratedProgress)
 					teamOneStageProgress -= Time.deltaTime/8f;
 				else
@@ -1421,7 +1421,7 @@ public class CombatManager : MonoBehaviour {
 			if (tickRate < 0)
 				ConsoleLog.Instance.Log("AutotickRate: " + tickRate + " gameTimer: " + gameTimer + " deadline: " + deadline);
 			
-			if (activeTeamTwoFlag.currentStatus == Flag.status.idle){  // no autotick while some has the flag
+			if (activeTeamTwoFlag.currentStatus == Flag.status.home){  // no autotick while some has the flag
 				if (acceleratedProgress)
 					teamTwoStageProgress -= Time.deltaTime/8f;
 				else
@@ -1448,7 +1448,7 @@ public class CombatManager : MonoBehaviour {
 	
 	void CheckStages()
 	{
-		if (teamOneStage != TeamStage.stage3 && teamOneStageProgress <= 0f && activeTeamOneFlag.currentStatus == Flag.status.idle ) {
+		if (teamOneStage != TeamStage.stage3 && teamOneStageProgress <= 0f && activeTeamOneFlag.currentStatus == Flag.status.home ) {
 			if (teamOneStage == TeamStage.stage1){
 				BroadcastAdvanceToStage2(1);
 			} else if (teamOneStage == TeamStage.stage2){

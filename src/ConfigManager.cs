@@ -35,7 +35,7 @@ public class ConfigManager : MonoBehaviour {
 		ini = new INIParser();
 		
 		//exe build
-		if(Sys.buildType == Sys.BuildType.game || Sys.buildType == Sys.BuildType.testClient) {
+		if(Sys.buildType == Sys.BuildType.client || Sys.buildType == Sys.BuildType.testClient) {
 		
 			configFilename = configClientFilename;
 			configFilepath = configClientFilepath;
@@ -44,7 +44,7 @@ public class ConfigManager : MonoBehaviour {
 			// open parser.
 			ini.Open(configFilepath);
 
-			if(Sys.buildType == Sys.BuildType.game) {
+			if(Sys.buildType == Sys.BuildType.client) {
 
 				SetDefault("Graphics", "ResolutionX", 1280);
 				SetDefault("Graphics", "ResolutionY", 720);
@@ -62,7 +62,7 @@ public class ConfigManager : MonoBehaviour {
 			SetDefault("Graphics", "AnisotropicFiltering", true);
 			SetDefault("Graphics", "HDR", true);
 			
-			if(Sys.buildType == Sys.BuildType.game) {
+			if(Sys.buildType == Sys.BuildType.client) {
 				
 				SetDefault("Graphics", "TextureQuality", 2);
 				SetDefault("Graphics", "AntiAliasing", 4);
@@ -85,7 +85,7 @@ public class ConfigManager : MonoBehaviour {
 			SetDefault("Graphics", "FieldOfView", 90);
 			SetDefault("Graphics", "MotionBlur", true);
 			
-			if(Sys.buildType == Sys.BuildType.game) {
+			if(Sys.buildType == Sys.BuildType.client) {
 				
 				SetDefault("Audio", "Volume", 1f);
 				

@@ -136,7 +136,7 @@ public class ConsoleManager : MonoBehaviour
 	/// </summary>
 	public string SetPacketLoss(params string[] args)
 	{
-		if (Sys.buildType == BuildType.Live)
+		if (Sys.buildType == Sys.BuildType.client || Sys.buildType == Sys.BuildType.server)
 		{
 			return "only available in test builds";
 		}
@@ -156,7 +156,7 @@ public class ConsoleManager : MonoBehaviour
 	}
 	public string SetLatency(params string[] args)
 	{
-		if (Sys.buildType == BuildType.Live)
+		if (Sys.buildType == Sys.BuildType.client || Sys.buildType == Sys.BuildType.server)
 		{
 			return "only available in test builds";
 		}

@@ -40,8 +40,8 @@ public class DeployableHUDElement : MonoBehaviour {
         }
     }
     IEnumerator HighlightRoutine(Color newHighlightColor) {
-        Color brightestColor = newHighlightColor.ColorWithAlpha(0.7f);
-        Color lowestColor = newHighlightColor.ColorWithAlpha(0f);
+        Color brightestColor = PRIRITIX_Utilities.ColorWithAlpha(newHighlightColor, 0.7f);
+        Color lowestColor = PRIRITIX_Utilities.ColorWithAlpha(newHighlightColor, 0f);
         isHighlighting = true;
         highlightImage.color = lowestColor;
         float lerper = 0f;

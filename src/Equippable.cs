@@ -759,13 +759,13 @@ public class Equippable : MonoBehaviour
 		}
 
 		// What's the general state of my team's flags
-		if (weaponMgr.playerMgr.combatMgr.activeTeamOneFlag.currentStatus == FlagInfo.Status.atHome && weaponMgr.playerMgr.combatMgr.activeTeamTwoFlag.currentStatus == FlagInfo.Status.atHome)
+		if (weaponMgr.playerMgr.combatMgr.activeTeamOneFlag.currentStatus == Flag.status.home && weaponMgr.playerMgr.combatMgr.activeTeamTwoFlag.currentStatus == Flag.status.home)
 		{
 			return CombatManager.StateOfFlags.idle;
 		}
-		else if (weaponMgr.playerMgr.combatMgr.activeTeamOneFlag.currentStatus == FlagInfo.Status.atHome && weaponMgr.playerMgr.combatMgr.activeTeamTwoFlag.currentStatus != FlagInfo.Status.atHome || weaponMgr.playerMgr.combatMgr.activeTeamOneFlag.currentStatus != FlagInfo.Status.atHome && weaponMgr.playerMgr.combatMgr.activeTeamTwoFlag.currentStatus == FlagInfo.Status.atHome)
+		else if (weaponMgr.playerMgr.combatMgr.activeTeamOneFlag.currentStatus == Flag.status.home && weaponMgr.playerMgr.combatMgr.activeTeamTwoFlag.currentStatus != Flag.status.home || weaponMgr.playerMgr.combatMgr.activeTeamOneFlag.currentStatus != Flag.status.home && weaponMgr.playerMgr.combatMgr.activeTeamTwoFlag.currentStatus == Flag.status.home)
 		{
-			if (weaponMgr.playerMgr.combatMgr.activeTeamOneFlag.currentStatus == FlagInfo.Status.atHome)
+			if (weaponMgr.playerMgr.combatMgr.activeTeamOneFlag.currentStatus == Flag.status.home)
 			{
 				// Do I have a weapon equipped
 				if (weaponMgr.playerMgr.playerTeam == 1)
@@ -777,7 +777,7 @@ public class Equippable : MonoBehaviour
 					return CombatManager.StateOfFlags.enemyHasFlag;
 				}
 			}
-			else if (weaponMgr.playerMgr.combatMgr.activeTeamTwoFlag.currentStatus == FlagInfo.Status.atHome)
+			else if (weaponMgr.playerMgr.combatMgr.activeTeamTwoFlag.currentStatus == Flag.status.home)
 			{				
 				// Do I have a weapon equipped
 				if (weaponMgr.playerMgr.playerTeam == 2)
@@ -795,7 +795,7 @@ public class Equippable : MonoBehaviour
 				return CombatManager.StateOfFlags.idle;
 			}
 		}
-		else if (weaponMgr.playerMgr.combatMgr.activeTeamOneFlag.currentStatus != FlagInfo.Status.atHome && weaponMgr.playerMgr.combatMgr.activeTeamTwoFlag.currentStatus != FlagInfo.Status.atHome)
+		else if (weaponMgr.playerMgr.combatMgr.activeTeamOneFlag.currentStatus != Flag.status.home && weaponMgr.playerMgr.combatMgr.activeTeamTwoFlag.currentStatus != Flag.status.home)
 		{
 			return CombatManager.StateOfFlags.stalemate;
 		}

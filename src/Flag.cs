@@ -844,7 +844,7 @@ public class Flag : Movable
       combatMgr.matchAudioMgr.QueueNoticeSound(combatMgr.matchAudioMgr.yourTeamDroppedFlagNoticeSfx);
     }
 
-    if (!UDPManager.isServer)
+    if (UDPManager.isServer != true)
     {
       if (currentCarrierId == CombatManager._localPlayerMgr.netSyncer.id)
       {
@@ -1067,7 +1067,7 @@ public class Flag : Movable
 
     SetNotAway();
 
-    if (!UDPManager.isServer)
+    if (UDPManager.isServer != true)
     {
       if (currentCarrierId == CombatManager._localPlayerMgr.netSyncer.id)
       {
@@ -1279,7 +1279,7 @@ public class Flag : Movable
   {
     CheckForLocalFlagLost();
 
-    if (!UDPManager.isServer)
+    if (UDPManager.isServer != true)
     {
       if (currentCarrierId == CombatManager._localPlayerMgr.netSyncer.id)
       {
@@ -1370,7 +1370,7 @@ public class Flag : Movable
   /// </summary>
   void CheckForLocalFlagLost()
   {
-    if (!UDPManager.isServer)
+    if (UDPManager.isServer != true)
     {
       if (CombatManager._localPlayerMgr.netSyncer.id == currentCarrierId)
       {
@@ -1384,7 +1384,7 @@ public class Flag : Movable
   {
     CheckForLocalFlagLost();
 
-    if (!UDPManager.isServer)
+    if (UDPManager.isServer != true)
     {
       if (currentCarrierId == CombatManager._localPlayerMgr.netSyncer.id)
       {

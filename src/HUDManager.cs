@@ -9,7 +9,7 @@ public class HUDManager : MonoBehaviour {
 
 	#region Declarations
 	public Transform testTarget;
-	public NameTag testNameTag;
+	public UINameTag testNameTag;
 	
 	//TOP
 	public Text matchStatusText;
@@ -178,7 +178,7 @@ public class HUDManager : MonoBehaviour {
 	public CanvasScaler canvasScaler;
 
 	// NAMETAGS
-	public NameTag[] nameTags;
+	public UINameTag[] nameTags;
 
 	// ALERT
 	public class Alert {
@@ -1240,20 +1240,20 @@ public class HUDManager : MonoBehaviour {
 		Vector2 hiddenPosition = Vector2.one * 10000;
 		Vector3 randomOffset = new Vector3(UnityEngine.Random.Range(-randomOffsetX,randomOffsetX),UnityEngine.Random.Range(-randomOffsetY,randomOffsetY),0);
 		Color textColor = damageTextColorPlayer;
-		Color clearColor = textColor.ColorWithAlpha(0f);
+		Color clearColor = PRIRITIX_Utilities.ColorWithAlpha(textColor, 0f);
 
 		if (newDamageTextInfo.damageType == DamageTextInfo.DamageTypes.heal) {
 			textColor = damageTextColorHeal;
-			clearColor = textColor.ColorWithAlpha(0f);
+			clearColor = PRIRITIX_Utilities.ColorWithAlpha(textColor, 0f);
 		} else if (newDamageTextInfo.damageType == DamageTextInfo.DamageTypes.equipment) {
 			textColor = damageTextColorEquipment;
-			clearColor = textColor.ColorWithAlpha(0f);
+			clearColor = PRIRITIX_Utilities.ColorWithAlpha(textColor, 0f);
 		} else if (newDamageTextInfo.damageType == DamageTextInfo.DamageTypes.healEquipment) {
 			textColor = damageTextColorEquipmentHeal;
-			clearColor = textColor.ColorWithAlpha(0f);
+			clearColor = PRIRITIX_Utilities.ColorWithAlpha(textColor, 0f);
 		} else if (newDamageTextInfo.damageType == DamageTextInfo.DamageTypes.playerCrit) {
 			textColor = damageTextColorCrit;
-			clearColor = textColor.ColorWithAlpha(0f);
+			clearColor = PRIRITIX_Utilities.ColorWithAlpha(textColor, 0f);
 		}
 
 		GameObject newDamageTextGO = Instantiate(damageTextPrefab, Vector3.zero, Quaternion.identity) as GameObject;
@@ -1311,7 +1311,7 @@ public class HUDManager : MonoBehaviour {
 	/// tag, keeping the original bar type. New tags start at y = 1000 until the first field-icon
 	/// update positions them.
 	/// </summary>
-	public UINameTag RegisterNametag(Damageable newTargetDamageable, UINameTag.HealthBarType barType = UINameTag.HealthBarType.damageable) {
+	public UINameTag RegisterNametag(Damageable newTargetDamageable, UINameTag.HealthBarType barType = UINameTag.HealthBarType.player) {
 
 		for (int i = 0; i < genericNameTags.Count; i++) {
 			/* NAME TAG ALREADY EXISTS */

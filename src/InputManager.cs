@@ -212,7 +212,7 @@ public class InputManager : MonoBehaviour {
 			
 			// Chat keys are ignored while voice commands are open, which keeps those keys for
 			// voice command selection.
-			if(vgsMgr.currentStatus == VGS.VgsStatus.inactive) {
+			if(vgsMgr.currentStatus == VGS.Status.idle) {
 				menuMgr.inputChatGlobal         = (cInput.GetKeyDown("GlobalChat"));
 				menuMgr.inputChatTeam           = (cInput.GetKeyDown("TeamChat"));
 			}

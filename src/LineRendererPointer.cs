@@ -41,7 +41,7 @@ public class LineRendererPointer : MonoBehaviour {
 				
 				float maxPower = glowRange.y;
 				
-				if ( combatMgr.challengeMgr.currentChallenge.challengeType != default(ChallengeType) ){
+				if ( combatMgr.challengeMgr.currentChallenge.challengeType != default(Challenge.ChallengeType) ){
 					maxPower = 4;
 				}
 				

@@ -1279,7 +1279,7 @@ public class MenuManager : MonoBehaviour {
 			localCams[i].Initialize();
 		}
 
-		GameObject.Find("SkyboxCam").SendMessage("Initialize");
+		GameObject.Find("SkyboxCam").SendMessage("Initialize", CombatManager._localPlayerMgr.normCam.transform);
 		
 		localPlayer.SendMessage("ResyncLoadout");//don't update Netsyncers, they're not ready until connected
 		

@@ -1374,7 +1374,7 @@ public class PlayerManager : Damageable
             CombatManager._players.Remove( this );
 
         if ( !isMine && UDPManager.isServer == false )
-            GameObject.Find( "_HUD" ).SendMessage( "ReleaseNameTag", this );
+            GameObject.Find( "_HUD" ).SendMessage( "RemoveNameTag", this );
 
         if ( !isMine && playerIK != null )
             Destroy( playerIK.gameObject );

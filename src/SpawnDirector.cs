@@ -29,7 +29,7 @@ public class SpawnDirector : MonoBehaviour {
 		// Only teams 1 and 2 are valid, apart from the local case below.
 		if(playerToSpawn.playerTeam == 1){
 
-			if(combatMgr.teamOneStage == CombatManager.TeamStage.idle){
+			if(combatMgr.teamOneStage == CombatManager.TeamStage.stage1){
 				chosenSpawn = PickPlayerSpawn(stageOneSpawnsTeamOne);
 			}else if(combatMgr.teamOneStage == CombatManager.TeamStage.stage2){
 				chosenSpawn = PickPlayerSpawn(stageTwoSpawnsTeamOne);
@@ -39,7 +39,7 @@ public class SpawnDirector : MonoBehaviour {
 			
 		}else if(playerToSpawn.playerTeam == 2){
 
-			if(combatMgr.teamTwoStage == CombatManager.TeamStage.idle){
+			if(combatMgr.teamTwoStage == CombatManager.TeamStage.stage1){
 				chosenSpawn = PickPlayerSpawn(stageOneSpawnsTeamTwo);
 			}else if(combatMgr.teamTwoStage == CombatManager.TeamStage.stage2){
 				chosenSpawn = PickPlayerSpawn(stageTwoSpawnsTeamTwo);

@@ -47,11 +47,11 @@ public class ThrustManager : MonoBehaviour
     {
         // Flames are hidden as soon as the player leaves the Active state. isActive only records
         // which of these two transitions last ran.
-        if (isActive && playerMgr.currentPlayerState != PlayerManager.PlayerStates.Active)
+        if (isActive && playerMgr.currentPlayerState != PlayerManager.PlayerState.ZeroGrav)
         {
             DisableThrusters();
         }
-        else if (!isActive && playerMgr.currentPlayerState == PlayerManager.PlayerStates.Active)
+        else if (!isActive && playerMgr.currentPlayerState == PlayerManager.PlayerState.ZeroGrav)
         {
             EnableThrusters();
         }

@@ -3,6 +3,7 @@ using UnityEngine;
 public class UINameTag : FieldIcon
 {
 	public Damageable targetDamageable;
+	public PlayerManager playerMgr { get { return targetDamageable as PlayerManager; } }
 
 	public UnityEngine.UI.Text nameText;
 

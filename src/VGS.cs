@@ -181,7 +181,7 @@ public class VGS : MonoBehaviour {
     /// </summary>
     public void OpenVGS()
 	{
-		if (this.currentStatus == VGS.Status.idle && this.inputMgr.menuMgr.currentChatInputState == MenuManager.ChatInputState.disabled && (this.inputMgr.menuMgr.currentPanel == this.inputMgr.menuMgr.UIHeadsUpDisplayPanel || this.inputMgr.menuMgr.currentPanel == this.inputMgr.menuMgr.UILoadoutPanel || this.inputMgr.menuMgr.currentPanel == this.inputMgr.menuMgr.UIPostGamePanel))
+		if (this.currentStatus == VGS.Status.idle && this.inputMgr.menuMgr.currentChatInputState == MenuManager.ChatInputState.inactive && (this.inputMgr.menuMgr.currentPanel == this.inputMgr.menuMgr.UIHeadsUpDisplayPanel || this.inputMgr.menuMgr.currentPanel == this.inputMgr.menuMgr.UILoadoutPanel || this.inputMgr.menuMgr.currentPanel == this.inputMgr.menuMgr.UIPostGamePanel))
 		{
             this.lastInputState = this.inputMgr.currentInputState;
 			this.currentStatus = VGS.Status.listeningForCategory;

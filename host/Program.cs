@@ -1,0 +1,178 @@
+// The host: does Unity's part for the game's scripts. Builds the named scene, runs the player loop
+// and feeds a user's input verbs, one per line on standard input, between frames.
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class HostProgram
+{
+	static readonly ConcurrentQueue<string> verbs = new ConcurrentQueue<string>();
+	static float waitUntil;
+
+	public static int Main(string[] args)
+	{
+		string scene = Scenes.Game;
+		for (int i = 0; i < args.Length - 1; i++)
+		{
+			if (args[i] == "--scene")
+			{
+				scene = args[i + 1];
+			}
+		}
+		EngineLoop.SceneBuilder = Scenes.Build;
+		Application.LoadLevel(scene);
+
+		Thread reader = new Thread(() =>
+		{
+			string line;
+			while ((line = Console.In.ReadLine()) != null)
+			{
+				verbs.Enqueue(line);
+			}
+		});
+		reader.IsBackground = true;
+		reader.Start();
+
+		while (!EngineLoop.QuitRequested)
+		{
+			string line;
+			while (Time.realtimeSinceStartup >= waitUntil && verbs.TryDequeue(out line))
+			{
+				RunVerb(line.Trim());
+			}
+			EngineLoop.Frame();
+		}
+		return 0;
+	}
+
+	/// <summary>Runs one input verb (see README). Unknown verbs are reported and skipped.</summary>
+	public static void RunVerb(string line)
+	{
+		if (line.Length == 0 || line.StartsWith("#"))
+		{
+			return;
+		}
+		string[] parts = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+		string verb = parts[0];
+		try
+		{
+			switch (verb)
+			{
+				case "wait":
+					waitUntil = Time.realtimeSinceStartup + Single.Parse(parts[1], CultureInfo.InvariantCulture);
+					break;
+				case "key":
+					KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), parts[1], true);
+					Input.HostPressKey(key, parts.Length > 2 ? Single.Parse(parts[2], CultureInfo.InvariantCulture) : 0f);
+					break;
+				case "axis":
+					string[] axis = line.Split(' ');
+					Input.HostSetAxis(axis[1], Single.Parse(axis[2], CultureInfo.InvariantCulture));
+					break;
+				case "type":
+					Find(parts[1]).GetComponent<InputField>().text = parts.Length > 2 ? parts[2] : "";
+					break;
+				case "click":
+					string[] click = line.Split(new[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
+					Click(Find(click[1]), click[2], click.Length > 3 ? click[3] : null);
+					break;
+				case "gui":
+					GUI.HostClick(line.Substring(4).Trim());
+					break;
+				case "show":
+					Console.WriteLine(Show(Find(line.Substring(5).Trim())));
+					break;
+				case "quit":
+					Application.Quit();
+					break;
+				default:
+					Console.WriteLine("host: unknown verb " + verb);
+					break;
+			}
+		}
+		catch (Exception e)
+		{
+			Console.WriteLine("host: " + line + ": " + e.Message);
+		}
+	}
+
+	/// <summary>Finds an object by name or path, active or not.</summary>
+	public static GameObject Find(string name)
+	{
+		GameObject found = GameObject.Find(name);
+		if (found != null)
+		{
+			return found;
+		}
+		foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
+		{
+			if (go.name == name)
+			{
+				return go;
+			}
+		}
+		throw new ArgumentException("no object " + name);
+	}
+
+	/// <summary>What a scene-wired button does: calls the named method on a component of the object.</summary>
+	static void Click(GameObject target, string method, string arg)
+	{
+		foreach (MonoBehaviour behaviour in target.GetComponents<MonoBehaviour>())
+		{
+			foreach (MethodInfo m in behaviour.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				ParameterInfo[] ps = m.GetParameters();
+				if (m.Name != method || ps.Length > 1 || (arg == null) != (ps.Length == 0))
+				{
+					continue;
+				}
+				object[] values = ps.Length == 0 ? new object[0] : new[] { Convert(arg, ps[0].ParameterType) };
+				m.Invoke(behaviour, values);
+				return;
+			}
+		}
+		throw new ArgumentException("no method " + method + " on " + target.name);
+	}
+
+	static object Convert(string arg, Type type)
+	{
+		if (type == typeof(GameObject))
+		{
+			return Find(arg);
+		}
+		if (typeof(Component).IsAssignableFrom(type))
+		{
+			return Find(arg).GetComponent(type);
+		}
+		if (type.IsEnum)
+		{
+			return Enum.Parse(type, arg, true);
+		}
+		return System.Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
+	}
+
+	/// <summary>Active state, position and UI values of an object.</summary>
+	public static string Show(GameObject go)
+	{
+		string text = go.name + " active=" + go.activeInHierarchy + " position=" + go.transform.position;
+		Text label = go.GetComponent<Text>();
+		if (label != null) text += " text=\"" + label.text + "\"";
+		InputField field = go.GetComponent<InputField>();
+		if (field != null) text += " input=\"" + field.text + "\"";
+		Toggle toggle = go.GetComponent<Toggle>();
+		if (toggle != null) text += " isOn=" + toggle.isOn;
+		Slider slider = go.GetComponent<Slider>();
+		if (slider != null) text += " value=" + slider.value;
+		Image image = go.GetComponent<Image>();
+		if (image != null) text += " fill=" + image.fillAmount + " color=" + image.color;
+		foreach (Text child in go.GetComponentsInChildren<Text>())
+		{
+			if (child != label) text += "\n  " + child.name + ": \"" + child.text + "\"";
+		}
+		return text;
+	}
+}

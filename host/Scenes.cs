@@ -1,0 +1,19 @@
+// The host's scene builders: what each saved Unity scene would hold, built as GameObjects.
+using System;
+using UnityEngine;
+
+public static partial class Scenes
+{
+	public const string Game = "_MultiplayerMap";
+
+	/// <summary>Builds the named scene; Application.LoadLevel calls this after clearing the old one.</summary>
+	public static void Build(string name)
+	{
+		switch (name)
+		{
+			default:
+				Console.WriteLine("host: no scene " + name + ", running an empty scene");
+				break;
+		}
+	}
+}

@@ -1,0 +1,22 @@
+// Stands in for the camera image effects the project names (Bloom, BlurUI, BlurEffectCustom): components holding values, drawing nothing.
+using UnityEngine;
+
+public class Bloom : MonoBehaviour
+{
+	public float bloomIntensity = 0.5f;
+	public float bloomThreshold = 0.5f;
+}
+
+public class BlurUI : MonoBehaviour
+{
+	public int iterations = 3;
+	public float blurSpread = 0.6f;
+}
+
+public class BlurEffectCustom : MonoBehaviour
+{
+	public int iterations = 3;
+	public float blurSpread = 0.6f;
+	// The blurred screen copy; never filled here.
+	public RenderTexture blurRenderTexture;
+}

@@ -1,0 +1,66 @@
+// Stand-in for UnityEngine.Analytics (events are printed, nothing is sent) and the UnityEditor namespace (plain).
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine.Analytics
+{
+	public enum AnalyticsResult { Ok = 0, NotInitialized = 1, AnalyticsDisabled = 2, TooManyItems = 3, SizeLimitReached = 4, TooManyRequests = 5, InvalidData = 6, UnsupportedPlatform = 7 }
+	public enum Gender { Male = 0, Female = 1, Unknown = 2 }
+
+	public static class Analytics
+	{
+		public static bool enabled = true;
+		public static string userId { get; private set; }
+
+		public static AnalyticsResult CustomEvent(string customEventName)
+		{
+			return CustomEvent(customEventName, (IDictionary<string, object>)null);
+		}
+
+		public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+		{
+			StringBuilder sb = new StringBuilder("Analytics event: ").Append(customEventName);
+			if (eventData != null)
+			{
+				sb.Append(" {");
+				bool first = true;
+				foreach (KeyValuePair<string, object> kv in eventData)
+				{
+					sb.Append(first ? " " : ", ").Append(kv.Key).Append('=').Append(kv.Value);
+					first = false;
+				}
+				sb.Append(" }");
+			}
+			Debug.Log(sb.ToString());
+			return AnalyticsResult.Ok;
+		}
+
+		public static AnalyticsResult CustomEvent(string customEventName, Vector3 position)
+		{
+			Debug.Log("Analytics event: " + customEventName + " at " + position);
+			return AnalyticsResult.Ok;
+		}
+
+		public static AnalyticsResult SetUserId(string userId)
+		{
+			Analytics.userId = userId;
+			Debug.Log("Analytics user id: " + userId);
+			return AnalyticsResult.Ok;
+		}
+
+		public static AnalyticsResult SetUserGender(Gender gender) { return AnalyticsResult.Ok; }
+		public static AnalyticsResult SetUserBirthYear(int birthYear) { return AnalyticsResult.Ok; }
+		public static AnalyticsResult Transaction(string productId, decimal amount, string currency) { return AnalyticsResult.Ok; }
+		public static AnalyticsResult FlushEvents() { return AnalyticsResult.Ok; }
+	}
+}
+
+namespace UnityEditor
+{
+	public static class EditorApplication
+	{
+		public static bool isPlaying = true;
+		public static bool isPaused;
+		public static bool isCompiling { get { return false; } }
+	}
+}
