@@ -46,6 +46,7 @@ public static class HostProgram
 			}
 			EngineLoop.Frame();
 		}
+		EngineLoop.Shutdown();
 		return 0;
 	}
 

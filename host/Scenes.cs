@@ -11,6 +11,11 @@ public static partial class Scenes
 	{
 		switch (name)
 		{
+			case NetworkTest: BuildNetworkTest(); break;
+			case Launcher: BuildLauncher(); break;
+			case Downloader: BuildDownloader(); break;
+			case Updater: BuildUpdater(); break;
+			case Game: BuildGame(); break;
 			default:
 				Console.WriteLine("host: no scene " + name + ", running an empty scene");
 				break;

@@ -138,12 +138,12 @@ public class MGPatcherScript : MonoBehaviour
         string verTxtPath = string.Empty;
         
         clientBaseDir = Directory.GetParent(Application.dataPath).ToString() + "/Client/";
-        clientBaseDir = clientBaseDir.Replace("/", "\\");
+        clientBaseDir = clientBaseDir.Replace('/', Path.DirectorySeparatorChar);
         if(clientBaseDir.Contains("psf")){
-            clientBaseDir = "\\" + clientBaseDir;
+            clientBaseDir = Path.DirectorySeparatorChar + clientBaseDir;
         }
 
-        verTxtPath = clientBaseDir + "Arms of Telos_Data\\Ver.txt";
+        verTxtPath = clientBaseDir + "Arms of Telos_Data" + Path.DirectorySeparatorChar + "Ver.txt";
         Debug.Log("verTxtPath: " + verTxtPath);
 
         string curVersion = "Arms_of_Telos_start_version";
@@ -208,7 +208,7 @@ public class MGPatcherScript : MonoBehaviour
         _MGU = gameObject.AddComponent<MGUpdater>();
         if(Application.dataPath.StartsWith("/")){
             Debug.Log("Application.dataPath returning relative filepath");
-            _PATH = "\\" + Directory.GetParent(Application.dataPath).ToString();
+            _PATH = Path.DirectorySeparatorChar + Directory.GetParent(Application.dataPath).ToString();
         } else {
              Debug.Log("Application.dataPath returning absolute filepath");
              _PATH = Directory.GetParent(Application.dataPath).ToString();
@@ -358,7 +358,7 @@ public class MGPatcherScript : MonoBehaviour
                 string patch_uri = Path.Combine(patches_url, patch_filename).Replace("\\", "/");
 
                 string patchLocalPath = Path.Combine(_PATH, patch_filename);
-                patchLocalPath = patchLocalPath.Replace("/", "\\");
+                patchLocalPath = patchLocalPath.Replace('/', Path.DirectorySeparatorChar);
 
                 Debug.Log("patchLocalPath: " + patchLocalPath);
                 Debug.Log("patch_uri: " + patch_uri);

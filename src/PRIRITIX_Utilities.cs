@@ -137,7 +137,7 @@ public class PRIRITIX_Utilities : MonoBehaviour
 			
 			if (versionParts[2] == "0" && versionParts[1] == "0")
 			{
-				verString = versionParts[0];		
+				verString = versionParts[0] + ".0";		
 			}
 			else if  (versionParts[2] == "0")
 			{

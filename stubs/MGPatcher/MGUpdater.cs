@@ -23,11 +23,11 @@ public class MGUpdater : MonoBehaviour
 		string root = Path.GetFullPath(NormalizePath(dir));
 		if (!root.EndsWith("/") && !root.EndsWith(Path.DirectorySeparatorChar.ToString()))
 			root += Path.DirectorySeparatorChar;
-		Directory.CreateDirectory(root);
 
 		int count = 0;
 		using (ZipArchive zip = ZipFile.OpenRead(archive))
 		{
+			Directory.CreateDirectory(root);
 			foreach (ZipArchiveEntry entry in zip.Entries)
 			{
 				string name = entry.FullName.Replace('\\', '/');

@@ -34,7 +34,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>Runs one frame: time, input, Start, fixed steps (FixedUpdate, physics,
-		/// WaitForFixedUpdate), Update, coroutines, Invoke, LateUpdate, OnGUI, end of frame, Destroy, level load.</summary>
+		/// WaitForFixedUpdate), Update, coroutines, Invoke, LateUpdate, image effects, OnGUI, end of frame, Destroy, level load.</summary>
 		public static void Frame()
 		{
 			MarkMainThread();
@@ -79,6 +79,7 @@ namespace UnityEngine
 			Coroutines.Run(Coroutine.Wait.Frame);
 			MonoBehaviour.RunInvokes();
 			CallAll("LateUpdate");
+			Guard(RenderImageEffects);
 			CallAll("OnGUI");
 			Coroutines.Run(Coroutine.Wait.EndOfFrame);
 			ProcessDestroys();
@@ -163,6 +164,31 @@ namespace UnityEngine
 				if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
 		}
 
+		/// <summary>Test hook: Shutdown, then clears what the engine keeps between runs (pending lists, invokes,
+		/// Resources registry, cached PlayerPrefs, input, GUI clicks, quit flag, time scale), as at a fresh start.</summary>
+		public static void Reset()
+		{
+			Shutdown();
+			s_Components.Clear();
+			s_PendingStart.Clear();
+			s_PendingDestroy.Clear();
+			s_PendingLevel = null;
+			s_PendingLevelOp = null;
+			s_LoadDepth = 0;
+			s_LoadedOnce = false;
+			QuitRequested = false;
+			MonoBehaviour.s_Invokes.Clear();
+			Resources.Reset();
+			PlayerPrefs.Reset();
+			Input.Reset();
+			GUI.BeginFrame();
+			GUI.EndFrame();
+			Time.timeScale = 1f;
+			Time.fixedDeltaTime = 0.02f;
+			Time.s_FixedTime = Time.s_Time;
+			Time.s_InFixed = false;
+		}
+
 		static void Guard(Action a)
 		{
 			try { a(); }
@@ -180,6 +206,35 @@ namespace UnityEngine
 					if (c.m_Destroyed || !c.m_Live || c.m_Started) continue;
 					c.m_Started = true;
 					Messages.Call(c, "Start");
+				}
+			}
+		}
+
+		// Cameras draw nothing, but the image effects on a live camera get OnRenderImage(source, destination) after
+		// LateUpdate as in Unity: chained through temporary textures, the last one writing the camera's target (null = screen).
+		static void RenderImageEffects()
+		{
+			foreach (Camera cam in Camera.allCameras)
+			{
+				List<KeyValuePair<Component, System.Reflection.MethodInfo>> effects = new List<KeyValuePair<Component, System.Reflection.MethodInfo>>();
+				foreach (Component c in cam.gameObject.m_Components.ToArray())
+				{
+					if (!(c is MonoBehaviour) || !c.m_Live || !c.m_Started || c.m_Destroyed) continue;
+					for (System.Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+					{
+						System.Reflection.MethodInfo m = t.GetMethod("OnRenderImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+							| System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly, null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null);
+						if (m != null) { effects.Add(new KeyValuePair<Component, System.Reflection.MethodInfo>(c, m)); break; }
+					}
+				}
+				if (effects.Count == 0) continue;
+				RenderTexture src = RenderTexture.GetTemporary(cam.pixelWidth, cam.pixelHeight, 24);
+				for (int i = 0; i < effects.Count; i++)
+				{
+					RenderTexture dest = i == effects.Count - 1 ? cam.targetTexture : RenderTexture.GetTemporary(cam.pixelWidth, cam.pixelHeight, 24);
+					Messages.Invoke(effects[i].Value, effects[i].Key, new object[] { src, dest });
+					RenderTexture.ReleaseTemporary(src);
+					src = dest;
 				}
 			}
 		}

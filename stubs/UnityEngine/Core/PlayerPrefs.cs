@@ -19,6 +19,8 @@ namespace UnityEngine
 		static Store s_Store;
 		static readonly JsonSerializerOptions s_Json = new JsonSerializerOptions { WriteIndented = true, NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals };
 
+		internal static void Reset() { lock (s_Lock) s_Store = null; }
+
 		static string FilePath { get { return Application.persistentDataPath + "/PlayerPrefs.json"; } }
 
 		static Store Data

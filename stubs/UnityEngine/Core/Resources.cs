@@ -9,6 +9,8 @@ namespace UnityEngine
 	{
 		static readonly List<KeyValuePair<string, Object>> s_Assets = new List<KeyValuePair<string, Object>>();
 
+		internal static void Reset() { s_Assets.Clear(); }
+
 		static string Norm(string path) { return (path ?? "").Replace('\\', '/').Trim('/'); }
 
 		/// <summary>Host hook: makes asset loadable as path (no extension, e.g. "BuildType" or "Challenges/Race1").</summary>

@@ -23,7 +23,6 @@ namespace UnityEngine
 		public Vector2 delta;
 		public int button;
 		public int clickCount;
-		public string commandName = "";
 
 		public EventType rawType { get { return type; } }
 		public bool isKey { get { return type == EventType.KeyDown || type == EventType.KeyUp; } }
@@ -35,7 +34,6 @@ namespace UnityEngine
 		public bool capsLock { get { return (modifiers & EventModifiers.CapsLock) != 0; } }
 		public bool functionKey { get { return keyCode >= KeyCode.UpArrow && keyCode <= KeyCode.F15; } }
 
-		public EventType GetTypeForControl(int controlID) { return type; }
 		public void Use() { type = EventType.Used; }
 		public override string ToString() { return "Event:" + type + (isKey ? " " + keyCode : ""); }
 	}

@@ -31,7 +31,6 @@ namespace UnityEngine
 			normal.background = other.normal.background; normal.textColor = other.normal.textColor;
 		}
 		public static GUIStyle none { get { return new GUIStyle(); } }
-		public static implicit operator GUIStyle(string str) { return new GUIStyle { name = str }; }
 	}
 
 	public class GUIContent
@@ -48,13 +47,6 @@ namespace UnityEngine
 	public class GUISkin : ScriptableObject
 	{
 		public GUIStyle box = new GUIStyle(), label = new GUIStyle(), button = new GUIStyle(), textField = new GUIStyle(), toggle = new GUIStyle(), window = new GUIStyle();
-		public GUIStyle[] customStyles = new GUIStyle[0];
-		public GUIStyle GetStyle(string styleName) { return FindStyle(styleName) ?? new GUIStyle(); }
-		public GUIStyle FindStyle(string styleName)
-		{
-			foreach (GUIStyle s in customStyles) if (s != null && s.name == styleName) return s;
-			return null;
-		}
 	}
 
 	public sealed class GUILayoutOption

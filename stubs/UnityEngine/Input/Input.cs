@@ -63,6 +63,16 @@ namespace UnityEngine
 			lock (s_Lock) s_HostTyped.Append(text);
 		}
 
+		// Clears every held key, axis and typed text (EngineLoop.Reset).
+		internal static void Reset()
+		{
+			lock (s_Lock)
+			{
+				s_HostHeld.Clear(); s_PressUntil.Clear(); s_HostAxes.Clear(); s_HostTyped.Clear();
+				s_Held.Clear(); s_Prev.Clear(); s_Down.Clear(); s_Up.Clear(); s_Axes.Clear(); s_InputString = "";
+			}
+		}
+
 		// ---- player loop hooks ----
 
 		internal static void BeginFrame()

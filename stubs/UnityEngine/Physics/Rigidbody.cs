@@ -96,15 +96,6 @@ namespace UnityEngine
 			AddForce(dir * explosionForce * scale, mode);
 		}
 
-		public Vector3 GetPointVelocity(Vector3 worldPoint)
-		{
-			return m_Velocity + Vector3.Cross(m_AngularVelocity, worldPoint - worldCenterOfMass);
-		}
-
-		public void Sleep() { }
-		public void WakeUp() { }
-		public bool IsSleeping() { return false; }
-
 		static Vector3 Freeze(Vector3 v, RigidbodyConstraints c, RigidbodyConstraints fx, RigidbodyConstraints fy, RigidbodyConstraints fz)
 		{
 			if ((c & fx) != 0) v.x = 0f;

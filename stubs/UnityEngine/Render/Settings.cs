@@ -60,9 +60,10 @@ namespace UnityEngine
 
 	public sealed class Graphics
 	{
-		public static void Blit(Texture source, RenderTexture dest) { }
+		// Draws nothing; as in Unity, dest (null = screen) becomes the active render target.
+		public static void Blit(Texture source, RenderTexture dest) { RenderTexture.active = dest; }
 		// Optional pass as in Unity, so Blit(src, null) picks the RenderTexture overload.
-		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }
+		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { RenderTexture.active = dest; }
 		public static void Blit(Texture source, Material mat, int pass = -1) { }
 		public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
 		public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
