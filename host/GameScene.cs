@@ -104,6 +104,8 @@ public static partial class Scenes
 		GameObject canvas = SceneTools.Obj("Canvas", null, typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster), typeof(TooltipManager));
 		hudMgr.canvasScaler = canvas.GetComponent<CanvasScaler>();
 		SceneTools.Obj("TooltipUI", canvas.transform, typeof(RectTransform), typeof(TooltipUI));
+		SceneTools.Obj("DialogPanel", canvas.transform, typeof(RectTransform), typeof(DialogController));
+		menu.ViewCamMotionBlurGO = pilot.viewCam.gameObject;
 		SceneTools.Obj("EventSystem", null, typeof(EventSystem), typeof(StandaloneInputModule));
 		menu.eventSys = GameObject.Find("EventSystem").GetComponent<EventSystem>();
 		foreach (string[] panel in Panels)
@@ -114,17 +116,20 @@ public static partial class Scenes
 			Array.Copy(panel, 1, fields, 0, fields.Length);
 			SceneTools.FillUnder(menu, go.transform, fields);
 		}
-		hudMgr.loadoutBlocks = new EquippableBlockHUD[5];
-		for (int i = 0; i < 5; i++)
-			hudMgr.loadoutBlocks[i] = SceneTools.Obj("LoadoutBlock" + i, menu.UIHeadsUpDisplayPanel.transform, typeof(RectTransform), typeof(EquippableBlockHUD)).GetComponent<EquippableBlockHUD>();
-		hudMgr.atkToggles = Toggles("AtkToggle", 4, menu.UIHeadsUpDisplayPanel.transform);
-		hudMgr.spdToggles = Toggles("SpdToggle", 4, menu.UIHeadsUpDisplayPanel.transform);
-		hudMgr.defToggles = Toggles("DefToggle", 4, menu.UIHeadsUpDisplayPanel.transform);
-		menu.loadoutMaxBurstToggles = Toggles("MaxBurstToggle", 3, menu.UILoadoutPanel.transform);
-		menu.loadoutBurstAttackToggles = Toggles("BurstAttackToggle", 4, menu.UILoadoutPanel.transform);
-		menu.loadoutBurstSpeedToggles = Toggles("BurstSpeedToggle", 4, menu.UILoadoutPanel.transform);
-		menu.loadoutBurstDefenseToggles = Toggles("BurstDefenseToggle", 4, menu.UILoadoutPanel.transform);
-		menu.loadoutCurrentSlots = Blocks("LoadoutSlot", 4, menu.UILoadoutPanel.transform);
+		Transform hudPanel = menu.UIHeadsUpDisplayPanel.transform, loadout = menu.UILoadoutPanel.transform, score = menu.UIScorePanel.transform;
+		hudMgr.loadoutBlocks = SceneTools.Many<EquippableBlockHUD>("LoadoutBlock", 5, hudPanel);
+		hudMgr.atkToggles = SceneTools.Many<Toggle>("AtkToggle", 4, hudPanel);
+		hudMgr.spdToggles = SceneTools.Many<Toggle>("SpdToggle", 4, hudPanel);
+		hudMgr.defToggles = SceneTools.Many<Toggle>("DefToggle", 4, hudPanel);
+		SceneTools.Place(hudMgr, hudPanel, "speedDeltaIndicator", "testNameTag", "teamOneFlagFieldIcon", "teamOneFlagMarkIcon", "teamOneFlagStandFieldIcon",
+			"teamTwoFlagFieldIcon", "teamTwoFlagMarkIcon", "teamTwoFlagStandFieldIcon");
+		menu.loadoutMaxBurstToggles = SceneTools.Many<Toggle>("MaxBurstToggle", 3, loadout);
+		menu.loadoutBurstAttackToggles = SceneTools.Many<Toggle>("BurstAttackToggle", 4, loadout);
+		menu.loadoutBurstSpeedToggles = SceneTools.Many<Toggle>("BurstSpeedToggle", 4, loadout);
+		menu.loadoutBurstDefenseToggles = SceneTools.Many<Toggle>("BurstDefenseToggle", 4, loadout);
+		menu.loadoutCurrentSlots = SceneTools.Many<EquippableBlock>("LoadoutSlot", 4, loadout, typeof(Button));
+		menu.friendlyReadyIcons = SceneTools.Many<ReadyCheckbox>("FriendlyReady", 5, score);
+		menu.enemyReadyIcons = SceneTools.Many<ReadyCheckbox>("EnemyReady", 5, score);
 
 		// Key bindings and their rows in the controls menu.
 		input.inputs = new InputManager.InputEntry[Bindings.GetLength(0)];
@@ -211,24 +216,12 @@ public static partial class Scenes
 		SceneTools.Obj("StatsMonitor", null, typeof(StatsMonitor.StatsMonitor));
 		GameObject lighting = SceneTools.Obj("_0GlobalLighting", null, typeof(Light), typeof(LightingDirector));
 		menu.lightingDirector = lighting.GetComponent<LightingDirector>();
+		menu.lightingDirector.shadowLights = new Light[3];
+		for (int i = 0; i < 3; i++) menu.lightingDirector.shadowLights[i] = SceneTools.Obj("ShadowLight" + (i + 1), lighting.transform, typeof(Light)).GetComponent<Light>();
 
 		SceneTools.Fill(manager, hud, canvas, player, skybox, lighting, zone, transition, spider);
 		foreach (PlayerSpawn s in UnityEngine.Object.FindObjectsOfType<PlayerSpawn>()) SceneTools.Fill(s.gameObject);
 		foreach (Flag f in UnityEngine.Object.FindObjectsOfType<Flag>()) SceneTools.Fill(f.gameObject, f.flagStand.gameObject);
-	}
-
-	static Toggle[] Toggles(string name, int count, Transform parent)
-	{
-		Toggle[] toggles = new Toggle[count];
-		for (int i = 0; i < count; i++) toggles[i] = SceneTools.Obj(name + i, parent, typeof(RectTransform), typeof(Toggle)).GetComponent<Toggle>();
-		return toggles;
-	}
-
-	static EquippableBlock[] Blocks(string name, int count, Transform parent)
-	{
-		EquippableBlock[] blocks = new EquippableBlock[count];
-		for (int i = 0; i < count; i++) blocks[i] = SceneTools.Obj(name + i, parent, typeof(RectTransform), typeof(Button), typeof(EquippableBlock)).GetComponent<EquippableBlock>();
-		return blocks;
 	}
 
 	// Assets: built once, they outlive scene loads as Unity's assets do.
@@ -255,19 +248,21 @@ public static partial class Scenes
 		parts["equippableBlockPrefab"] = new[] { typeof(RectTransform), typeof(Button), typeof(EquippableBlock) };
 		parts["healGemPrefab"] = new[] { typeof(NetSyncer), typeof(HealGem) };
 		parts["gatePrefab"] = new[] { typeof(BoxCollider), typeof(ChallengeGate) };
-		parts["dronePrefab"] = new[] { typeof(SphereCollider), typeof(NetSyncer), typeof(ChallengeDrone) };
-		parts["deployableBuilderPrefab"] = new[] { typeof(DeployableBuilder) };
+		parts["dronePrefab"] = new[] { typeof(SphereCollider), typeof(NetSyncer), typeof(Rigidbody), typeof(PhysicsMover), typeof(ChallengeDrone) };
+		parts["deployableBuilderPrefab"] = new[] { typeof(DeployableProgressDisplay), typeof(DeployableBuilder) };
 		parts["sphereNodePrefab"] = new[] { typeof(SphereCollider), typeof(ShieldSphereNode) };
 		parts["chainSpherePrefab"] = new[] { typeof(MeshRenderer), typeof(AudioSource), typeof(ParticleSystem) };
 		parts["lightningPrefab"] = new[] { typeof(LineRenderer) };
 		parts["projectilePrefab"] = new[] { typeof(SphereCollider), typeof(MeshRenderer), typeof(LineRenderer), typeof(Projectile) };
 		parts["shieldColliderG"] = new[] { typeof(SphereCollider) };
+		parts["gateText"] = new[] { typeof(MeshRenderer) };
 		parts["muzzleFlashT"] = parts["heatMeter"] = new[] { typeof(MeshRenderer) };
 		parts["healEffectPrefab"] = parts["deathEffectPrefab"] = new[] { typeof(ParticleSystem) };
 
 		// Loadout prefabs: each item with its sound and network identity.
 		GameObject[] weapons = Array.ConvertAll(Weapons, t => SceneTools.Prefab(t.Name, typeof(AudioSource), typeof(NetSyncer), t));
 		GameObject[] equipment = Array.ConvertAll(Equipment, t => SceneTools.Prefab(t.Name, typeof(AudioSource), typeof(NetSyncer), t));
+		SceneTools.Obj("Claw", equipment[2].transform, typeof(SphereCollider), typeof(MeshRenderer), typeof(LineRenderer), typeof(GrappleClaw));
 		SceneTools.Set(equipment[1].GetComponent<Shield>(), "deployablePrefab", DeployablePrefab("ShieldSphere", typeof(ShieldSphere)));
 		SceneTools.Set(equipment[3].GetComponent<SpeedGateDeployer>(), "deployablePrefab", DeployablePrefab("SpeedGate", typeof(SpeedGate)));
 		SceneTools.Fill(weapons);
@@ -336,6 +331,7 @@ public static partial class Scenes
 		tag.transform.localPosition = new Vector3(0f, 4f, 0f);
 		GameObject ik = SceneTools.Obj("IK", root, typeof(PlayerIKManager));
 		GameObject thrusters = SceneTools.Obj("Thrusters", root, typeof(ThrustManager));
+		SceneTools.Obj("BurstEnableParticles", root, typeof(BurstEnableParticles));
 
 		// Components on the root, after the children they point at.
 		Rigidbody body = p.AddComponent<Rigidbody>();

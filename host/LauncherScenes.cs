@@ -47,7 +47,7 @@ public static partial class Scenes
 	{
 		RegisterPatcherDatabase();
 		Transform canvas = SceneTools.Obj("Canvas", null, typeof(Canvas)).transform;
-		GameObject downloader = SceneTools.Obj("Downloader", null, typeof(ProgressPatch), typeof(MGDownloader));
+		GameObject downloader = SceneTools.Obj("Downloader", null, typeof(MGDownloader), typeof(ProgressPatch));
 		ProgressPatch progress = downloader.GetComponent<ProgressPatch>();
 		progress.progressSlider = (Slider)UI("ProgressBar", canvas, typeof(Slider));
 		progress.statusUpdateText = (Text)UI("StatusText", canvas, typeof(Text));

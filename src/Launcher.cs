@@ -20,6 +20,7 @@ public class Launcher : MonoBehaviour {
 	public Status currentStatus;
 	
 	bool isServer = false;
+	volatile bool launchRequested = false;
 	
 	public enum Status{
 		checking,
@@ -81,6 +82,10 @@ public class Launcher : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 	
+		if(launchRequested){
+			launchRequested = false;
+			OnButtonLaunch();
+		}
 	}
 	
 	
@@ -166,7 +171,8 @@ public class Launcher : MonoBehaviour {
 			buttonUpdate.interactable = false;
 			buttonLaunch.interactable = true;
 			
-			if(isServer){ OnButtonLaunch(); }
+			// SetStatus runs on the updater's worker thread: the launch waits for the next Update on the main thread.
+			if(isServer){ launchRequested = true; }
 			
 		}else if(newStatus == Status.error){
 				

@@ -48,7 +48,7 @@ public class LaunchieLogicAoT : LaunchieLogic {
 		string versionstring = _l.getAvailableVersion();
 		double size = _l.getSize();
 		
-		launcherGUI.SetStatusText("Update available: "+versionstring+" ("+FormatSize(size)+")");
+		launcherGUI.SetStatusText("Update available: "+versionstring+" ("+FormatSize(size)+")\n"+releasenotes);
 		
 	}
 	

@@ -45,7 +45,8 @@ public class MGDownloader : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        _PATH = Application.dataPath.Remove(Application.dataPath.Length - (DownloaderApplicationName + "_Data").Length, (DownloaderApplicationName + "_Data").Length);
+        // The folder holding the data folder (<DownloaderApplicationName>_Data in a build).
+        _PATH = Directory.GetParent(Application.dataPath).FullName + "/";
         _PATH = (_PATH + game_name + "/");
         _PP.SetPath(_PATH);
     }

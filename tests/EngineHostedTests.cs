@@ -121,12 +121,14 @@ public class EngineHostedTests
 	[Fact]
 	public void U3_SpriteSheetAndCasts()
 	{
-		using (GameWorld w = new GameWorld(null, 0.25f))
+		using (GameWorld w = new GameWorld())
 		{
 			MeshRenderer r = GameWorld.Add<MeshRenderer>("sheet");
-			w.Frames(9); // Time.time 2.25: frame 22 of 16 cells at 10 fps is cell 6, column 2 of row 1.
+			w.Frames(1);
+			// 4 x 4 cells at 10 fps: cells run left to right along the top row first (UV origin bottom left).
+			int cell = (int)(Time.time * 10) % 16;
 			PRIRITIX_Utilities.SetSpriteAnimation(r, "_MainTex", 4, 4, 0, 0, 16, 10);
-			Assert.Equal(new Vector2(0.5f, 0.5f), r.material.GetTextureOffset("_MainTex"));
+			Assert.Equal(new Vector2(cell % 4 * 0.25f, 0.75f - cell / 4 * 0.25f), r.material.GetTextureOffset("_MainTex"));
 			Assert.Equal(new Vector2(0.25f, 0.25f), r.material.GetTextureScale("_MainTex"));
 
 			BoxCollider near = GameWorld.Add<BoxCollider>("near");

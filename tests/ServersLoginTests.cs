@@ -6,8 +6,12 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-public class ServersLoginTests
+public class ServersLoginTests : IDisposable
 {
+	readonly string folder = TempFolder.Create("servers");
+
+	public void Dispose() { TempFolder.Delete(folder); }
+
 	static AccountManager.LoginResult Login(ChildProcess servers, string email, string password)
 	{
 		using (GameWorld world = new GameWorld())
@@ -31,11 +35,7 @@ public class ServersLoginTests
 		}
 	}
 
-	static ChildProcess StartServers()
-	{
-		string files = TempFolder.Create("servers");
-		return ChildProcess.StartServers(files, files);
-	}
+	ChildProcess StartServers() { return ChildProcess.StartServers(folder, folder); }
 
 	[Fact]
 	public void Credentials_AreRefusedForWantOfALicence()

@@ -105,7 +105,7 @@ public class U4EffectsTests
 				CloseFlareController flare = lens.gameObject.AddComponent<CloseFlareController>();
 				flare.distanceRange = new Vector2(0, 10);
 				flare.brightnessRange = new Vector2(0, 1);
-				flare.brightnessCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+				flare.brightnessCurve = AnimationCurve.Linear(0, 0, 1, 1);
 				lens.transform.position = new Vector3(2.5f, 0, 0);
 				w.Frames(1);
 				Assert.Equal(0.75f, lens.brightness, 3);
