@@ -58,6 +58,7 @@ public static partial class Scenes
 	static void BuildGame()
 	{
 		GameAssets();
+		// SCENE_TRACE=1: exception stack traces on the console, and the script references left null (SceneTools).
 		if (Environment.GetEnvironmentVariable("SCENE_TRACE") != null && !traced) { traced = true; Application.logMessageReceived += (m, st, t) => { if (t == LogType.Exception) Console.WriteLine(st); }; }
 
 		// Managers. Component order is the order of their Awake calls.
@@ -103,8 +104,8 @@ public static partial class Scenes
 		HUDManager hudMgr = hud.GetComponent<HUDManager>();
 		GameObject canvas = SceneTools.Obj("Canvas", null, typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster), typeof(TooltipManager));
 		hudMgr.canvasScaler = canvas.GetComponent<CanvasScaler>();
-		SceneTools.Obj("TooltipUI", canvas.transform, typeof(RectTransform), typeof(TooltipUI));
-		SceneTools.Obj("DialogPanel", canvas.transform, typeof(RectTransform), typeof(DialogController));
+		canvas.GetComponent<TooltipManager>().tooltipUI = SceneTools.Obj("TooltipUI", canvas.transform, typeof(RectTransform), typeof(TooltipUI)).GetComponent<TooltipUI>();
+		menu.dialogController = SceneTools.Obj("DialogPanel", canvas.transform, typeof(RectTransform), typeof(DialogController)).GetComponent<DialogController>();
 		menu.ViewCamMotionBlurGO = pilot.viewCam.gameObject;
 		SceneTools.Obj("EventSystem", null, typeof(EventSystem), typeof(StandaloneInputModule));
 		menu.eventSys = GameObject.Find("EventSystem").GetComponent<EventSystem>();
@@ -147,6 +148,8 @@ public static partial class Scenes
 		menu.playerPrefab = playerPrefab;
 		menu.loadoutMgr = pilot.loadoutMgr;
 		menu.burstMgr = pilot.burstMgr;
+		hudMgr.playerMgr = pilot;
+		hudMgr.burstMgr = pilot.burstMgr;
 		input.playerMgr = pilot;
 		input.weaponMgr = pilot.weaponMgr;
 
@@ -227,7 +230,7 @@ public static partial class Scenes
 	// Assets: built once, they outlive scene loads as Unity's assets do.
 	static void GameAssets()
 	{
-		if (playerPrefab != null) return;
+		if (playerPrefab != null && Resources.Load("MGPatcher") != null) return;
 		MGPatcherDatabase db = ScriptableObject.CreateInstance<MGPatcherDatabase>();
 		db.current_version_string = "1.0.0.0";
 		Resources.Register("MGPatcher", db);
@@ -256,6 +259,7 @@ public static partial class Scenes
 		parts["projectilePrefab"] = new[] { typeof(SphereCollider), typeof(MeshRenderer), typeof(LineRenderer), typeof(Projectile) };
 		parts["shieldColliderG"] = new[] { typeof(SphereCollider) };
 		parts["gateText"] = new[] { typeof(MeshRenderer) };
+		parts["particleBase"] = new[] { typeof(ParticleSystem) };
 		parts["muzzleFlashT"] = parts["heatMeter"] = new[] { typeof(MeshRenderer) };
 		parts["healEffectPrefab"] = parts["deathEffectPrefab"] = new[] { typeof(ParticleSystem) };
 

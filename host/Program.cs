@@ -97,7 +97,7 @@ public static class HostProgram
 		}
 		catch (Exception e)
 		{
-			Console.WriteLine("host: " + line + ": " + e.Message);
+			Console.WriteLine("host: " + line + ": " + (e.InnerException ?? e).Message);
 		}
 	}
 
