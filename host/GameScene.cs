@@ -235,7 +235,7 @@ public static partial class Scenes
 		db.current_version_string = "1.0.0.0";
 		Resources.Register("MGPatcher", db);
 		string buildType = Environment.GetEnvironmentVariable("GAME_BUILD_TYPE");
-		if (!string.IsNullOrEmpty(buildType)) Resources.Register("BuildType", new TextAsset(buildType));
+		Resources.Register("BuildType", new TextAsset(string.IsNullOrEmpty(buildType) ? "Client" : buildType));
 		Resources.Register("BuildVersion", new TextAsset("1.0.0.0"));
 		Resources.Register("BuildDate", new TextAsset("2016-01-01"));
 
@@ -322,7 +322,7 @@ public static partial class Scenes
 		GameObject normCam = SceneTools.Obj("NormCam", pivot.transform, typeof(Camera), typeof(FlareLayer), typeof(AudioListener), typeof(LocalCameraManager));
 		GameObject fovCam = SceneTools.Obj("FovCam", pivot.transform, typeof(Camera), typeof(LocalCameraManager));
 		fovCam.GetComponent<LocalCameraManager>().isLocalFovViewCam = true;
-		GameObject viewCam = SceneTools.Obj("ViewCam", pivot.transform, typeof(Camera));
+		GameObject viewCam = SceneTools.Obj("ViewCam", pivot.transform, typeof(Camera), typeof(CameraMotionBlur));
 		GameObject hudCam = SceneTools.Obj("HudCam", pivot.transform, typeof(Camera));
 		GameObject held = SceneTools.Obj("HeldHub", aim.transform);
 		held.transform.localPosition = new Vector3(0.5f, -0.5f, 1f);

@@ -53,7 +53,7 @@ public class BootTests
 		TempFolder.Delete(dir);
 	}
 
-	// The host with the BuildType resource set to buildType (none when null).
+	// The host with the BuildType resource set to buildType (the built game's "Client" when null).
 	static ChildProcess Start(string dir, string buildType, params string[] args)
 	{
 		Dictionary<string, string> env = new Dictionary<string, string>
@@ -79,7 +79,7 @@ public class BootTests
 		TempFolder.Delete(dir);
 	}
 
-	// No role argument: the BuildType resource decides, a client when there is none or its text is unknown.
+	// No role argument: the BuildType resource decides, a client when its text is unknown.
 	[Theory]
 	[InlineData(null, "config.ini", "ResolutionX = 1280")]
 	[InlineData("TestClient", "config.ini", "ResolutionX = 1024")]
@@ -94,7 +94,6 @@ public class BootTests
 			host.Send("quit");
 			Assert.True(host.WaitForExit(20));
 			Assert.Empty(Exceptions(host));
-			Assert.Equal(buildType == null, host.Output.Contains("No BuildType TextAsset found!"));
 		}
 		Assert.Contains(line, Ini(dir, file));
 		Assert.Single(Directory.GetFiles(Path.Combine(dir, "cfg")));

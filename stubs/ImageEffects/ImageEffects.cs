@@ -1,4 +1,4 @@
-// Stands in for the camera image effects the project names (Bloom, BlurUI, BlurEffectCustom): components holding values, drawing nothing.
+// Stands in for the camera image effects the project names (Bloom, BlurUI, BlurEffectCustom, CameraMotionBlur): components holding values, drawing nothing.
 using UnityEngine;
 
 public class Bloom : MonoBehaviour
@@ -19,4 +19,11 @@ public class BlurEffectCustom : MonoBehaviour
 	public float blurSpread = 0.6f;
 	// The blurred screen copy; never filled here.
 	public RenderTexture blurRenderTexture;
+}
+
+// The view camera's motion blur; MenuManager switches it by message.
+public class CameraMotionBlur : MonoBehaviour
+{
+	public void TurnOnMotionBlur() { enabled = true; }
+	public void TurnOffMotionBlur() { enabled = false; }
 }

@@ -24,6 +24,7 @@ public sealed class GameWorld : IDisposable
 		Environment.SetEnvironmentVariable("GAME_WWW_REDIRECT", NoServer);
 		EngineLoop.Reset();
 		ResetGameStatics();
+		Screen.SetResolution(1920, 1080, false);
 		EngineLoop.SimulatedDeltaTime = frameSeconds;
 		EngineLoop.SceneBuilder = Scenes.Build;
 		if (scene != null) EngineLoop.LoadScene(scene);

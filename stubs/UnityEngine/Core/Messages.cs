@@ -27,6 +27,7 @@ namespace UnityEngine
 					foreach (MethodInfo m in t.GetMethods(Flags))
 					{
 						if (m.Name != name || m.IsGenericMethodDefinition || m.GetParameters().Length > 1) continue;
+						if (m.IsAssembly && m.DeclaringType.Assembly == typeof(Object).Assembly) continue;
 						if (!seenBases.Add(m.GetBaseDefinition())) continue;
 						list.Add(m);
 					}
