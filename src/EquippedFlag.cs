@@ -13,16 +13,16 @@ public class EquippedFlag : MonoBehaviour
 	public class FlagThrowData
 	{
 		[ProtoMember(1)]
-		public NetworkSerializer.NetVector3 throwPos;
+		public NetworkTrafficManager.NetVector3 throwPos;
 		[ProtoMember(2)]
-		public NetworkSerializer.NetVector3 throwVector;
+		public NetworkTrafficManager.NetVector3 throwVector;
 		[ProtoMember(3)]
 		public bool zeroG;
 
 		public FlagThrowData(Vector3 ThrowPos, Vector3 ThrowVector, bool ZeroG)
 		{
-			throwPos = new NetworkSerializer.NetVector3(ThrowPos);
-			throwVector = new NetworkSerializer.NetVector3(ThrowVector);
+			throwPos = new NetworkTrafficManager.NetVector3(ThrowPos);
+			throwVector = new NetworkTrafficManager.NetVector3(ThrowVector);
 			zeroG = ZeroG;
 		}
 	}

@@ -11,33 +11,6 @@ using ProtoBuf;
 /// </summary>
 public static class NetworkSerializer
 {
-	[ProtoContract(SkipConstructor = true)]
-	public class NetVector3
-	{
-		[ProtoMember(1)]
-		public float x;
-		[ProtoMember(2)]
-		public float y;
-		[ProtoMember(3)]
-		public float z;
-
-		public Vector3 vector3
-		{
-			get { return new Vector3(x, y, z); }
-		}
-
-		public NetVector3()
-		{
-		}
-
-		public NetVector3(Vector3 source)
-		{
-			x = source.x;
-			y = source.y;
-			z = source.z;
-		}
-	}
-
 	public static byte[] sBool(bool value)
 	{
 		return BitConverter.GetBytes(value);

@@ -2212,6 +2212,15 @@ public class NetworkTrafficManager : MonoBehaviour
 			y = Y;
 			z = Z;
 		}
+
+		public NetVector3(Vector3 source) : this(source.x, source.y, source.z)
+		{
+		}
+
+		public Vector3 vector3
+		{
+			get { return new Vector3(x, y, z); }
+		}
 	}
 
 	[ProtoContract(SkipConstructor = true)]

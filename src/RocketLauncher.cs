@@ -285,18 +285,18 @@ public class RocketLauncher : Weapon {
 	[ProtoContract (SkipConstructor = true)]
 	public class RocketInfo {
 		[ProtoMember (1)]
-		public NetworkSerializer.NetVector3 pos;
+		public NetworkTrafficManager.NetVector3 pos;
 		[ProtoMember (2)]
-		public NetworkSerializer.NetVector3 rot;
+		public NetworkTrafficManager.NetVector3 rot;
 		[ProtoMember (3)]
 		public int id;
 		[ProtoMember (4)]
-		public NetworkSerializer.NetVector3 inheritance;
+		public NetworkTrafficManager.NetVector3 inheritance;
 
 		public RocketInfo (Vector3 Pos, Vector3 Rot, int Id, Vector3 Inheritance) {
-			pos = new NetworkSerializer.NetVector3 (Pos);
-			rot = new NetworkSerializer.NetVector3 (Rot);
-			inheritance = new NetworkSerializer.NetVector3 (Inheritance);
+			pos = new NetworkTrafficManager.NetVector3 (Pos);
+			rot = new NetworkTrafficManager.NetVector3 (Rot);
+			inheritance = new NetworkTrafficManager.NetVector3 (Inheritance);
 			id = Id;
 		}
 	}
