@@ -22,7 +22,7 @@ public static partial class Scenes
 		{ "SecondaryFire", "Secondary Fire", "Mouse1" }, { "WeaponSlot1", "Weapon 1", "Alpha1" }, { "WeaponSlot2", "Weapon 2", "Alpha2" },
 		{ "WeaponSlot3", "Equipment 1", "Alpha3" }, { "WeaponSlot4", "Equipment 2", "Alpha4" }, { "SelectHeld", "Held Flag", "Alpha5" },
 		{ "WeaponSlotSelectUp", "Next Weapon", "Mouse Wheel Up" }, { "WeaponSlotSelectDown", "Previous Weapon", "Mouse Wheel Down" },
-		{ "Reload", "Reload", "R" }, { "Burst", "Burst", "G" }, { "ReadyUp", "Ready Up", "F3" },
+		{ "Reload", "Reload", "R" }, { "Burst", "Burst", "G" }, { "ReadyUp", "Ready Up", "F4" },
 		{ "RestartChallenge", "Restart Challenge", "Return" }, { "MenuTilde", "Console", "BackQuote" }, { "MenuScore", "Scoreboard", "Tab" },
 		{ "MenuLoadout", "Loadout", "L" }, { "GlobalChat", "Global Chat", "Y" }, { "TeamChat", "Team Chat", "U" }, { "OpenVGS", "Voice Commands", "V" },
 	};
@@ -119,12 +119,15 @@ public static partial class Scenes
 		}
 		Transform hudPanel = menu.UIHeadsUpDisplayPanel.transform, loadout = menu.UILoadoutPanel.transform, score = menu.UIScorePanel.transform;
 		hudMgr.loadoutBlocks = SceneTools.Many<EquippableBlockHUD>("LoadoutBlock", 5, hudPanel);
+		// The flag's block (slot 5) sits in a frame of its own, which SetFlagHUD shows and hides.
+		hudMgr.loadoutBlocks[4].transform.SetParent(SceneTools.Obj("FlagBlockFrame", hudPanel, typeof(RectTransform)).transform, false);
 		hudMgr.atkToggles = SceneTools.Many<Toggle>("AtkToggle", 4, hudPanel);
 		hudMgr.spdToggles = SceneTools.Many<Toggle>("SpdToggle", 4, hudPanel);
 		hudMgr.defToggles = SceneTools.Many<Toggle>("DefToggle", 4, hudPanel);
 		SceneTools.Place(hudMgr, hudPanel, "speedDeltaIndicator", "testNameTag", "teamOneFlagFieldIcon", "teamOneFlagMarkIcon", "teamOneFlagStandFieldIcon",
 			"teamTwoFlagFieldIcon", "teamTwoFlagMarkIcon", "teamTwoFlagStandFieldIcon");
-		menu.loadoutMaxBurstToggles = SceneTools.Many<Toggle>("MaxBurstToggle", 3, loadout);
+		menu.loadoutMaxBurstToggles = SceneTools.Many<Toggle>("MaxBurstToggle", 3, loadout, typeof(Image));
+		foreach (Toggle t in menu.loadoutMaxBurstToggles) t.targetGraphic = t.GetComponent<Image>();
 		menu.loadoutBurstAttackToggles = SceneTools.Many<Toggle>("BurstAttackToggle", 4, loadout);
 		menu.loadoutBurstSpeedToggles = SceneTools.Many<Toggle>("BurstSpeedToggle", 4, loadout);
 		menu.loadoutBurstDefenseToggles = SceneTools.Many<Toggle>("BurstDefenseToggle", 4, loadout);
@@ -153,7 +156,8 @@ public static partial class Scenes
 		input.playerMgr = pilot;
 		input.weaponMgr = pilot.weaponMgr;
 
-		// Flags and their stands: FlagEntity<stage><a: team one, b: team two>.
+		// Flags and their stands at the markers FlagEntity<stage><a: team one, b: team two>. A flag is named "Flag" (a carrier
+		// finds it so under its renderer); its trigger sphere takes touches, the smaller solid one (physCollider) is on only in flight.
 		string[] flagFields = { "teamOneFlag_stage1", "teamOneFlag_stage2", "teamOneFlag_stage3", "teamTwoFlag_stage1", "teamTwoFlag_stage2", "teamTwoFlag_stage3" };
 		for (int i = 0; i < 6; i++)
 		{
@@ -165,16 +169,17 @@ public static partial class Scenes
 			FlagStand fs = stand.GetComponent<FlagStand>();
 			fs.triangles = new Transform[3];
 			for (int t = 0; t < 3; t++) fs.triangles[t] = SceneTools.Obj("Triangle" + t, stand.transform, typeof(MeshFilter), typeof(MeshRenderer)).transform;
-			GameObject flagGo = SceneTools.Obj("FlagEntity" + id, null, typeof(Rigidbody), typeof(SphereCollider), typeof(NetSyncer), typeof(Flag));
-			flagGo.transform.position = at + Vector3.up * 10f;
+			SceneTools.Obj("FlagEntity" + id, null).transform.position = at + Vector3.up * 10f;
+			GameObject flagGo = SceneTools.Obj("Flag", null, typeof(Rigidbody), typeof(SphereCollider), typeof(SphereCollider), typeof(NetSyncer), typeof(Flag));
 			flagGo.layer = LayerManager.flagInt;
-			flagGo.GetComponent<SphereCollider>().isTrigger = true;
-			flagGo.GetComponent<SphereCollider>().radius = 5f;
+			SphereCollider[] spheres = flagGo.GetComponents<SphereCollider>();
+			spheres[0].isTrigger = true;
+			spheres[0].radius = 5f;
 			Flag flag = flagGo.GetComponent<Flag>();
 			flag.stage = stage;
 			flag.teamId = i < 3 ? 1 : 2;
 			flag.flagStand = fs;
-			flag.physCollider = flagGo.GetComponent<SphereCollider>();
+			flag.physCollider = spheres[1];
 			SceneTools.Set(combat, flagFields[i], flag);
 		}
 
@@ -190,6 +195,7 @@ public static partial class Scenes
 				spawn.beginT = SceneTools.Obj("Begin", go.transform).transform;
 				spawn.endT = SceneTools.Obj("End", go.transform).transform;
 				spawn.endT.localPosition = new Vector3(0f, 0f, 50f);
+				spawn.accelerationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 				SceneTools.Set(spawns, spawnFields[stage - 1] + (team == 1 ? "One" : "Two"), new[] { spawn });
 			}
 		}
@@ -198,16 +204,19 @@ public static partial class Scenes
 		GameObject floor = SceneTools.Obj("Floor", null, typeof(BoxCollider), typeof(MeshRenderer));
 		floor.transform.position = new Vector3(0f, -100f, 0f);
 		floor.GetComponent<BoxCollider>().size = new Vector3(4000f, 2f, 4000f);
+		// The zone is 50 high over the floor (a full jump leaves it); the transition is a slab at its top, entered downwards.
 		GameObject zone = SceneTools.Obj("GravityZone", null, typeof(BoxCollider), typeof(GravityZoneTrigger));
 		zone.layer = LayerManager.normGravZoneVolumeInt;
-		zone.transform.position = new Vector3(0f, -50f, 800f);
+		zone.transform.position = new Vector3(0f, -75f, 800f);
 		zone.GetComponent<BoxCollider>().isTrigger = true;
-		zone.GetComponent<BoxCollider>().size = new Vector3(400f, 100f, 400f);
+		zone.GetComponent<BoxCollider>().size = new Vector3(400f, 50f, 400f);
 		GameObject transition = SceneTools.Obj("GravityTransition", null, typeof(BoxCollider), typeof(GravityTransition));
 		transition.layer = LayerManager.transitionTriggersInt;
-		transition.transform.position = new Vector3(0f, 5f, 800f);
+		transition.transform.position = new Vector3(0f, -50f, 800f);
 		transition.GetComponent<BoxCollider>().isTrigger = true;
 		transition.GetComponent<BoxCollider>().size = new Vector3(400f, 10f, 400f);
+		transition.GetComponent<GravityTransition>().gravityDirection = Vector3.down;
+		transition.GetComponent<GravityTransition>().direction = Vector3.down;
 		GameObject spider = SceneTools.Obj("SpiderSurface", null, typeof(BoxCollider), typeof(MeshRenderer), typeof(SpiderSurface));
 		spider.layer = LayerManager.spiderInt;
 		spider.transform.position = new Vector3(0f, 0f, -800f);
@@ -216,15 +225,32 @@ public static partial class Scenes
 		particles.tag = "VolumeParticles";
 
 		// Scene services found by name.
-		SceneTools.Obj("StatsMonitor", null, typeof(StatsMonitor.StatsMonitor));
+		GameObject stats = SceneTools.Obj("StatsMonitor", null, typeof(RectTransform), typeof(StatsMonitor.StatsMonitor), typeof(StatsMonitor.StatsMonitorHelper));
+		// The free camera: a rig following the pilot with its own camera (CinemaCam, middle mouse button).
+		GameObject cinema = SceneTools.Obj("CinemaCamRig", null, typeof(CinemaCam));
+		CinemaCam cinemaCam = cinema.GetComponent<CinemaCam>();
+		cinemaCam.cinemaCam = SceneTools.Obj("CinemaCamera", cinema.transform, typeof(Camera)).GetComponent<Camera>();
+		cinemaCam.cinemaCam.transform.localPosition = new Vector3(0f, 0f, -20f);
+		cinemaCam.playerCam = pilot.normCam; cinemaCam.hudCam = pilot.hudCam; cinemaCam.playerViewCam = pilot.viewCam;
+		cinemaCam.autoZoomRange = new Vector2(-20f, -80f);
 		GameObject lighting = SceneTools.Obj("_0GlobalLighting", null, typeof(Light), typeof(LightingDirector));
 		menu.lightingDirector = lighting.GetComponent<LightingDirector>();
 		menu.lightingDirector.shadowLights = new Light[3];
 		for (int i = 0; i < 3; i++) menu.lightingDirector.shadowLights[i] = SceneTools.Obj("ShadowLight" + (i + 1), lighting.transform, typeof(Light)).GetComponent<Light>();
 
-		SceneTools.Fill(manager, hud, canvas, player, skybox, lighting, zone, transition, spider);
+		SceneTools.Fill(manager, hud, canvas, player, skybox, lighting, zone, transition, spider, stats);
+		// Challenge gates are met by the pilot's linecast on the transition-trigger layer; drones float.
+		ChallengeManager challengeMgr = combat.challengeMgrPrefab.GetComponent<ChallengeManager>();
+		challengeMgr.gatePrefab.layer = LayerManager.transitionTriggersInt;
+		challengeMgr.gatePrefab.GetComponent<BoxCollider>().isTrigger = true;
+		challengeMgr.dronePrefab.GetComponent<Rigidbody>().useGravity = false;
+		ChallengeDrone drone = challengeMgr.dronePrefab.GetComponent<ChallengeDrone>();
+		drone.trackingSpeedRange = new Vector2(6f, 12f);
+		drone.damageData.playerDamage = 10f;
+		drone.damageData.strength = 1f;
 		foreach (PlayerSpawn s in UnityEngine.Object.FindObjectsOfType<PlayerSpawn>()) SceneTools.Fill(s.gameObject);
 		foreach (Flag f in UnityEngine.Object.FindObjectsOfType<Flag>()) SceneTools.Fill(f.gameObject, f.flagStand.gameObject);
+		WireMenus(manager, menu);
 	}
 
 	// Assets: built once, they outlive scene loads as Unity's assets do.
@@ -251,7 +277,7 @@ public static partial class Scenes
 		parts["equippableBlockPrefab"] = new[] { typeof(RectTransform), typeof(Button), typeof(EquippableBlock) };
 		parts["healGemPrefab"] = new[] { typeof(NetSyncer), typeof(HealGem) };
 		parts["gatePrefab"] = new[] { typeof(BoxCollider), typeof(ChallengeGate) };
-		parts["dronePrefab"] = new[] { typeof(SphereCollider), typeof(NetSyncer), typeof(Rigidbody), typeof(PhysicsMover), typeof(ChallengeDrone) };
+		parts["dronePrefab"] = new[] { typeof(SphereCollider), typeof(NetSyncer), typeof(Rigidbody), typeof(WaypointNodes), typeof(PhysicsMover), typeof(ChallengeDrone) };
 		parts["deployableBuilderPrefab"] = new[] { typeof(DeployableProgressDisplay), typeof(DeployableBuilder) };
 		parts["sphereNodePrefab"] = new[] { typeof(SphereCollider), typeof(ShieldSphereNode) };
 		parts["chainSpherePrefab"] = new[] { typeof(MeshRenderer), typeof(AudioSource), typeof(ParticleSystem) };
@@ -266,23 +292,207 @@ public static partial class Scenes
 		// Loadout prefabs: each item with its sound and network identity.
 		GameObject[] weapons = Array.ConvertAll(Weapons, t => SceneTools.Prefab(t.Name, typeof(AudioSource), typeof(NetSyncer), t));
 		GameObject[] equipment = Array.ConvertAll(Equipment, t => SceneTools.Prefab(t.Name, typeof(AudioSource), typeof(NetSyncer), t));
-		SceneTools.Obj("Claw", equipment[2].transform, typeof(SphereCollider), typeof(MeshRenderer), typeof(LineRenderer), typeof(GrappleClaw));
-		SceneTools.Set(equipment[1].GetComponent<Shield>(), "deployablePrefab", DeployablePrefab("ShieldSphere", typeof(ShieldSphere)));
-		SceneTools.Set(equipment[3].GetComponent<SpeedGateDeployer>(), "deployablePrefab", DeployablePrefab("SpeedGate", typeof(SpeedGate)));
+		EquipmentPrefabs(equipment);
+		WeaponPrefabs(weapons);
 		SceneTools.Fill(weapons);
 		SceneTools.Fill(equipment);
 		playerPrefab = PilotPrefab(weapons, equipment);
 		SceneTools.Fill(playerPrefab);
 
-		ChallengePrefab("Tutorial", Challenge.ChallengeType.tutorial, 2);
+		ChallengePrefab("Basic Movement", Challenge.ChallengeType.tutorial, 2);
 		ChallengePrefab("Race", Challenge.ChallengeType.race, 4);
 	}
 
-	static GameObject DeployablePrefab(string name, Type type)
+	// The weapons as their saved prefabs held them: names, clips, fire modes, damage, and a projectile prefab per shot
+	// type with its hit and splash effects.
+	static void WeaponPrefabs(GameObject[] weapons)
+	{
+		GameObject hit = SceneTools.Prefab("HitExplosion", typeof(GenericExplosion));
+		GameObject splash = SceneTools.Prefab("SplashExplosion", typeof(MeshRenderer), typeof(AudioSource), typeof(FireDissolveExplosion));
+		splash.GetComponent<FireDissolveExplosion>().scaleRange = new Vector2(1f, 10f);
+
+		Butter butter = weapons[0].GetComponent<Butter>();
+		butter.name = "Butter";
+		butter.clipSize = 30;
+		butter.modeSwitchCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		Fire(butter.semiFireInfo, Equippable.FireInfo.FireType.SemiAuto, 0.5f);
+		Fire(butter.smgFireInfo, Equippable.FireInfo.FireType.FullAuto, 0.1f);
+		Fire(butter.overheatFireInfo, Equippable.FireInfo.FireType.FullAuto, 0.07f);
+		Shot(butter.semiProjectileInfo, "ButterSemiShot", hit, null, 800f, 0f, 40f, 0f, Inheritance.InheritanceType.forward);
+		Shot(butter.smgProjectileInfo, "ButterSmgShot", hit, null, 500f, 0.5f, 10f, 0f, Inheritance.InheritanceType.forward);
+		Shot(butter.overheatProjectileInfo, "ButterOverheatShot", hit, null, 500f, 0.5f, 14f, 0f, Inheritance.InheritanceType.forward);
+
+		Thunder thunder = weapons[1].GetComponent<Thunder>();
+		thunder.name = "Thunder";
+		thunder.clipSize = -1;
+		Damage(thunder.lightningDamagePackage, 30f, 1f);
+		Damage(thunder.thunderDamagePackage, 70f, 0.2f);
+		Damage(thunder.chainLightningDamagePackage, 50f, 1f);
+		Damage(thunder.chainSphereDamagePackage, 10f, 1f);
+		Splash(thunder.chainSphereSplashPackage, 30f, 10f);
+		thunder.thunderDelay = Burst(BurstManager.BurstType.attack, 0.3f, 0.25f, 0.2f, 0.15f);
+		thunder.maxmimumThunderDamage = Burst(BurstManager.BurstType.attack, 70f, 80f, 90f, 100f);
+		thunder.idleChainExpFillRate = Burst(BurstManager.BurstType.attack, 0.05f, 0.1f, 0.15f, 0.2f);
+		thunder.thunderParticleDensityRange = new Vector2(10f, 100f);
+		thunder.thunderChainShotExpValue = new Vector2(0.1f, 0.4f);
+
+		// The blade's marker sticks on its target: a hub turned to the local player, holding the blinking quad.
+		OrbitalBlade blade = weapons[2].GetComponent<OrbitalBlade>();
+		blade.name = "Orbital Blade";
+		blade.clipSize = blade.teleportChargeCount;
+		Damage(blade.stabDamagePackage, 25f, 1f);
+		Damage(blade.explosionDamagePackage, 80f, 1f);
+		Splash(blade.explosionSplashPackage, 15f, 80f);
+		blade.chargeDuration = Burst(BurstManager.BurstType.attack, 1.5f, 1.25f, 1f, 0.75f);
+		blade.teleportOrbSpeed = Burst(BurstManager.BurstType.speed, 80f, 90f, 100f, 110f);
+		blade.blinkFrequencyRange = new Vector2(0.5f, 0.05f);
+		blade.orbProjectileInfo.data.inheritanceDefaults = new Inheritance.InheritancePackage(1f, Inheritance.InheritanceType.full);
+		blade.blinkerPrefab = SceneTools.Prefab("Blinker", typeof(LookAtLocalPlayer));
+		SceneTools.Obj("Quad", blade.blinkerPrefab.transform, typeof(MeshFilter), typeof(MeshRenderer));
+		blade.explosionPrefab = hit;
+		blade.teleportOrb = SceneTools.Obj("TeleportOrb", blade.transform, typeof(MeshRenderer), typeof(AudioSource)).transform;
+		blade.bladeGem = SceneTools.Obj("BladeGem", blade.transform, typeof(MeshRenderer)).transform;
+
+		RocketLauncher rockets = weapons[3].GetComponent<RocketLauncher>();
+		rockets.name = "Rocket Launcher";
+		rockets.clipSize = 1;
+		rockets.chamberRotationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		Fire(rockets.primaryFireInfo, Equippable.FireInfo.FireType.SemiAuto, 0.15f);
+		rockets.primaryFireInfo.fireConeRadius = 3f;
+		Fire(rockets.secondaryFireInfo, Equippable.FireInfo.FireType.SemiAuto, 0.8f);
+		Shot(rockets.primaryProjectileInfo, "Rocket", hit, splash, 200f, 0f, 20f, 15f, Inheritance.InheritanceType.full);
+		Shot(rockets.secondaryProjectileInfo, "ChargedRocket", hit, splash, 120f, 0f, 30f, 25f, Inheritance.InheritanceType.full);
+		rockets.secondaryProjectileInfo.data.damagePackage.minDamageFactor = rockets.secondaryProjectileInfo.data.splashPackage.damagePackage.minDamageFactor = 0.3f;
+	}
+
+	static void Fire(Equippable.FireInfo fire, Equippable.FireInfo.FireType type, float rate)
+	{
+		fire.fireType = type;
+		fire.fireRate = rate;
+		fire.sfx = new AudioClip { name = "fire" };
+	}
+
+	static void Damage(Equippable.DamagePackage damage, float amount, float minFactor)
+	{
+		damage.playerDamage = damage.equipmentDamage = amount;
+		damage.minDamageFactor = minFactor;
+		damage.strength = 1f;
+	}
+
+	static void Splash(Equippable.SplashDamagePackage splash, float radius, float damage)
+	{
+		splash.splashRadius = radius;
+		splash.maxImpulse = 50f;
+		splash.minSplashFactor = 0.3f;
+		Damage(splash.damagePackage, damage, 0.3f);
+	}
+
+	// A shot's prefab and flight: speed, width (0: a thin line cast), direct damage, splash (radius 0: none).
+	static void Shot(Equippable.ProjectileInfo info, string name, GameObject hit, GameObject splash, float speed, float width, float damage, float radius, Inheritance.InheritanceType inherit)
+	{
+		info.projectilePrefab = SceneTools.Prefab(name, typeof(MeshRenderer), typeof(LineRenderer), typeof(Projectile));
+		Projectile projectile = info.projectilePrefab.GetComponent<Projectile>();
+		projectile.projectileExplosion = hit;
+		projectile.splashExplosion = splash;
+		info.data.spd = speed;
+		info.data.lifeSpan = 10f;
+		info.data.width = width;
+		Damage(info.data.damagePackage, damage, 1f);
+		info.data.hasSplash = radius > 0f;
+		if (radius > 0f) Splash(info.data.splashPackage, radius, damage * 2f);
+		info.data.inheritanceDefaults = new Inheritance.InheritancePackage(0.5f, inherit);
+	}
+
+	static BurstManager.BurstFloat Burst(BurstManager.BurstType type, float baseValue, float stage1, float stage2, float stage3)
+	{
+		return new BurstManager.BurstFloat { burstType = type, baseValue = baseValue, stage1Value = stage1, stage2Value = stage2, stage3Value = stage3 };
+	}
+
+	// The equipment as their saved prefabs held them: names, fire, heal and pull values, the parts each reads.
+	static void EquipmentPrefabs(GameObject[] equipment)
+	{
+		Healer healer = equipment[0].GetComponent<Healer>();
+		healer.name = "Healer";
+		healer.diagnoseDurationRange = new Vector2(1f, 3f);
+		healer.healSelfDamagePackage.playerDamage = healer.healSelfDamagePackage.equipmentDamage = -10f;
+		healer.healBeamDamagePackage.playerDamage = healer.healBeamDamagePackage.equipmentDamage = -5f;
+		healer.healBeamDamagePackage.minDamageFactor = 0.5f;
+		healer.healSelfDamagePackage.strength = healer.healBeamDamagePackage.strength = 1f;
+
+		// Shield: a bullet-blocking wall on a hub that leaves the pilot when taken out; the dome it deploys
+		// takes the Shield's dome settings.
+		Shield shield = equipment[1].GetComponent<Shield>();
+		shield.name = "Shield";
+		shield.clipSize = shield.maxDeployables;
+		shield.deployFireInfo.fireRate = 0.5f;
+		shield.shieldAbsorption.baseValue = 1f;
+		shield.shieldHubT = SceneTools.Obj("ShieldHub", shield.transform).transform;
+		shield.shieldColliderG = SceneTools.Obj("ShieldWall", shield.shieldHubT, typeof(SphereCollider));
+		shield.shieldColliderG.transform.localPosition = new Vector3(0f, 0f, 3f);
+		shield.shieldColliderG.GetComponent<SphereCollider>().radius = 2f;
+		shield.shieldColliderG.layer = LayerManager.bulletBlockerInt;
+		GameObject dome = DeployablePrefab("ShieldSphere", typeof(ShieldSphere), shield.radius + 0.5f);
+		ShieldSphere sphere = dome.GetComponent<ShieldSphere>();
+		sphere.name = "Shield Sphere";
+		sphere.buildTime = 0f;
+		sphere.duration = shield.duration;
+		sphere.maxHP = sphere.currentHP = shield.maxHP;
+		sphere.radius = shield.radius; sphere.initialRadius = shield.initialRadius; sphere.nodeCount = shield.nodeCount;
+		sphere.deployDelay = shield.deployDelay; sphere.deployDuration = shield.deployDuration; sphere.slowFactor = shield.movementSlowFactor;
+		sphere.nodeMoveCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		sphere.initializationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		sphere.shieldCollider = SceneTools.Obj("Dome", dome.transform, typeof(SphereCollider)).GetComponent<SphereCollider>();
+		sphere.shieldCollider.isTrigger = true;
+		sphere.shieldCollider.gameObject.layer = LayerManager.bulletBlockerInt;
+		shield.deployablePrefab = dome;
+
+		// Grapple: the claw rides its barrel until fired.
+		Grapple grapple = equipment[2].GetComponent<Grapple>();
+		grapple.name = "Grapple";
+		grapple.clipSize = -1;
+		grapple.clawFireInfo.fireRate = 0.25f;
+		grapple.clawProjectileInfo.data.spd = 400f;
+		grapple.shootSpeed.baseValue = 400f;
+		grapple.pullStrength.baseValue = 2f;
+		grapple.maxPullSpeed.baseValue = 100000f;
+		grapple.claw = SceneTools.Obj("Claw", grapple.transform, typeof(MeshRenderer), typeof(LineRenderer), typeof(GrappleClaw)).GetComponent<GrappleClaw>();
+
+		// Speed gate: placed ahead of the pilot; a teammate flying through its ring is boosted.
+		SpeedGateDeployer gates = equipment[3].GetComponent<SpeedGateDeployer>();
+		gates.name = "Speed Gate";
+		gates.primaryFireInfo.fireRate = 1f;
+		gates.spinningThingRotation = new Vector3(0f, 0f, 90f);
+		gates.barrelT = SceneTools.Obj("Barrel", gates.transform).transform;
+		gates.barrelT.localPosition = new Vector3(0f, 0f, 40f);
+		GameObject gate = DeployablePrefab("SpeedGate", typeof(SpeedGate), 10f);
+		gate.GetComponent<SpeedGate>().name = "Speed Gate";
+		gate.layer = 2;
+		BoxCollider ring = gate.AddComponent<BoxCollider>();
+		ring.isTrigger = true;
+		ring.size = new Vector3(20f, 20f, 2f);
+		gates.deployablePrefab = gate;
+	}
+
+	// A deployable: its hitbox (on while enemies are near; shots damage it there), the collider its owner aims
+	// at to remove it, and the builder shown while it builds.
+	static GameObject DeployablePrefab(string name, Type type, float hitRadius)
 	{
 		GameObject go = SceneTools.Prefab(name, typeof(AudioSource), typeof(NetSyncer));
-		SceneTools.Obj("Hitbox", go.transform, typeof(SphereCollider), typeof(DeployableHitbox)).layer = LayerManager.deployerHitboxInt;
-		go.AddComponent(type);
+		GameObject hitbox = SceneTools.Obj("Hitbox", go.transform, typeof(SphereCollider), typeof(MeshRenderer), typeof(DeployableHitbox));
+		hitbox.layer = LayerManager.equipmentHitboxInt;
+		hitbox.GetComponent<SphereCollider>().radius = hitRadius;
+		hitbox.GetComponent<DeployableHitbox>().maxActiveRange = 300f;
+		GameObject aim = SceneTools.Obj("DeployerHitbox", go.transform, typeof(SphereCollider));
+		aim.layer = LayerManager.deployerHitboxInt;
+		aim.GetComponent<SphereCollider>().isTrigger = true;
+		aim.GetComponent<SphereCollider>().radius = 10f;
+		Deployable deployable = (Deployable)go.AddComponent(type);
+		deployable.myType = Damageable.DamageableType.deployable;
+		GameObject builder = SceneTools.Prefab(name + "Builder", typeof(DeployableBuilder));
+		builder.GetComponent<DeployableBuilder>().growthCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		SceneTools.Obj("Display", builder.transform, typeof(DeployableProgressDisplay));
+		SceneTools.Fill(builder);
+		deployable.deployableBuilderPrefab = builder;
 		SceneTools.Fill(go);
 		return go;
 	}
@@ -294,16 +504,29 @@ public static partial class Scenes
 		challenge.challengeName = name;
 		challenge.challengeType = type;
 		challenge.goldTime = 20f; challenge.silverTime = 30f; challenge.bronzeTime = 45f;
-		challenge.needToKillDrones = false;
+		challenge.needToKillDrones = type == Challenge.ChallengeType.race;
 		challenge.startPosition = new Vector3(0f, 0f, -100f);
 		for (int i = 0; i < gates; i++)
 		{
-			GameObject gate = SceneTools.Obj("Gate" + i, go.transform, typeof(BoxCollider), typeof(ChallengeGate));
+			// A placed gate gives ChallengeManager its place, turn, size (its scale) and type.
+			GameObject gate = SceneTools.Obj("Gate" + i, go.transform, typeof(ChallengeGate));
 			gate.transform.localPosition = new Vector3(0f, 0f, i * 100f);
-			gate.GetComponent<BoxCollider>().isTrigger = true;
-			gate.GetComponent<BoxCollider>().size = new Vector3(40f, 40f, 4f);
+			gate.transform.localScale = new Vector3(40f, 40f, 2f);
 			gate.GetComponent<ChallengeGate>().gateType = i == 0 ? ChallengeGate.GateType.start : i == gates - 1 ? ChallengeGate.GateType.end : ChallengeGate.GateType.checkpoint;
 			challenge.gates.Add(gate.GetComponent<ChallengeGate>());
+		}
+		if (type == Challenge.ChallengeType.race)
+		{
+			// An enemy drone patrolling beside the course and firing at the pilot; the race's gates wait on it.
+			GameObject drone = SceneTools.Obj("Drone", go.transform, typeof(WaypointNodes), typeof(PhysicsMover), typeof(ChallengeDrone));
+			drone.transform.localPosition = new Vector3(60f, 0f, 100f);
+			drone.GetComponent<PhysicsMover>().waypointNodes = drone.GetComponent<WaypointNodes>();
+			drone.GetComponent<PhysicsMover>().acceleration = 10f;
+			drone.GetComponent<WaypointNodes>().nodes = new List<Vector3> { new Vector3(60f, 0f, 100f), new Vector3(60f, 0f, 200f) };
+			ChallengeDrone d = drone.GetComponent<ChallengeDrone>();
+			d.myData.team = 2;
+			d.myData.shootingBehavior = ChallengeDrone.ShootingBehavior.shootPlayer;
+			challenge.drones.Add(d);
 		}
 		SceneTools.Fill(go);
 		Resources.Register("Challenges/" + name, go);
@@ -331,6 +554,10 @@ public static partial class Scenes
 		hitbox.tag = "Player";
 		hitbox.GetComponent<SphereCollider>().isTrigger = true;
 		hitbox.GetComponent<SphereCollider>().radius = 3f;
+		// Its own kinematic body: a hit on it reports the hitbox (PlayerHitbox, its layer), not the pilot's root.
+		Rigidbody hitboxBody = hitbox.AddComponent<Rigidbody>();
+		hitboxBody.isKinematic = true;
+		hitboxBody.useGravity = false;
 		GameObject tag = SceneTools.Obj("NameTagAnchor", root);
 		tag.transform.localPosition = new Vector3(0f, 4f, 0f);
 		GameObject ik = SceneTools.Obj("IK", root, typeof(PlayerIKManager));
@@ -361,6 +588,17 @@ public static partial class Scenes
 		pm.bodyRenderers = new Renderer[] { chasis.GetComponent<MeshRenderer>() };
 		pm.teamColorRenderers = new Renderer[] { chasis.GetComponent<MeshRenderer>() };
 		pm.damageSfxs = new[] { new AudioClip { name = "damage" } };
+		// A pilot's death: its shockwave sphere (gibs none).
+		pm.deathEffectPrefab = SceneTools.Prefab("PlayerExplosion", typeof(PlayerExplosion));
+		pm.deathEffectPrefab.GetComponent<PlayerExplosion>().shockwaveSphere = SceneTools.Obj("Shockwave", pm.deathEffectPrefab.transform, typeof(MeshFilter), typeof(MeshRenderer)).transform;
+		// Movement tuning: thrust per second (slow, fast) over forward/side speed 0..100, walk speed, boosts and their cost.
+		pm.forwardThrustStrengthRange = new Vector2(40f, 10f); pm.sideThrustStrengthRange = new Vector2(30f, 10f);
+		pm.comparativeSpeedRangeForward = pm.comparativeSpeedRangeSide = new Vector2(0f, 100f);
+		pm.forwardThrustStrengthCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f); pm.sideThrustStrengthCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		pm.burstMoveSpeedValue = Burst(BurstManager.BurstType.speed, 20f, 24f, 28f, 32f);
+		pm.burstNormBoostStrengthValue = Burst(BurstManager.BurstType.speed, 60f, 70f, 80f, 90f);
+		pm.burstZeroBoostStrengthValue = Burst(BurstManager.BurstType.speed, 120f, 140f, 160f, 180f);
+		pm.boostDamagePackage.playerDamage = 20f; pm.boostDamagePackage.equipmentDamage = 0f; pm.boostDamagePackage.strength = 1f;
 		pm.hitbox.playerMgr = pm;
 		pm.hitbox.collider = hitbox.GetComponent<SphereCollider>();
 		smoother.player = pm;
@@ -368,6 +606,7 @@ public static partial class Scenes
 		wm.playerMgr = pm; wm.playerIkMgr = pm.playerIK; wm.viewCamera = pm.viewCam; wm.equippedFlag = flag.GetComponent<EquippedFlag>();
 		lm.weaponMgr = wm; lm.heldHub = held.transform;
 		bm.loadoutChangeCosts = new[] { 0, 50, 100, 200 };
+		bm.respawnCostCurve = AnimationCurve.Linear(0f, 1f, 1f, 0f);
 		lm.weaponPrefabs = weapons; lm.equipmentPrefabs = equipment;
 
 		// Legs for the IK: four limbs of upper, lower and foot, and a joint target each.

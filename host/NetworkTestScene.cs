@@ -24,4 +24,15 @@ public static partial class Scenes
 		testing.dataText = SceneTools.Obj("DataText", panel.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
 		testing.logText = SceneTools.Obj("LogText", panel.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
 	}
+
+	public const string NetworkTestPlayerScene = "NetworkTestPlayer";
+
+	// N2: the game scene whose local "Player" also carries NetworkTestPlayer (WASD moves it when this peer owns it).
+	// MenuManager.SpawnPlayer gives it its network identity; NetworkTrafficManager carries its position to the others,
+	// where the player prefab's TimestepSmoother takes UpdateNetworkPosition.
+	static void BuildNetworkTestPlayer()
+	{
+		BuildGame();
+		GameObject.Find("Player").AddComponent<NetworkTestPlayer>();
+	}
 }

@@ -71,8 +71,9 @@ public static class HostProgram
 					Input.HostPressKey(key, parts.Length > 2 ? Single.Parse(parts[2], CultureInfo.InvariantCulture) : 0f);
 					break;
 				case "axis":
-					string[] axis = line.Split(' ');
-					Input.HostSetAxis(axis[1], Single.Parse(axis[2], CultureInfo.InvariantCulture));
+					// The value is the last word; the name may hold spaces ("Mouse X").
+					int cut = line.LastIndexOf(' ');
+					Input.HostSetAxis(line.Substring(5, cut - 5).Trim(), Single.Parse(line.Substring(cut + 1), CultureInfo.InvariantCulture));
 					break;
 				case "type":
 					Find(parts[1]).GetComponent<InputField>().text = parts.Length > 2 ? parts[2] : "";

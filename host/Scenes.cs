@@ -12,6 +12,7 @@ public static partial class Scenes
 		switch (name)
 		{
 			case NetworkTest: BuildNetworkTest(); break;
+			case NetworkTestPlayerScene: BuildNetworkTestPlayer(); break;
 			case Launcher: BuildLauncher(); break;
 			case Downloader: BuildDownloader(); break;
 			case Updater: BuildUpdater(); break;

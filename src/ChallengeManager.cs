@@ -519,10 +519,12 @@ public class ChallengeManager : MonoBehaviour
 
     public void ReportGate(ChallengeGate reportedGate)
     {
-        // The null checks only write to the log; execution continues past them.
+        // A null gate (a hit on the transition layer that is no gate) is logged and dropped; a null
+        // challenge is only logged.
         if (reportedGate == null)
         {
             Debug.Log("Reported gate is null");
+            return;
         }
         
         if (currentChallenge == null)

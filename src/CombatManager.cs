@@ -539,7 +539,7 @@ public class CombatManager : MonoBehaviour {
 				pilotName = pilotName.ToLower();
 			
 			if (pilotName == playerName) {
-				NetSyncer targetNetsyncer = NetworkTrafficManager.FindPlayerNetSyncerWithOwner(int.Parse(NetworkTrafficManager.connectedClients[i].networkPlayer.ToString()));				
+				NetSyncer targetNetsyncer = NetworkTrafficManager.FindPlayerNetSyncerWithOwner(NetworkTrafficManager.connectedClients[i].id);				
 				PlayerManager targetPlayerMgr = targetNetsyncer.gameObject.GetComponent<PlayerManager>();				
 				
 				int newTeam = 0;
@@ -754,9 +754,9 @@ public class CombatManager : MonoBehaviour {
 			else if (teamOneStage > teamTwoStage)
 				OnWin(2);
 		} else {
-			if(teamOneStageProgress < teamTwoStageProgress)
+			if(teamOneStageProgress > teamTwoStageProgress)
 				OnWin(1);
-			else if(teamOneStageProgress > teamTwoStageProgress)
+			else if(teamOneStageProgress < teamTwoStageProgress)
 				OnWin(2);
 			else
 				OnWin(0);
@@ -1686,6 +1686,9 @@ public class CombatManager : MonoBehaviour {
 			hudMgr.Challenge_UpdateCurrentChallengeInfo(challengeMgr.currentChallenge.challengeName,-1);
 		}
 	}
+
+	// The form the server's "DisableChallengeMode" RPC reaches on clients (a message without an argument).
+	public void DisableChallengeMode() { DisableChallengeMode(false); }
 
 	public void DisableChallengeMode(bool locally=false)
 	{

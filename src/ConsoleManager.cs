@@ -40,6 +40,7 @@ public class ConsoleManager : MonoBehaviour
 		repo.RegisterCommand("niceshaders", ToggleNiceShaders);
 		repo.RegisterCommand("loss", SetPacketLoss);
 		repo.RegisterCommand("lag", SetLatency);
+		repo.RegisterCommand("zerogstabilization", ChangeStabilization);
 	}
 
 	public string Help(params string[] args)

@@ -188,13 +188,13 @@ public class Equippable : MonoBehaviour
 	#endregion
 
 	/// <summary>
-	/// Only non-public instance fields of the runtime type whose type is exactly ProjectileInfo are
-	/// visited. Private fields declared on base classes are not returned by GetFields, and each
-	/// matching field must hold an instance.
+	/// Instance fields of the runtime type whose type is exactly ProjectileInfo are visited. Private
+	/// fields declared on base classes are not returned by GetFields, and each matching field must
+	/// hold an instance.
 	/// </summary>
 	public void GetProjectileInfos (object obj) 
 	{
-		FieldInfo[] fieldsInfo = obj.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance);
+		FieldInfo[] fieldsInfo = obj.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 		for (int i = 0; i < fieldsInfo.Length; i++) 
 		{
 			FieldInfo info = fieldsInfo[i];
@@ -281,7 +281,7 @@ public class Equippable : MonoBehaviour
 		Inheritance.InheritancePackage inheritancePkg = new Inheritance.InheritancePackage(pkg.strength, pkg.inheritanceType);
 
 		// Find the field and update inheritance data
-		FieldInfo[] fieldsInfo = this.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance);
+		FieldInfo[] fieldsInfo = this.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 		for (int i = 0; i < fieldsInfo.Length; i++) 
 		{
 			FieldInfo info = fieldsInfo[i];

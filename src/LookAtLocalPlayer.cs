@@ -15,4 +15,11 @@ public class LookAtLocalPlayer : MonoBehaviour {
 			target = CombatManager._localPlayerMgr.transform;
 		}
 	}
+
+	/// <summary>
+	/// Sent by OrbitalBlade when its marker is stuck on the local player: there is nothing to turn to.
+	/// </summary>
+	void OnSelfTarget () {
+		enabled = false;
+	}
 }

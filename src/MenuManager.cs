@@ -3125,7 +3125,8 @@ public class MenuManager : MonoBehaviour {
 			
 			if (commEvent.messageCommand != string.Empty) {
 				for (int i = 0; i < CombatManager._players.Count; i++){
-					if (commEvent.senderName == CombatManager._players[i].pilotName && CombatManager._players[i].playerTeam == CombatManager._localPlayerMgr.playerTeam) {
+					// The local pilot has no name tag of its own.
+					if (commEvent.senderName == CombatManager._players[i].pilotName && CombatManager._players[i].playerTeam == CombatManager._localPlayerMgr.playerTeam && CombatManager._players[i].activeNameTag != null) {
 						CombatManager._players[i].activeNameTag.ShowCommText(commEvent.message);
 					}
 				}

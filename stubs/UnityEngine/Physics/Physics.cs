@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Physics: real ray/sphere queries over sphere, box and capsule colliders with layer masks, and the fixed step (bodies, trigger/collision messages; no collision response).
+// Stand-in for UnityEngine's Physics: real ray/sphere queries over sphere, box and capsule colliders with layer masks, and the fixed step (bodies, a plain push-out from static colliders, trigger/collision messages).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -168,7 +168,7 @@ namespace UnityEngine
 		class Contact { public Collider a, b; public bool trigger; public bool seen; }
 		static readonly Dictionary<long, Contact> s_Contacts = new Dictionary<long, Contact>();
 
-		// Called by the player loop once per fixed step: moves the bodies, then sends trigger/collision messages.
+		// Called by the player loop once per fixed step: moves the bodies, pushes them out of static colliders, then sends trigger/collision messages.
 		internal static void Step(float dt)
 		{
 			List<Rigidbody> bodies;
@@ -183,6 +183,7 @@ namespace UnityEngine
 				try { b.Step(dt); }
 				catch (System.Exception e) { Debug.LogException(e); }
 			}
+			CollisionResponse.Resolve(Live());
 			Contacts();
 		}
 

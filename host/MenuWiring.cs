@@ -1,0 +1,61 @@
+// The game scene's menu wiring as the saved scene held it: which MenuManager handler each settings, browser and
+// feedback control calls when its value changes, the slider ranges, the control rows' set buttons, the quick-voice
+// lines (texts are plain placeholders for the scene's recorded lines), the FPS helper and the IRC stand-in on _Manager.
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+	static readonly string[] VoiceLines =
+	{
+		"Attack the enemy flag!", "Attack the enemy base!", "Attack the enemy carrier!", "Defend our flag!", "Defend our base!",
+		"Defend our carrier!", "I will attack.", "I will defend.", "I will get the flag.", "I need support.", "I need healing.",
+		"Yes.", "No.", "", "Watch the flag!", "Enemy incoming!", "Watch the sides!", "", "Requesting support!", "Good job.",
+		"Done.", "Sorry.", "Awesome!", "", "Thanks!", "", "Let's start!", "Good game.", "Hi.", "Bye.", "Woohoo!", "Ready.",
+	};
+
+	static void WireMenus(GameObject manager, MenuManager menu)
+	{
+		menu.toggleLAN.onValueChanged.AddListener(on => menu.OnLANToggle());
+
+		Range(menu.settingsFovSlider, 70f, 110f, true);
+		Range(menu.settingsMouseSensitivitySlider, 0.1f, 10f, false);
+		Range(menu.settingsAntiAliasSlider, 0f, 3f, true);
+		Range(menu.settingsTextureResSlider, 0f, 2f, true);
+		menu.settingsFovSlider.onValueChanged.AddListener(v => menu.OnFovChanged(true));
+		menu.settingsFovInputField.onEndEdit.AddListener(s => menu.OnFovChanged(false));
+		menu.settingsMouseSensitivitySlider.onValueChanged.AddListener(v => menu.OnMouseSensitivityChanged(true));
+		menu.settingsMouseSensitivityInputField.onEndEdit.AddListener(s => menu.OnMouseSensitivityChanged(false));
+		menu.settingsAntiAliasSlider.onValueChanged.AddListener(v => menu.OnAntiAliasSliderChange());
+		menu.settingsTextureResSlider.onValueChanged.AddListener(v => menu.OnTextureResSliderChange());
+		menu.SettingsMotionBlurToggle.onValueChanged.AddListener(on => menu.OnMotionBlurToggleChange());
+		menu.SettingsVsyncToggle.onValueChanged.AddListener(on => menu.OnVsyncToggleChange());
+		menu.SettingsAnisotropicFilteringToggle.onValueChanged.AddListener(on => menu.OnAnisotropicFilteringToggleChange());
+
+		// The feedback panel's two toggles share a group; the bug toggle tells which kind is chosen.
+		menu.submitFeedbackBugToggle.isOn = true;
+		menu.submitFeedbackBugToggle.onValueChanged.AddListener(menu.OnSubmitFeedbackTypeChanged);
+
+		foreach (ControlSettingsEntry row in menu.controlEntries)
+		{
+			ControlSettingsEntry entry = row;
+			entry.setButton.onClick.AddListener(entry.OnSetButton);
+		}
+
+		VGS vgs = manager.GetComponent<VGS>();
+		vgs.vgsOutputEntries = Array.ConvertAll(VoiceLines, line => new VGS.OutputEntry { textOutput = line });
+
+		GameObject stats = GameObject.Find("StatsMonitor");
+		stats.AddComponent<StatsMonitor.StatsMonitorHelper>();
+		SceneTools.Fill(stats);
+		manager.AddComponent<IrcChat>();
+	}
+
+	static void Range(Slider slider, float min, float max, bool whole)
+	{
+		slider.minValue = min;
+		slider.maxValue = max;
+		slider.wholeNumbers = whole;
+	}
+}

@@ -1,0 +1,351 @@
+// G8 teams and ready-up, G13 the flag match, G19 the HUD: a server and two test clients as child processes, and
+// the game scene in-process as the server with pilots joined as the server joins a client, moved onto the flags.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class MatchTests
+{
+	const string Ini = "[Server]\nIP = 127.0.0.1\nPort = {0}\nLAN = 0\nChallengeIntermission = 0\nIntermissionTime = 0\nMinimumPlayersToStart = 2\nMinimumPlayersToAutoStart = 2\nAutoTeamBalance = 1\n";
+
+	static void WriteIni(string dir, int port)
+	{
+		Directory.CreateDirectory(Path.Combine(dir, "cfg"));
+		File.WriteAllText(Path.Combine(dir, "cfg", "server.ini"), string.Format(Ini, port));
+	}
+
+	// One verb and the line `show` prints for the object.
+	static string Show(ChildProcess host, string obj)
+	{
+		host.Send("show " + obj);
+		string line = host.WaitFor("^" + obj + " active=");
+		string[] all = host.Lines;
+		int at = Array.LastIndexOf(all, line);
+		for (int i = at + 1; i < all.Length && all[i].StartsWith("  "); i++) line += "\n" + all[i];
+		return line;
+	}
+
+	static void Console(ChildProcess host, string command)
+	{
+		host.Send("type ConsoleInputField " + command);
+		host.Send("click _Manager OnSubmitConsoleCommand");
+	}
+
+	// Test clients always join 127.0.0.1:65432, so the server takes that port.
+	[Fact]
+	public void TestClients_GetTeamsReadyUpStartTheMatch_EndAndBalance()
+	{
+		string root = TempFolder.Create("match-online");
+		string[] dirs = { Path.Combine(root, "server"), Path.Combine(root, "c1"), Path.Combine(root, "c2") };
+		foreach (string d in dirs) Directory.CreateDirectory(d);
+		WriteIni(dirs[0], 65432);
+		using (ChildProcess server = ChildProcess.StartHost(dirs[0], null, "server"))
+		using (ChildProcess c1 = ChildProcess.StartHost(dirs[1], null, "client"))
+		using (ChildProcess c2 = ChildProcess.StartHost(dirs[2], null, "client"))
+		{
+			server.WaitFor("Starting server at 127.0.0.1:65432");
+			ChildProcess[] clients = { c1, c2 };
+			foreach (ChildProcess c in clients) c.WaitFor("Finished receiving catchup snapshot", 30);
+			// Auto-assigned one to each team; the other pilot's name tag is up.
+			foreach (ChildProcess c in clients)
+			{
+				for (int i = 0; i < 20 && !Show(c, "HeadsUpDisplayPanel").Contains("active=True"); i++) c.Send("wait 0.5");
+				Assert.Matches("joined team 1(.|\n)*joined team 2|joined team 2(.|\n)*joined team 1", Show(c, "notificationText"));
+				Assert.Matches("nameText: \"Tester\\d+\"", Show(c, "nameTagParent"));
+			}
+			// ReadyUp relayed to the server; the alert comes back to every client.
+			string alert = "";
+			for (int i = 0; i < 10 && !alert.Contains("readied up. 1/2"); i++)
+			{
+				c1.Send("key F4");
+				c1.Send("wait 0.5");
+				alert = Show(c1, "alertText");
+			}
+			Assert.Contains("readied up. 1/2 ready.", alert);
+			Assert.Contains("Waiting until", Show(c1, "readyStatusText"));
+			c2.Send("key F4");
+			foreach (ChildProcess c in clients) c.WaitFor("Advancing to stage 1 for team: 2", 20);
+			Assert.Contains("MATCH STARTED!", Show(c2, "notificationText"));
+
+			// An early end: intermission, the post-game rows from the server's scores, then the teams balanced.
+			Console(c1, "m.end");
+			c1.WaitFor("StartIntermission");
+			Assert.Contains("MATCH ENDED", Show(c1, "centerNotification"));
+			c1.Send("wait 7");
+			Assert.Contains("TEAMS HAVE BEEN AUTO BALANCED", Show(c1, "notificationText"));
+			Assert.Matches("nameText: \"Tester\\d+\"\n  pingText: \"\\d+\"\n  scoreText: \"\\d+\"", Show(c1, "friendlyPostGamePanel"));
+			Assert.Empty(clients.Concat(new[] { server }).SelectMany(c => c.Lines).Where(l => l.StartsWith("[Exception]")));
+		}
+		TempFolder.Delete(root);
+	}
+
+	// ---- In-process server ----
+
+	sealed class Server : IDisposable
+	{
+		public readonly GameWorld World;
+		public readonly MenuManager Menu;
+		public readonly CombatManager Combat;
+		public readonly List<string> Rpcs = new List<string>();
+
+		public Server(int port)
+		{
+			World = new GameWorld();
+			WriteIni(World.Folder, port);
+			EngineLoop.LoadScene(Scenes.Game);
+			// Sys took the test runner's own "client" argument; the scene starts as the test server.
+			Sys.buildType = Sys.BuildType.testServer;
+			ConfigManager.Initialize();
+			GameObject manager = GameObject.Find("_Manager");
+			Menu = manager.GetComponent<MenuManager>();
+			Combat = manager.GetComponent<CombatManager>();
+			Frames(3);
+		}
+
+		readonly HashSet<object> sent = new HashSet<object>();
+
+		// Frames, noting the RPCs in the snapshots the server sends its clients ("name int-param").
+		public void Frames(int count)
+		{
+			System.Reflection.FieldInfo field = typeof(NetworkTrafficManager).GetField("snapshotBuffer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+			for (int i = 0; i < count; i++)
+			{
+				World.Frames(1);
+				List<NetworkTrafficManager.Snapshot> snapshots = (List<NetworkTrafficManager.Snapshot>)field.GetValue(Menu.GetComponent<NetworkTrafficManager>());
+				foreach (NetworkTrafficManager.Snapshot snapshot in snapshots ?? new List<NetworkTrafficManager.Snapshot>())
+					if (sent.Add(snapshot))
+						foreach (NetworkTrafficManager.RPCUpdate r in snapshot.rpcUpdates)
+							Rpcs.Add(r.rpcName + (r.rpcParams != null && r.rpcParams.Length == 4 ? " " + BitConverter.ToInt32(r.rpcParams, 0) : ""));
+			}
+		}
+
+		// A client joins as OnUdpPlayerConnected joins it (its syncer ids, the spawn), then asks for a team.
+		public PlayerManager Join(int owner, int team)
+		{
+			NetworkTrafficManager.ClientInfo client = new NetworkTrafficManager.ClientInfo(new NetworkPlayer());
+			client.id = owner;
+			client.pilotName = "P" + owner;
+			NetworkTrafficManager.connectedClients.Add(client);
+			NetSyncer.NetSyncerContainer spawn = new NetSyncer.NetSyncerContainer { id = NetworkTrafficManager.GetNetSyncerId(), owner = owner };
+			for (int i = 0; i < 4; i++) NetworkTrafficManager.GetNetSyncerId();
+			Menu.SpawnPlayer(NetworkSerializer.sClass(spawn, typeof(NetSyncer.NetSyncerContainer)));
+			Frames(2);
+			PlayerManager pilot = NetworkTrafficManager.FindPlayerNetSyncerWithOwner(owner).GetComponent<PlayerManager>();
+			Combat.OnClientRequestTeam(NetworkSerializer.sVector3(new Vector3(pilot.netSyncer.id, team, 0)));
+			return pilot;
+		}
+
+		public void StartMatch()
+		{
+			Combat.AttemptToBeginMatch();
+			Assert.True(World.RunUntil(() => Combat.currentGameState == CombatManager.GameState.game, 400));
+		}
+
+		// The pilot's position as its client reports it; the flags' triggers see it on the next fixed step.
+		public void Move(PlayerManager pilot, Vector3 to)
+		{
+			pilot.transform.position = to;
+			Frames(3);
+		}
+
+		public void Dispose() { World.Dispose(); }
+	}
+
+	static Vector3 Away = new Vector3(0f, 500f, 0f);
+
+	// Touch the enemy flag, carry it to the own flag at home: a capture.
+	static void Capture(Server s, PlayerManager carrier, Flag enemy, Flag own)
+	{
+		s.Move(carrier, Away);
+		s.Move(carrier, enemy.transform.position);
+		Assert.Equal(Flag.status.held, enemy.currentStatus);
+		Assert.Same(carrier.smoother.rendererT, enemy.transform.parent);
+		s.Move(carrier, own.transform.position);
+	}
+
+	[Fact]
+	public void FlagMatch_CapturesAdvanceThreeStages_FinalFlagDepositWins()
+	{
+		using (Server s = new Server(44011))
+		{
+			PlayerManager ann = s.Join(1, 1), bob = s.Join(2, 2);
+			Assert.Equal(new[] { 1, 2 }, new[] { ann.playerTeam, bob.playerTeam });
+			s.StartMatch();
+			CombatManager c = s.Combat;
+			Flag[] enemyFlags = { c.teamTwoFlag_stage1, c.teamTwoFlag_stage2 };
+			for (int stage = 0; stage < 2; stage++)
+			{
+				Assert.Same(enemyFlags[stage], c.activeTeamTwoFlag);
+				for (int i = 0; i < 3; i++)
+				{
+					float before = c.teamTwoStageProgress;
+					Capture(s, ann, c.activeTeamTwoFlag, c.activeTeamOneFlag);
+					if (i < 2) Assert.InRange(before - c.teamTwoStageProgress, 0.34f, 0.36f);
+				}
+				Assert.Equal((CombatManager.TeamStage)(stage + 1), c.teamTwoStage);
+				Assert.Equal(Flag.status.inactive, enemyFlags[stage].currentStatus);
+				Assert.True(enemyFlags[stage].flagStand.healGem.isActive);
+			}
+			Assert.Equal(CombatManager.TeamStage.stage1, c.teamOneStage);
+			NetworkTrafficManager.ClientInfo annInfo = NetworkTrafficManager.GetClientFromOwner(1);
+			Assert.Equal(6, annInfo.caps);
+			Assert.Contains("ToAdv3 2", s.Rpcs);
+
+			// A heal gem at a passed stand heals a hurt pilot near it.
+			bob.currentHP = 50;
+			s.Move(bob, c.teamTwoFlag_stage1.flagStand.healGem.transform.position + Vector3.right * 5f);
+			s.Frames(60);
+			Assert.True(bob.currentHP > 50);
+
+			// The final flag is not captured but deposited at the enemy stand, draining the last progress.
+			c.flagDepositDuration = 0.5f;
+			s.Move(ann, Away);
+			s.Move(ann, c.activeTeamTwoFlag.transform.position);
+			Assert.Equal(Flag.status.held, c.teamTwoFlag_stage3.currentStatus);
+			s.Move(ann, c.activeTeamOneFlag.standPos + Vector3.forward * 20f);
+			for (int i = 0; i < 200 && c.currentGameState != CombatManager.GameState.intermission; i++) s.Frames(1);
+			s.Frames(10);
+			Assert.Contains("Win 1", s.Rpcs);
+			Assert.Contains("OnReceivePostGameData", s.Rpcs);
+			Assert.Equal(Flag.status.inactive, c.teamTwoFlag_stage3.currentStatus);
+			Assert.Equal(CombatManager.TeamStage.stage1, c.teamTwoStage);
+		}
+	}
+
+	[Theory]
+	[InlineData(0.6f, 0.4f, 1)]
+	[InlineData(0.3f, 0.5f, 2)]
+	[InlineData(0.5f, 0.5f, 0)]
+	public void TimeOut_LessDamagedTeamWins(float teamOneProgress, float teamTwoProgress, int winner)
+	{
+		using (Server s = new Server(44012))
+		{
+			s.Join(1, 1);
+			s.Join(2, 2);
+			s.StartMatch();
+			s.Combat.teamOneStageProgress = teamOneProgress;
+			s.Combat.teamTwoStageProgress = teamTwoProgress;
+			s.Combat.gameTimer = 0.01f;
+			s.Frames(10);
+			Assert.Equal(CombatManager.GameState.intermission, s.Combat.currentGameState);
+			Assert.Contains("Win " + winner, s.Rpcs);
+		}
+	}
+
+	[Fact]
+	public void FlagReturn_ByTeammateTouchOrTimer()
+	{
+		using (Server s = new Server(44013))
+		{
+			PlayerManager ann = s.Join(1, 1), bob = s.Join(2, 2);
+			s.StartMatch();
+			Flag flag = s.Combat.activeTeamTwoFlag;
+			CombatManager._flagResetTime = 1f;
+			for (int i = 0; i < 2; i++)
+			{
+				s.Move(ann, Away);
+				s.Move(ann, flag.transform.position);
+				Assert.Equal(Flag.status.held, flag.currentStatus);
+				// The carrier's client drops it where it flies.
+				flag.OnClientDrop(NetworkSerializer.sVector3(new Vector3(100f, 200f, 0f)));
+				s.Move(ann, Away);
+				Assert.Equal(Flag.status.away, flag.currentStatus);
+				if (i == 0) { s.Move(bob, flag.transform.position); s.Move(bob, -Away); }
+				else s.Frames(60);
+				Assert.Equal(Flag.status.home, flag.currentStatus);
+				Assert.Equal(flag.standPos, flag.transform.position);
+			}
+			Assert.Contains("ReturnNotice " + bob.netSyncer.id, s.Rpcs);
+			Assert.Contains("ReturnNotice -2", s.Rpcs);
+		}
+	}
+
+	[Fact]
+	public void Teams_CappedAtFive_AutoAssignFillsSmaller_BalancedByScoreAfterMatch()
+	{
+		using (Server s = new Server(44014))
+		{
+			PlayerManager[] p = new PlayerManager[7];
+			for (int i = 0; i < 6; i++) p[i] = s.Join(i + 1, 1);
+			Assert.Equal(new[] { 1, 1, 1, 1, 1, 0 }, p.Take(6).Select(x => x.playerTeam));
+			p[6] = s.Join(7, 0);
+			Assert.Equal(2, p[6].playerTeam);
+			// The 5th and 6th leave: four on team one with scores 1000-4000, one on team two with 500.
+			foreach (int owner in new[] { 5, 6 })
+			{
+				CombatManager.RemovePlayer(p[owner - 1].gameObject);
+				NetworkTrafficManager.connectedClients.Remove(NetworkTrafficManager.GetClientFromOwner(owner));
+			}
+			s.StartMatch();
+			for (int i = 1; i <= 4; i++) NetworkTrafficManager.GetClientFromOwner(i).score = 1000 * i;
+			NetworkTrafficManager.GetClientFromOwner(7).score = 500;
+			s.Combat.AttemptToEndMatch();
+			s.Frames(400);
+			// Highest average first, each to the team with the lower total, at most three (half, rounded up) a team.
+			Assert.Equal(new[] { 1, 2, 2, 1, 1 }, new[] { p[0], p[1], p[2], p[3], p[6] }.Select(x => x.playerTeam));
+		}
+	}
+
+	// ---- In-process client: the HUD as the server's RPCs change the game state ----
+
+	static string Text(string name) { return GameObject.Find(name).GetComponent<UnityEngine.UI.Text>().text; }
+
+	[Fact]
+	public void Hud_FollowsMatchFlagAndScoreRpcs()
+	{
+		using (GameWorld world = new GameWorld(Scenes.Game))
+		{
+			Sys.buildType = Sys.BuildType.client;
+			world.Frames(3);
+			UDPManager.isServer = false;
+			GameObject manager = GameObject.Find("_Manager");
+			CombatManager combat = manager.GetComponent<CombatManager>();
+			PlayerManager me = CombatManager._localPlayerMgr;
+			NetworkTrafficManager.localId = 1;
+			me.netSyncer.id = 40;
+			me.netSyncer.owner = 1;
+			NetworkTrafficManager.AddNetSyncer(me.netSyncer);
+			me.SendMessage("SetTeamFromServer", NetworkSerializer.sInt(1));
+			manager.SendMessage("SetGameStatus", NetworkSerializer.sInt((int)CombatManager.GameState.game));
+			manager.SendMessage("ToAdv1", NetworkSerializer.sInt(1));
+			manager.SendMessage("ToAdv1", NetworkSerializer.sInt(2));
+			world.Frames(2);
+			Assert.Equal("Primary Firewall", Text("friendlyStageProgressBarLabelText"));
+			Assert.Equal("MATCH IS HAPPENING!", Text("notificationText"));
+			Assert.Equal("CAPTURE", Text("teamTwoFlagText"));
+			Assert.False(combat.hudMgr.loadoutBlocks[4].transform.parent.gameObject.activeSelf);
+
+			// The server gives us the enemy flag: alert, the flag's loadout block, and our flag's marker says deliver.
+			combat.teamTwoFlag_stage1.SendMessage("AttachToPlayer", NetworkSerializer.sInt(40));
+			world.Frames(2);
+			Assert.Contains("You</color> have the <color=#ff3000>enemy flag</color>!", Text("alertText"));
+			Assert.True(combat.hudMgr.loadoutBlocks[4].transform.parent.gameObject.activeSelf);
+			Assert.Equal("DELIVER", Text("teamOneFlagText"));
+			Assert.True(combat.hudMgr.teamOneFlagStandFieldIcon.IsVisible());
+
+			combat.teamTwoFlag_stage1.SendMessage("Score");
+			manager.SendMessage("ToAdv2", NetworkSerializer.sInt(2));
+			world.Frames(2);
+			Assert.Contains("have captured the", Text("alertText"));
+			Assert.False(combat.hudMgr.loadoutBlocks[4].transform.parent.gameObject.activeSelf);
+			Assert.Equal("Backup Firewall", Text("enemyStageProgressBarLabelText"));
+			Assert.Equal("We've broken through the Enemy's Primary Firewall!", Text("centerNotification"));
+
+			// Scoreboard rows from the server's payload, own team on the friendly side.
+			ScoreboardEntry.ScoreEntryData[] rows = { new ScoreboardEntry.ScoreEntryData("Ann", 20, 750, 1), new ScoreboardEntry.ScoreEntryData("Bob", 30, 100, 2) };
+			combat.menuMgr.ShowPanel(combat.menuMgr.UIScorePanel);
+			manager.SendMessage("OnUpdateScoreboardData", NetworkSerializer.sClass(new ScoreboardEntry.ScorePayload(rows), typeof(ScoreboardEntry.ScorePayload)));
+			ScoreboardEntry[] shown = combat.menuMgr.friendlyScorePanel.GetComponentsInChildren<ScoreboardEntry>();
+			Assert.Equal("Ann", shown[0].nameText.text);
+			Assert.Equal("750", shown[0].scoreText.text);
+			Assert.Equal("Bob", combat.menuMgr.enemyScorePanel.GetComponentsInChildren<ScoreboardEntry>()[0].nameText.text);
+
+			manager.SendMessage("Win", NetworkSerializer.sInt(1));
+			Assert.Equal("Victory!", Text("centerNotification"));
+			Assert.Equal(CombatManager.GameState.intermission, combat.currentGameState);
+		}
+	}
+}
