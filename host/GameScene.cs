@@ -626,6 +626,9 @@ public static partial class Scenes
 		legs.upperLimbNormGravRotations = legs.lowerLimbNormGravRotations = legs.feetNormGravRotations = rest;
 		legs.upperLimbZeroGravRotations = legs.lowerLimbZeroGravRotations = legs.feetZeroGravRotations = rest;
 		legs.weaponHub = held.transform;
+		// The held weapons' sway springs settle (a damping of 1 would swing forever and throw the aim off).
+		legs.rotationSpringStiffness = legs.accelerationSpringStiffness = 0.1f;
+		legs.rotationSpringDamping = legs.accelerationSpringDamping = 0.6f;
 		legs.hub = ik.transform;
 
 		// The held items the pilot starts with: the first two weapons and equipment, then the flag.

@@ -584,6 +584,21 @@ public class BurstManager : MonoBehaviour {
 	}
 
 	public void EnableBurst() {
+		currentBurstStatus = BurstStatus.active;
+
+		if(playerMgr.isMine) {
+			EnableLocalVisuals();
+		}
+		else {
+			EnableRemoteVisuals();
+		}
+
+		BroadcastBurstStatus();
+
+		audioSrc.Stop();
+		audioSrc.clip = burstIdleSfx;
+		audioSrc.Play();
+		audioSrc.PlayOneShot(burstEnableSfx);
 	}
 
 	public void RefreshHUD() {

@@ -159,7 +159,8 @@ public class EquipmentTests
 		File.WriteAllText(Path.Combine(dir, "c1", "Persistent", "PlayerPrefs.json"), "{\"Ints\":{\"SavedLoadoutSlot0\":0,\"SavedLoadoutSlot1\":1,\"SavedLoadoutSlot2\":3,\"SavedLoadoutSlot3\":2}}");
 		using (ChildProcess srv = ChildProcess.StartHost(Path.Combine(dir, "srv"), null, "server"))
 		{
-			srv.WaitFor("Server networktime initialized");
+			srv.WaitFor("Starting server at", 60);
+			Assert.DoesNotContain("could not bind", srv.WaitFor("total challenge count", 30) + srv.Output);
 			using (ChildProcess c1 = ChildProcess.StartHost(Path.Combine(dir, "c1"), null, "client"))
 			using (ChildProcess c2 = ChildProcess.StartHost(Path.Combine(dir, "c2"), null, "client"))
 			{

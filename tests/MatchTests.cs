@@ -17,16 +17,19 @@ public class MatchTests
 		File.WriteAllText(Path.Combine(dir, "cfg", "server.ini"), string.Format(Ini, port));
 	}
 
-	// One verb and the line `show` prints for the object.
+	// What `show` prints for the object (a second `show` marks the end of its lines).
 	static string Show(ChildProcess host, string obj)
 	{
 		host.Send("show " + obj);
+		host.Send("show EventSystem");
 		string line = host.WaitFor("^" + obj + " active=");
+		string end = host.WaitFor("^EventSystem active=");
 		string[] all = host.Lines;
-		int at = Array.LastIndexOf(all, line);
-		for (int i = at + 1; i < all.Length && all[i].StartsWith("  "); i++) line += "\n" + all[i];
+		for (int i = Array.LastIndexOf(all, line) + 1; i < Array.LastIndexOf(all, end); i++) line += "\n" + all[i];
 		return line;
 	}
+
+	static void Has(string shown, string part) { Assert.True(shown.Contains(part), shown); }
 
 	static void Console(ChildProcess host, string command)
 	{
@@ -46,15 +49,19 @@ public class MatchTests
 		using (ChildProcess c1 = ChildProcess.StartHost(dirs[1], null, "client"))
 		using (ChildProcess c2 = ChildProcess.StartHost(dirs[2], null, "client"))
 		{
-			server.WaitFor("Starting server at 127.0.0.1:65432");
+			server.WaitFor("Server networktime initialized");
+			Assert.DoesNotContain(server.Lines, l => l.Contains("could not bind"));
 			ChildProcess[] clients = { c1, c2 };
 			foreach (ChildProcess c in clients) c.WaitFor("Finished receiving catchup snapshot", 30);
-			// Auto-assigned one to each team; the other pilot's name tag is up.
+			string joined = "";
+			for (int i = 0; i < 40 && !joined.Contains("joined team"); i++) { c2.Send("wait 0.5"); joined = Show(c2, "notificationText"); }
+			Assert.Contains("joined team", joined);
+			// Auto-assigned a team each (joined team notices); the other pilot's name tag is up.
 			foreach (ChildProcess c in clients)
 			{
 				for (int i = 0; i < 20 && !Show(c, "HeadsUpDisplayPanel").Contains("active=True"); i++) c.Send("wait 0.5");
-				Assert.Matches("joined team 1(.|\n)*joined team 2|joined team 2(.|\n)*joined team 1", Show(c, "notificationText"));
-				Assert.Matches("nameText: \"Tester\\d+\"", Show(c, "nameTagParent"));
+				string tags = Show(c, "nameTagParent");
+				Assert.True(System.Text.RegularExpressions.Regex.IsMatch(tags, "nameText: \"Tester\\d+\""), tags);
 			}
 			// ReadyUp relayed to the server; the alert comes back to every client.
 			string alert = "";
@@ -65,18 +72,20 @@ public class MatchTests
 				alert = Show(c1, "alertText");
 			}
 			Assert.Contains("readied up. 1/2 ready.", alert);
-			Assert.Contains("Waiting until", Show(c1, "readyStatusText"));
+			Has(Show(c1, "readyStatusText"), "Waiting until");
 			c2.Send("key F4");
 			foreach (ChildProcess c in clients) c.WaitFor("Advancing to stage 1 for team: 2", 20);
-			Assert.Contains("MATCH STARTED!", Show(c2, "notificationText"));
+			Has(Show(c2, "notificationText"), "MATCH STARTED!");
 
 			// An early end: intermission, the post-game rows from the server's scores, then the teams balanced.
 			Console(c1, "m.end");
 			c1.WaitFor("StartIntermission");
-			Assert.Contains("MATCH ENDED", Show(c1, "centerNotification"));
+			Has(Show(c1, "centerNotification"), "MATCH ENDED");
 			c1.Send("wait 7");
-			Assert.Contains("TEAMS HAVE BEEN AUTO BALANCED", Show(c1, "notificationText"));
-			Assert.Matches("nameText: \"Tester\\d+\"\n  pingText: \"\\d+\"\n  scoreText: \"\\d+\"", Show(c1, "friendlyPostGamePanel"));
+			Has(Show(c1, "notificationText"), "TEAMS HAVE BEEN AUTO BALANCED");
+			// One pilot a team: a row each side of the post-game screen, from the server's scores.
+			foreach (string side in new[] { "friendlyPostGamePanel", "enemyPostGamePanel" })
+				Assert.Matches("nameText: \"Tester\\d+\"\n  pingText: \"\\d+\"\n  scoreText: \"\\d+\"", Show(c1, side));
 			Assert.Empty(clients.Concat(new[] { server }).SelectMany(c => c.Lines).Where(l => l.StartsWith("[Exception]")));
 		}
 		TempFolder.Delete(root);

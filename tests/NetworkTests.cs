@@ -41,7 +41,6 @@ public class NetworkTests
 		}
 	}
 
-	// Sends the verb until a line matching the pattern comes back.
 	static string Eventually(ChildProcess p, string verb, string pattern, int tries = 30)
 	{
 		for (int i = 0; ; i++)
@@ -167,9 +166,11 @@ public class NetworkTests
 
 	// The game scene in this process as the given role. Sys reads the role from the command line too, where the test
 	// host's own "client" argument stands, so the role is set again (and the config opened for it) before Start runs.
+	// MenuManager's static role copy outlives a server world: a client would take it for a role change and disconnect.
 	static GameWorld World(Sys.BuildType role, int port)
 	{
 		GameWorld w = new GameWorld();
+		MenuManager.isServer_S = false;
 		Directory.CreateDirectory(w.File("cfg"));
 		File.WriteAllText(w.File("cfg/server.ini"), "[Server]\nIP = 127.0.0.1\nPort = " + port + "\n");
 		EngineLoop.LoadScene(Scenes.Game);
@@ -185,7 +186,7 @@ public class NetworkTests
 		return s;
 	}
 
-	// Runs frames (in real time, so the sockets keep pace) while collecting the peers' events, until the condition holds.
+	// Runs frames in real time, collecting the peers' events, until the condition holds.
 	static List<UdpEvent> Run(GameWorld w, Func<List<UdpEvent>, bool> until, params UdpSocket[] peers)
 	{
 		List<UdpEvent> seen = new List<UdpEvent>();

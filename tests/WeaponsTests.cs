@@ -113,3 +113,122 @@ public class WeaponsMatchTests : IClassFixture<WeaponsMatch>
 		Assert.True(WeaponsMatch.Poll(m.One, "currentCreditsLabel", "Cr: [1-9]", 5));
 	}
 }
+
+// The rules, in-process on the built scene: the scene's pilot is the server's copy of a client's player.
+public class WeaponsRulesTests
+{
+	static PlayerManager Pilot(int owner, int team, params int[] teams)
+	{
+		UDPManager.isServer = true;
+		NetworkTrafficManager.connectedClients = new List<NetworkTrafficManager.ClientInfo>();
+		NetworkTrafficManager.netSyncers = new List<NetSyncer>();
+		for (int i = 0; i < teams.Length; i++)
+		{
+			NetworkTrafficManager.ClientInfo c = new NetworkTrafficManager.ClientInfo(new NetworkPlayer());
+			c.id = i + 1; c.team = teams[i]; c.pilotName = "P" + (i + 1);
+			NetworkTrafficManager.connectedClients.Add(c);
+			NetSyncer s = GameWorld.Add<NetSyncer>("Player" + (i + 1));
+			s.owner = i + 1; s.id = 10 + i;
+			NetworkTrafficManager.netSyncers.Add(s);
+		}
+		PlayerManager pilot = GameObject.Find("Player").GetComponent<PlayerManager>();
+		pilot.netSyncer.owner = owner;
+		pilot.playerTeam = team;
+		return pilot;
+	}
+
+	static void Hit(PlayerManager victim, int shooter, float damage, float strength = 1f, float minFactor = 0f)
+	{
+		Equippable.DamagePackage pkg = new Equippable.DamagePackage(victim.boostDamagePackage) { playerDamage = damage, strength = strength, minDamageFactor = minFactor, softDamage = 0f };
+		victim.OnClientDamage(NetworkSerializer.sClass(new PlayerManager.DamageData(pkg, shooter), typeof(PlayerManager.DamageData)));
+	}
+
+	[Fact]
+	public void ServerDamage_PackagesSoftDamageAndTeamFire()
+	{
+		using (new GameWorld(Scenes.Game))
+		{
+			PlayerManager pilot = Pilot(1, 1, 1, 2, 1);
+			Hit(pilot, 2, 30f);
+			Assert.Equal(70, pilot.currentHealth);
+			// Strength scales between minDamageFactor and full: 40 at 0.5 strength, factor 0.5 -> 30; a graze still takes 1.
+			Hit(pilot, 2, 40f, 0.5f, 0.5f);
+			Assert.Equal(40, pilot.currentHealth);
+			Hit(pilot, 2, 1f, 0.1f);
+			Assert.Equal(39, pilot.currentHealth);
+			// A teammate's shot is filtered out; a heal from one is not.
+			Hit(pilot, 3, 30f);
+			Assert.Equal(39, pilot.currentHealth);
+			Hit(pilot, 3, -10f);
+			Assert.Equal(49, pilot.currentHealth);
+			// Own splash is soft damage (half), and the next enemy hit takes the soft damage with it.
+			Hit(pilot, 1, 20f);
+			Assert.Equal(49, pilot.currentHealth);
+			Assert.Equal(10f, pilot.currentSoftDamage);
+			Hit(pilot, 2, 5f);
+			Assert.Equal(34, pilot.currentHealth);
+			Assert.Equal(0f, pilot.currentSoftDamage);
+			// The killing hit: a kill for the shooter, a death for the victim, spared while it respawns.
+			Hit(pilot, 2, 50f);
+			Assert.Equal(1, NetworkTrafficManager.GetClientFromOwner(2).kills);
+			Assert.Equal(1, NetworkTrafficManager.GetClientFromOwner(1).deaths);
+			Assert.False(pilot.canDamage);
+		}
+	}
+
+	[Fact]
+	public void ExpSpending_LoadoutChangeBurstLevelsAndQuickRespawn()
+	{
+		using (GameWorld world = new GameWorld(Scenes.Game))
+		{
+			world.Frames(2);
+			PlayerManager pilot = GameObject.Find("Player").GetComponent<PlayerManager>();
+			BurstManager burst = pilot.burstMgr;
+			CombatManager combat = GameObject.Find("_Manager").GetComponent<CombatManager>();
+			combat.currentGameState = CombatManager.GameState.game;
+			burst.currentExp = 460;
+			// In a match each kit change costs the current step and moves up to the last one.
+			burst.currentLoadoutChangeCostIndex = 2;
+			pilot.loadoutMgr.PayForLoadoutChange();
+			pilot.loadoutMgr.PayForLoadoutChange();
+			pilot.loadoutMgr.PayForLoadoutChange();
+			Assert.Equal(460 - 100 - 200 - 200, burst.currentExp);
+			Assert.Equal(3, burst.currentLoadoutChangeCostIndex);
+			Assert.True(pilot.loadoutMgr.paidForLoadoutChange);
+
+			// Burst levels: 100 each, two in stage 1, three per type at most (six in intermission); none while active.
+			burst.currentExp = 1000;
+			burst.BuyBurstLevel((int)BurstManager.BurstType.attack);
+			burst.BuyBurstLevel((int)BurstManager.BurstType.speed);
+			burst.BuyBurstLevel((int)BurstManager.BurstType.defense);
+			Assert.Equal(2, burst.currentTotalBurstLevels);
+			combat.currentGameState = CombatManager.GameState.intermission;
+			for (int i = 0; i < 3; i++) burst.BuyBurstLevel((int)BurstManager.BurstType.attack);
+			Assert.Equal(3, burst.currentAtk);
+			Assert.Equal(1000 - 400, burst.currentExp);
+			burst.ToggleBurstMode();
+			Assert.Equal(BurstManager.BurstStatus.active, burst.currentBurstStatus);
+			burst.BuyBurstLevel((int)BurstManager.BurstType.speed);
+			Assert.Equal(600, burst.currentExp);
+			burst.ToggleBurstMode();
+			Assert.Equal(BurstManager.BurstStatus.halting, burst.currentBurstStatus);
+
+			// A quick respawn costs the stage's base along the curve of the wait left, free once it is over.
+			pilot.team = 1;
+			combat.activeTeamOneFlag = combat.teamOneFlag_stage2;
+			burst.CalculateQuickRespawnCost(10, 10);
+			Assert.Equal(900, burst.currentQuickRespawnCost);
+			burst.CalculateQuickRespawnCost(10, 5);
+			Assert.Equal(450, burst.currentQuickRespawnCost);
+			burst.CalculateQuickRespawnCost(10, 0);
+			Assert.Equal(0, burst.currentQuickRespawnCost);
+
+			// The server takes a client's spend only when it is within the balance.
+			UDPManager.isServer = true;
+			burst.OnClientSpentExp(NetworkSerializer.sInt(700));
+			burst.OnClientSpentExp(NetworkSerializer.sInt(-50));
+			burst.OnClientSpentExp(NetworkSerializer.sInt(150));
+			Assert.Equal(450, burst.currentExp);
+		}
+	}
+}

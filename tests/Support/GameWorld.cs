@@ -28,6 +28,9 @@ public sealed class GameWorld : IDisposable
 		EngineLoop.SimulatedDeltaTime = frameSeconds;
 		EngineLoop.SceneBuilder = Scenes.Build;
 		if (scene != null) EngineLoop.LoadScene(scene);
+		// The test runner's own command line holds "client", which Sys reads as a test client (one that
+		// joins 127.0.0.1:65432 by itself): an in-process world plays as an ordinary client.
+		Sys.buildType = Sys.BuildType.client;
 	}
 
 	/// <summary>Static state of the game's own classes that would leak from one test to the next.</summary>
