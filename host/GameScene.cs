@@ -585,6 +585,8 @@ public static partial class Scenes
 		pm.normCam = normCam.GetComponent<Camera>(); pm.fovCam = fovCam.GetComponent<Camera>(); pm.viewCam = viewCam.GetComponent<Camera>();
 		pm.hudCam = hudCam.GetComponent<Camera>(); pm.playerAudiolistener = normCam.GetComponent<AudioListener>();
 		pm.hitbox = hitbox.GetComponent<PlayerHitbox>(); pm.playerIK = ik.GetComponent<PlayerIKManager>(); pm.thrustMgr = thrusters.GetComponent<ThrustManager>();
+		// No overrides: what others aim at and beam to is the pilot itself (as null would read; Fill would make children).
+		pm.transformOverride = pm.beamTargetOverride = root;
 		pm.bodyRenderers = new Renderer[] { chasis.GetComponent<MeshRenderer>() };
 		pm.teamColorRenderers = new Renderer[] { chasis.GetComponent<MeshRenderer>() };
 		pm.damageSfxs = new[] { new AudioClip { name = "damage" } };

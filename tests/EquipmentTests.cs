@@ -179,7 +179,8 @@ public class EquipmentTests
 					c.Send("wait 6");
 					c.Send("show Player");
 				}
-				string at1 = c1.WaitFor("^Player active=True position=\\(-600", 20), at2 = c2.WaitFor("^Player active=True position=\\(-600", 20);
+				c1.WaitFor("^Player active=True position=\\(-600", 20);
+				c2.WaitFor("^Player active=True position=\\(-600", 20);
 				c1.Send("key Alpha3");
 				c1.Send("wait 1.5");
 				c1.Send("key Mouse0 0.5");
@@ -207,8 +208,8 @@ public class EquipmentTests
 				c1.Send("show alertText");
 				c1.WaitFor("used <color=#[0-9a-f]+>Speed Gate");
 				// The owner flies to within reach, aims at its gate and removes it.
-				c1.Send("key W 0.6");
-				c1.Send("wait 0.6");
+				c1.Send("key W 0.4");
+				c1.Send("wait 0.4");
 				c1.Send("key LeftShift 5");
 				c1.Send("wait 5.5");
 				c1.Send("key Mouse1 0.3");

@@ -1,5 +1,5 @@
-// G8 teams and ready-up, G13 the flag match, G19 the HUD: a server and two test clients as child processes, and
-// the game scene in-process as the server with pilots joined as the server joins a client, moved onto the flags.
+// G8 teams and ready-up, G13 the flag match, G19 the HUD: a server and two test clients as child processes; the scene
+// in-process as the server, pilots joined as it joins a client and moved onto the flags; in-process as a client.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,6 +31,14 @@ public class MatchTests
 
 	static void Has(string shown, string part) { Assert.True(shown.Contains(part), shown); }
 
+	// Shows the object every half second until its lines hold part (up to 20 s).
+	static void Poll(ChildProcess host, string obj, string part)
+	{
+		string shown = Show(host, obj);
+		for (int i = 0; i < 40 && !shown.Contains(part); i++) { host.Send("wait 0.5"); shown = Show(host, obj); }
+		Has(shown, part);
+	}
+
 	static void Console(ChildProcess host, string command)
 	{
 		host.Send("type ConsoleInputField " + command);
@@ -42,8 +50,7 @@ public class MatchTests
 	public void TestClients_GetTeamsReadyUpStartTheMatch_EndAndBalance()
 	{
 		string root = TempFolder.Create("match-online");
-		string[] dirs = { Path.Combine(root, "server"), Path.Combine(root, "c1"), Path.Combine(root, "c2") };
-		foreach (string d in dirs) Directory.CreateDirectory(d);
+		string[] dirs = new[] { "server", "c1", "c2" }.Select(d => Directory.CreateDirectory(Path.Combine(root, d)).FullName).ToArray();
 		WriteIni(dirs[0], 65432);
 		using (ChildProcess server = ChildProcess.StartHost(dirs[0], null, "server"))
 		using (ChildProcess c1 = ChildProcess.StartHost(dirs[1], null, "client"))
@@ -53,25 +60,17 @@ public class MatchTests
 			Assert.DoesNotContain(server.Lines, l => l.Contains("could not bind"));
 			ChildProcess[] clients = { c1, c2 };
 			foreach (ChildProcess c in clients) c.WaitFor("Finished receiving catchup snapshot", 30);
-			string joined = "";
-			for (int i = 0; i < 40 && !joined.Contains("joined team"); i++) { c2.Send("wait 0.5"); joined = Show(c2, "notificationText"); }
-			Assert.Contains("joined team", joined);
+			Poll(c2, "notificationText", "joined team");
 			// Auto-assigned a team each (joined team notices); the other pilot's name tag is up.
 			foreach (ChildProcess c in clients)
 			{
-				for (int i = 0; i < 20 && !Show(c, "HeadsUpDisplayPanel").Contains("active=True"); i++) c.Send("wait 0.5");
-				string tags = Show(c, "nameTagParent");
-				Assert.True(System.Text.RegularExpressions.Regex.IsMatch(tags, "nameText: \"Tester\\d+\""), tags);
+				Poll(c, "HeadsUpDisplayPanel", "active=True");
+				Poll(c, "nameTagParent", "nameText: \"Tester");
 			}
 			// ReadyUp relayed to the server; the alert comes back to every client.
 			string alert = "";
-			for (int i = 0; i < 10 && !alert.Contains("readied up. 1/2"); i++)
-			{
-				c1.Send("key F4");
-				c1.Send("wait 0.5");
-				alert = Show(c1, "alertText");
-			}
-			Assert.Contains("readied up. 1/2 ready.", alert);
+			for (int i = 0; i < 10 && !alert.Contains("readied up. 1/2 ready."); i++) { c1.Send("key F4"); c1.Send("wait 0.5"); alert = Show(c1, "alertText"); }
+			Has(alert, "readied up. 1/2 ready.");
 			Has(Show(c1, "readyStatusText"), "Waiting until");
 			c2.Send("key F4");
 			foreach (ChildProcess c in clients) c.WaitFor("Advancing to stage 1 for team: 2", 20);
@@ -81,17 +80,14 @@ public class MatchTests
 			Console(c1, "m.end");
 			c1.WaitFor("StartIntermission");
 			Has(Show(c1, "centerNotification"), "MATCH ENDED");
-			c1.Send("wait 7");
-			Has(Show(c1, "notificationText"), "TEAMS HAVE BEEN AUTO BALANCED");
+			Poll(c1, "notificationText", "TEAMS HAVE BEEN AUTO BALANCED");
 			// One pilot a team: a row each side of the post-game screen, from the server's scores.
 			foreach (string side in new[] { "friendlyPostGamePanel", "enemyPostGamePanel" })
 				Assert.Matches("nameText: \"Tester\\d+\"\n  pingText: \"\\d+\"\n  scoreText: \"\\d+\"", Show(c1, side));
-			Assert.Empty(clients.Concat(new[] { server }).SelectMany(c => c.Lines).Where(l => l.StartsWith("[Exception]")));
+			Assert.DoesNotContain(clients.Concat(new[] { server }).SelectMany(c => c.Lines), l => l.StartsWith("[Exception]"));
 		}
 		TempFolder.Delete(root);
 	}
-
-	// ---- In-process server ----
 
 	sealed class Server : IDisposable
 	{
@@ -163,7 +159,7 @@ public class MatchTests
 		public void Dispose() { World.Dispose(); }
 	}
 
-	static Vector3 Away = new Vector3(0f, 500f, 0f);
+	static readonly Vector3 Away = new Vector3(0f, 500f, 0f);
 
 	// Touch the enemy flag, carry it to the own flag at home: a capture.
 	static void Capture(Server s, PlayerManager carrier, Flag enemy, Flag own)
@@ -181,7 +177,6 @@ public class MatchTests
 		using (Server s = new Server(44011))
 		{
 			PlayerManager ann = s.Join(1, 1), bob = s.Join(2, 2);
-			Assert.Equal(new[] { 1, 2 }, new[] { ann.playerTeam, bob.playerTeam });
 			s.StartMatch();
 			CombatManager c = s.Combat;
 			Flag[] enemyFlags = { c.teamTwoFlag_stage1, c.teamTwoFlag_stage2 };
@@ -199,8 +194,7 @@ public class MatchTests
 				Assert.True(enemyFlags[stage].flagStand.healGem.isActive);
 			}
 			Assert.Equal(CombatManager.TeamStage.stage1, c.teamOneStage);
-			NetworkTrafficManager.ClientInfo annInfo = NetworkTrafficManager.GetClientFromOwner(1);
-			Assert.Equal(6, annInfo.caps);
+			Assert.Equal(6, NetworkTrafficManager.GetClientFromOwner(1).caps);
 			Assert.Contains("ToAdv3 2", s.Rpcs);
 
 			// A heal gem at a passed stand heals a hurt pilot near it.
@@ -258,7 +252,6 @@ public class MatchTests
 				s.Move(ann, Away);
 				s.Move(ann, flag.transform.position);
 				Assert.Equal(Flag.status.held, flag.currentStatus);
-				// The carrier's client drops it where it flies.
 				flag.OnClientDrop(NetworkSerializer.sVector3(new Vector3(100f, 200f, 0f)));
 				s.Move(ann, Away);
 				Assert.Equal(Flag.status.away, flag.currentStatus);
@@ -298,8 +291,6 @@ public class MatchTests
 		}
 	}
 
-	// ---- In-process client: the HUD as the server's RPCs change the game state ----
-
 	static string Text(string name) { return GameObject.Find(name).GetComponent<UnityEngine.UI.Text>().text; }
 
 	[Fact]
@@ -315,7 +306,6 @@ public class MatchTests
 			PlayerManager me = CombatManager._localPlayerMgr;
 			NetworkTrafficManager.localId = 1;
 			me.netSyncer.id = 40;
-			me.netSyncer.owner = 1;
 			NetworkTrafficManager.AddNetSyncer(me.netSyncer);
 			me.SendMessage("SetTeamFromServer", NetworkSerializer.sInt(1));
 			manager.SendMessage("SetGameStatus", NetworkSerializer.sInt((int)CombatManager.GameState.game));

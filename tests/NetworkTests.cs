@@ -1,6 +1,5 @@
-// G2, G3, G6, N2: the UDP game server, test clients joining, replication under loss, the test player; then the rules the
-// network path rests on (catch-up order, resend on a gap, version check, connection limit), in one process against a
-// bare UdpKit peer. Test clients always join 127.0.0.1:65432 (ConnectLocal), so those runs take that port.
+// G2, G3, G6, N2 with the host as child processes (test clients always join 127.0.0.1:65432); then the rules under them
+// (catch-up order, resend on a gap, version check, connection limit) in one process against a bare UdpKit peer.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -237,6 +236,7 @@ public class NetworkTests
 			Run(w, e => e.Any(x => x.EventType == UdpEventType.Disconnected), peer);
 			peer.Close();
 		}
+		MenuManager.isServer_S = false;
 	}
 
 	[Fact]
@@ -252,6 +252,7 @@ public class NetworkTests
 			Assert.Equal(10, NetworkTrafficManager.connectedClients.Count);
 			foreach (UdpSocket p in peers) p.Close();
 		}
+		MenuManager.isServer_S = false;
 	}
 
 	// A client (joined through the console's `connect <ip> <port>` route) with the peer as its server.
@@ -323,7 +324,7 @@ public class NetworkTests
 		}
 	}
 
-	// Forwards one client's datagrams to the server and drops a share of the server's datagrams on the way back.
+	// Passes a client's datagrams to the server and drops a share of the server's replies.
 	sealed class LossyRelay : IDisposable
 	{
 		readonly UdpClient front, back;

@@ -231,4 +231,67 @@ public class WeaponsRulesTests
 			Assert.Equal(450, burst.currentExp);
 		}
 	}
+
+	// Offline range: the scene's pilot holds the weapon of slot 1 or 2, a pilot of the other team stands ahead.
+	static PlayerManager Range(GameWorld world, int weapon, int slot, float distance, out PlayerManager target)
+	{
+		NetworkTrafficManager.netSyncers = new List<NetSyncer>();
+		world.Frames(3);
+		PlayerManager pilot = GameObject.Find("Player").GetComponent<PlayerManager>();
+		// Off the origin: a shot starting from (0, 0, 0) reads as one with no data yet and never moves.
+		pilot.transform.position = new Vector3(0f, 0f, -300f);
+		if (slot == 1) pilot.loadoutMgr.currentSlot0 = weapon; else pilot.loadoutMgr.currentSlot1 = weapon;
+		pilot.loadoutMgr.ChangeLoadout();
+		GameObject prefab = GameObject.Find("_Manager").GetComponent<MenuManager>().playerPrefab;
+		target = ((GameObject)UnityEngine.Object.Instantiate(prefab, pilot.transform.position + pilot.transform.forward * distance, pilot.transform.rotation)).GetComponent<PlayerManager>();
+		target.isMine = false;
+		target.netSyncer.owner = 2;
+		pilot.team = pilot.playerTeam = 1;
+		target.team = target.playerTeam = 2;
+		CombatManager._damageables.Add(target);
+		pilot.weaponMgr.SelectWeapon(slot, true);
+		world.Frames(20);
+		return pilot;
+	}
+
+	[Fact]
+	public void RocketLauncher_ChargedRocketFliesAndHits()
+	{
+		using (GameWorld world = new GameWorld(Scenes.Game))
+		{
+			PlayerManager target;
+			PlayerManager pilot = Range(world, 3, 1, 60f, out target);
+			pilot.weaponMgr.currentEquip[0].SendMessage("PrimaryFireStart");
+			Assert.True(world.RunUntil(() => target.currentHealth < 100, 100));
+		}
+	}
+
+	[Fact]
+	public void Thunder_BoltHitsAlongTheAimToTheWall()
+	{
+		using (GameWorld world = new GameWorld(Scenes.Game))
+		{
+			PlayerManager target;
+			PlayerManager pilot = Range(world, 1, 2, 60f, out target);
+			GameObject wall = GameWorld.Add<BoxCollider>("Wall").gameObject;
+			wall.transform.position = pilot.transform.position + pilot.transform.forward * 100f;
+			wall.GetComponent<BoxCollider>().size = new Vector3(200f, 200f, 2f);
+			world.Frames(1);
+			pilot.weaponMgr.currentEquip[1].SendMessage("PrimaryFireStart");
+			Assert.Equal(70, target.currentHealth);
+		}
+	}
+
+	[Fact]
+	public void OrbitalBlade_StabsTheTargetInReach()
+	{
+		using (GameWorld world = new GameWorld(Scenes.Game))
+		{
+			PlayerManager target;
+			PlayerManager pilot = Range(world, 2, 1, 15f, out target);
+			pilot.weaponMgr.currentEquip[0].SendMessage("PrimaryFireStart");
+			Assert.True(world.RunUntil(() => target.currentHealth < 100, 50));
+			Assert.Equal(75, target.currentHealth);
+		}
+	}
 }
