@@ -160,7 +160,7 @@ public static class HostProgram
 	/// <summary>Active state, position and UI values of an object.</summary>
 	public static string Show(GameObject go)
 	{
-		string text = go.name + " active=" + go.activeInHierarchy + " position=" + go.transform.position;
+		string text = go.name + " active=" + go.activeInHierarchy + " position=" + go.transform.position + " rotation=" + go.transform.eulerAngles;
 		Text label = go.GetComponent<Text>();
 		if (label != null) text += " text=\"" + label.text + "\"";
 		InputField field = go.GetComponent<InputField>();

@@ -50,7 +50,8 @@ public class NetworkTests
 		}
 	}
 
-	const string Moved = @"^Player\(Clone\) active=True position=\((?!1000\.0, 1000\.0, -1000\.0)";
+	// Neither a new copy's place (-1000s) nor a joined player's (1000, 1000, -1000).
+	const string Moved = @"^Player\(Clone\) active=True position=\((?!-?1000\.0, -?1000\.0, -1000\.0)";
 
 	[Fact]
 	public void G2_Server_RegistersAfterIpLookup_MatchStartsAtMinimumPlayers()
@@ -165,7 +166,7 @@ public class NetworkTests
 
 	// The game scene in this process as the given role. Sys reads the role from the command line too, where the test
 	// host's own "client" argument stands, so the role is set again (and the config opened for it) before Start runs.
-	// MenuManager's static role copy outlives a server world: a client would take it for a role change and disconnect.
+	// MenuManager.isServer_S outlives a server world; a client would see a role change and disconnect.
 	static GameWorld World(Sys.BuildType role, int port)
 	{
 		GameWorld w = new GameWorld();
@@ -248,8 +249,7 @@ public class NetworkTests
 			for (int i = 0; i < 10; i++) peers[i].Connect(UdpEndPoint.Parse("127.0.0.1:41031"));
 			Run(w, e => e.Count(x => x.EventType == UdpEventType.Connected) == 10, peers);
 			peers[10].Connect(UdpEndPoint.Parse("127.0.0.1:41031"));
-			Run(w, e => e.Any(x => x.EventType == UdpEventType.ConnectRefused), peers[10]);
-			Assert.Equal(10, NetworkTrafficManager.connectedClients.Count);
+			Run(w, e => e.Any(x => x.EventType == UdpEventType.ConnectRefused) && NetworkTrafficManager.connectedClients.Count == 10, peers[10]);
 			foreach (UdpSocket p in peers) p.Close();
 		}
 		MenuManager.isServer_S = false;

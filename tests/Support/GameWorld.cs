@@ -39,6 +39,7 @@ public sealed class GameWorld : IDisposable
 		typeof(ConsoleCommandsRepository).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
 		StaticCoroutine.instance = null;
 		UDPManager.isServer = null;
+		MenuManager.isServer_S = false;
 		NetworkTrafficManager.connectedClients = null;
 		NetworkTrafficManager.netSyncers = null;
 		NetworkTrafficManager.rpcBuffer = null;
