@@ -605,7 +605,7 @@ public static partial class Scenes
 		pm.hitbox.collider = hitbox.GetComponent<SphereCollider>();
 		smoother.player = pm;
 		smoother.rendererT = chasis.transform;
-		wm.playerMgr = pm; wm.playerIkMgr = pm.playerIK; wm.viewCamera = pm.viewCam; wm.equippedFlag = flag.GetComponent<EquippedFlag>();
+		wm.playerMgr = pm; wm.playerIkMgr = pm.playerIK; wm.viewCamera = pm.viewCam; wm.equippedFlag = flag.GetComponent<EquippedFlag>(); wm.currentActiveWeaponSlot = 1;
 		lm.weaponMgr = wm; lm.heldHub = held.transform;
 		bm.loadoutChangeCosts = new[] { 0, 50, 100, 200 };
 		bm.respawnCostCurve = AnimationCurve.Linear(0f, 1f, 1f, 0f);

@@ -229,6 +229,6 @@ public class EquipmentTests
 	static float Z(string showLine)
 	{
 		string pos = showLine.Substring(showLine.IndexOf("position=(") + 10);
-		return float.Parse(pos.Split(',')[2].Trim(' ', ')'), System.Globalization.CultureInfo.InvariantCulture);
+		return float.Parse(pos.Substring(0, pos.IndexOf(')')).Split(',')[2], System.Globalization.CultureInfo.InvariantCulture);
 	}
 }
