@@ -418,6 +418,8 @@ public static partial class Scenes
 		healer.healBeamDamagePackage.playerDamage = healer.healBeamDamagePackage.equipmentDamage = -5f;
 		healer.healBeamDamagePackage.minDamageFactor = 0.5f;
 		healer.healSelfDamagePackage.strength = healer.healBeamDamagePackage.strength = 1f;
+		// The beam is widest (heals most) near and narrows with distance.
+		healer.distanceFalloffCurve = AnimationCurve.Linear(0f, 1f, 1f, 0f);
 
 		// Shield: a bullet-blocking wall on a hub that leaves the pilot when taken out; the dome it deploys
 		// takes the Shield's dome settings.

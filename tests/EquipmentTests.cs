@@ -74,6 +74,33 @@ public class EquipmentTests
 		}
 	}
 
+	// A teammate joined as the server's spawn RPC joins a remote pilot, hurt and ahead at the crosshair: the beam locks on
+	// and heals it; an enemy there is not targeted. Each 5 HP healed asks the server for a HealOther reward.
+	[Fact]
+	public void Healer_BeamHealsAHurtTeammateAtTheCrosshair()
+	{
+		using (GameWorld w = new GameWorld(Scenes.Game))
+		{
+			PlayerManager p = Offline(w, 0, 1, KeyCode.Alpha3);
+			Healer h = Item<Healer>(p, 2);
+			GameObject.Find("_Manager").GetComponent<MenuManager>().SpawnPlayer(NetworkSerializer.sClass(new NetSyncer.NetSyncerContainer { id = 50, owner = 2 }, typeof(NetSyncer.NetSyncerContainer)));
+			PlayerManager mate = NetworkTrafficManager.FindPlayerNetSyncerWithOwner(2).GetComponent<PlayerManager>();
+			mate.SetHealth(40);
+			mate.transform.position = p.normCam.transform.position + p.normCam.transform.forward * 300f;
+			mate.SetTeam(p.team + 1);
+			w.Frames(2);
+			Assert.Null(h.currentTarget);
+			mate.SetTeam(p.team);
+			w.Frames(2);
+			Assert.Equal(mate, h.currentTarget);
+			h.PrimaryFireStart();
+			Assert.True(w.RunUntil(() => mate.currentHealth >= 50, 150));
+			Assert.True(h.healerBeamLR.enabled);
+			Assert.Contains(NetworkTrafficManager.rpcBuffer, r => r.rpcName == "NetworkSetTarget" && NetworkSerializer.dInt(r.rpcParams) == 50);
+			Assert.Contains(NetworkTrafficManager.rpcBuffer, r => r.rpcName == "OnClientRequestHealPoints");
+		}
+	}
+
 	[Fact]
 	public void Shield_WallBlocksShots_DomeDeploysSlowsEnemiesExpires_ChargeReturns()
 	{

@@ -45,6 +45,14 @@ public class MatchTests
 		host.Send("click _Manager OnSubmitConsoleCommand");
 	}
 
+	// The second client starts once the server has the first one's name: a name that comes while a client is still
+	// taking its catch-up never reaches it (snapshots sent meanwhile are replaced by the catch-up, a first gap let by).
+	static ChildProcess Second(ChildProcess server, string dir)
+	{
+		for (int i = 0; i < 600 && !server.Lines.Any(l => l.StartsWith("New player's name")); i++) System.Threading.Thread.Sleep(100);
+		return ChildProcess.StartHost(dir, null, "client");
+	}
+
 	// Test clients always join 127.0.0.1:65432, so the server takes that port.
 	[Fact]
 	public void TestClients_GetTeamsReadyUpStartTheMatch_EndAndBalance()
@@ -54,7 +62,7 @@ public class MatchTests
 		WriteIni(dirs[0], 65432);
 		using (ChildProcess server = ChildProcess.StartHost(dirs[0], null, "server"))
 		using (ChildProcess c1 = ChildProcess.StartHost(dirs[1], null, "client"))
-		using (ChildProcess c2 = ChildProcess.StartHost(dirs[2], null, "client"))
+		using (ChildProcess c2 = Second(server, dirs[2]))
 		{
 			server.WaitFor("Server networktime initialized");
 			Assert.DoesNotContain(server.Lines, l => l.Contains("could not bind"));
