@@ -272,9 +272,9 @@ public class ChallengeTests
 			EngineLoop.LoadScene(Scenes.Game);
 			Sys.buildType = Sys.BuildType.testClient;
 			w.Frames(3);
-			// The test client's join (ConnectLocal) on this run's port.
+			// The test client's join (ConnectLocal) on this run's port; the first spawn takes 300 frames (6 s of game time).
 			Menu.udpMgr.Connect("127.0.0.1", port.ToString());
-			Assert.True(Until(w, () => Menu.combatMgr.challengeMgr != null && Pilot.playerTeam != 0 && !Pilot.isRespawning));
+			Assert.True(Until(w, () => Menu.combatMgr.challengeMgr != null && Pilot.playerTeam != 0 && !Pilot.isRespawning, 30));
 			string name = server.WaitFor("New player's name: ").Substring(19);
 
 			ChallengeManager cm = Menu.combatMgr.challengeMgr;

@@ -214,7 +214,7 @@ public class EquipmentTests
 				c1.Send("wait 3.5");
 				c1.Send("show SpeedGate(Clone)");
 				c1.Send("show clipText");
-				c1.WaitFor("^SpeedGate\\(Clone\\) active=True position=\\(-600");
+				float gate = Z(c1.WaitFor("^SpeedGate\\(Clone\\) active=True position=\\(-600"));
 				c1.WaitFor("^clipText .* text=\"0\"");
 				c2.Send("show SpeedGate(Clone)");
 				c2.WaitFor("^SpeedGate\\(Clone\\) active=True position=\\(-600");
@@ -234,11 +234,18 @@ public class EquipmentTests
 				Assert.InRange(z2 - z1, 60f, 80f);
 				c1.Send("show alertText");
 				c1.WaitFor("used <color=#[0-9a-f]+>Speed Gate");
-				// The owner flies to within reach, aims at its gate and removes it.
-				c1.Send("key W 0.4");
-				c1.Send("wait 0.4");
-				c1.Send("key LeftShift 5");
-				c1.Send("wait 5.5");
+				// The owner flies to within reach (a burst, the brake; a shorter burst while the gate is over 25 m ahead, as a
+				// slow frame shortens a burst), aims at its gate and removes it.
+				for (int i = 0; i < 3; i++)
+				{
+					string burst = i == 0 ? "0.4" : "0.2";
+					c1.Send("key W " + burst);
+					c1.Send("wait " + burst);
+					c1.Send("key LeftShift 5");
+					c1.Send("wait 5.5");
+					c1.Send("show Player");
+					if (gate - Z(c1.WaitFor("^Player active")) < 25f) break;
+				}
 				c1.Send("key Mouse1 0.3");
 				c1.Send("wait 2");
 				c1.Send("show clipText");
