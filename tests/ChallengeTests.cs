@@ -289,7 +289,8 @@ public class ChallengeTests
 
 			string first = cm.currentChallenge.challengeName;
 			Assert.True(Until(w, () => Menu.hudMgr.alertText.text.Contains("Time Over. 1st: " + name), 6), Menu.hudMgr.alertText.text);
-			Assert.True(Until(w, () => Menu.combatMgr.challengeMgr != null && Menu.combatMgr.challengeMgr.currentChallenge.challengeName != first, 2));
+			// Within one rotation period (4 s): under load the rotation may already have come before first was read.
+			Assert.True(Until(w, () => Menu.combatMgr.challengeMgr != null && Menu.combatMgr.challengeMgr.currentChallenge.challengeName != first, 6));
 
 			Menu.ConsoleInputField.text = "m.challenge";
 			Menu.OnSubmitConsoleCommand();
