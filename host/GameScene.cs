@@ -58,6 +58,7 @@ public static partial class Scenes
 	static void BuildGame()
 	{
 		GameAssets();
+		LANBroadcastService.AnnounceInfo = LanAnnounce;
 		// SCENE_TRACE=1: exception stack traces on the console, and the script references left null (SceneTools).
 		if (Environment.GetEnvironmentVariable("SCENE_TRACE") != null && !traced) { traced = true; Application.logMessageReceived += (m, st, t) => { if (t == LogType.Exception) Console.WriteLine(st); }; }
 
@@ -647,5 +648,21 @@ public static partial class Scenes
 		SceneTools.Layer(p, LayerManager.playerInt);
 		hitbox.layer = LayerManager.playerHitboxInt;
 		return p;
+	}
+
+	// What the LAN announce sends: the running server's info and its version without the last part.
+	static HostData LanAnnounce()
+	{
+		ServerListItem.ServerInfo info = NetworkTrafficManager.activeServerInfo;
+		if (info == null) return null;
+		HostData h = new HostData();
+		h.gameName = info.serverName;
+		h.ip = new[] { info.externalIP };
+		int.TryParse(info.externalPort, out h.port);
+		h.connectedPlayers = info.playerCount;
+		h.playerLimit = info.maxPlayers;
+		h.guid = info.guid;
+		h.comment = PRIRITIX_Utilities.GetVersionWithoutLast(Sys.buildVersion).ToString();
+		return h;
 	}
 }

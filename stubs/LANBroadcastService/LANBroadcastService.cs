@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using UnityEngine;
 
@@ -12,8 +11,7 @@ using UnityEngine;
 /// a searcher listens on that port for searchDuration seconds and hands the servers it heard, once each, to its
 /// callback as HostData[] (from Update, on the main thread). The address is 127.0.0.1 unless the environment
 /// variable GAME_LAN_BROADCAST_ADDRESS names another (e.g. 255.255.255.255 on a real LAN).
-/// The announced data comes from AnnounceInfo when the host sets it; otherwise from the game's own
-/// NetworkTrafficManager.activeServerInfo and Sys.buildVersion (read by name, as this assembly cannot see the game's).
+/// The announced data comes from AnnounceInfo, which the scene sets (the component's announce settings).
 /// An announced IP of 0.0.0.0 or empty is replaced by the address the datagram came from.
 /// </summary>
 public class LANBroadcastService : MonoBehaviour
@@ -24,7 +22,7 @@ public class LANBroadcastService : MonoBehaviour
     public float announceInterval = 1f;
     public float searchDuration = 2.5f;
 
-    /// <summary>Optional: what a server announces (read at every announce).</summary>
+    /// <summary>What a server announces (read at every announce); nothing is announced while it is unset.</summary>
     public static Func<HostData> AnnounceInfo;
 
     UdpClient announcer;
@@ -127,7 +125,7 @@ public class LANBroadcastService : MonoBehaviour
 
     void Announce()
     {
-        HostData h = AnnounceInfo != null ? AnnounceInfo() : GameAnnounceInfo();
+        HostData h = AnnounceInfo != null ? AnnounceInfo() : null;
         if (h == null)
             return;
         string text = Magic + "\n" + h.gameName + "\n" + (h.ip != null ? string.Join("", h.ip) : "") + "\n" + h.port + "\n" +
@@ -161,52 +159,5 @@ public class LANBroadcastService : MonoBehaviour
         h.gameType = f[7];
         h.guid = f[8];
         found[h.ip[0] + ":" + port] = h;
-    }
-
-    /// <summary>What the game's server would announce: its activeServerInfo and its version without the last part.</summary>
-    static HostData GameAnnounceInfo()
-    {
-        object info = GetStatic("NetworkTrafficManager", "activeServerInfo");
-        if (info == null)
-            return null;
-        HostData h = new HostData();
-        h.gameName = Convert.ToString(GetField(info, "serverName"));
-        h.ip = new string[] { Convert.ToString(GetField(info, "externalIP")) };
-        int port;
-        int.TryParse(Convert.ToString(GetField(info, "externalPort")), out port);
-        h.port = port;
-        h.connectedPlayers = Convert.ToInt32(GetField(info, "playerCount"));
-        h.playerLimit = Convert.ToInt32(GetField(info, "maxPlayers"));
-        h.guid = Convert.ToString(GetField(info, "guid"));
-        object version = GetStatic("Sys", "buildVersion");
-        Type utilities = FindType("PRIRITIX_Utilities");
-        MethodInfo trim = utilities != null ? utilities.GetMethod("GetVersionWithoutLast") : null;
-        if (version != null)
-            h.comment = (trim != null ? trim.Invoke(null, new object[] { version }) : version).ToString();
-        return h;
-    }
-
-    static Type FindType(string name)
-    {
-        foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-        {
-            Type t = a.GetType(name);
-            if (t != null)
-                return t;
-        }
-        return null;
-    }
-
-    static object GetStatic(string typeName, string field)
-    {
-        Type t = FindType(typeName);
-        FieldInfo f = t != null ? t.GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static) : null;
-        return f != null ? f.GetValue(null) : null;
-    }
-
-    static object GetField(object o, string field)
-    {
-        FieldInfo f = o.GetType().GetField(field);
-        return f != null ? f.GetValue(o) : null;
     }
 }
