@@ -256,14 +256,14 @@ public class ChallengeTests
 		}
 	}
 
-	// The server (child process, challenge intermission on, challenges rotated every 4 s) and this test's
+	// The server (child process, challenge intermission on, challenges rotated every 8 s) and this test's
 	// client: challenge mode reaches the client, its time is reported and ranked, the rotation and m.challenge.
 	[Fact]
 	public void G14_Server_ChallengeIntermission_ClientReportsTime_RotationAndToggle()
 	{
 		string dir = TempFolder.Create("challenge-server");
 		Directory.CreateDirectory(Path.Combine(dir, "cfg"));
-		File.WriteAllText(Path.Combine(dir, "cfg", "server.ini"), "[Server]\nLAN = 0\nIntermissionTime = 0\nChallengeTimer = 4\n");
+		File.WriteAllText(Path.Combine(dir, "cfg", "server.ini"), "[Server]\nLAN = 0\nIntermissionTime = 0\nChallengeTimer = 8\n");
 		int port = ChildProcess.FreeUdpPort();
 		using (ChildProcess server = ChildProcess.StartHost(dir, null, "server", "-CustomArgs:ip=127.0.0.1;port=" + port))
 		using (GameWorld w = new GameWorld())
@@ -276,8 +276,10 @@ public class ChallengeTests
 			Menu.udpMgr.Connect("127.0.0.1", port.ToString());
 			Assert.True(Until(w, () => Menu.combatMgr.challengeMgr != null && Pilot.playerTeam != 0 && !Pilot.isRespawning, 30));
 			string name = server.WaitFor("New player's name: ").Substring(19);
-
+			// The run starts as a challenge comes in, so that it ends within that challenge's 8 s.
 			ChallengeManager cm = Menu.combatMgr.challengeMgr;
+			Assert.True(Until(w, () => Menu.combatMgr.challengeMgr != null && Menu.combatMgr.challengeMgr != cm, 12));
+			cm = Menu.combatMgr.challengeMgr;
 			Input.HostPressKey(KeyCode.Return, 0f);
 			w.Frames(3);
 			Through(w, cm, 0);
@@ -288,8 +290,7 @@ public class ChallengeTests
 			Assert.True(Until(w, () => Menu.hudMgr.alertText.text.Contains(name + " took 1st place with time: " + time), 3), Menu.hudMgr.alertText.text);
 
 			string first = cm.currentChallenge.challengeName;
-			Assert.True(Until(w, () => Menu.hudMgr.alertText.text.Contains("Time Over. 1st: " + name), 6), Menu.hudMgr.alertText.text);
-			// Within one rotation period (4 s): under load the rotation may already have come before first was read.
+			Assert.True(Until(w, () => Menu.hudMgr.alertText.text.Contains("Time Over. 1st: " + name), 10), Menu.hudMgr.alertText.text);
 			Assert.True(Until(w, () => Menu.combatMgr.challengeMgr != null && Menu.combatMgr.challengeMgr.currentChallenge.challengeName != first, 6));
 
 			Menu.ConsoleInputField.text = "m.challenge";

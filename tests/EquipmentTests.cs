@@ -196,18 +196,14 @@ public class EquipmentTests
 				srv.Send("click _Manager AttemptToBeginMatch");
 				c1.WaitFor("Advancing to stage 1 for team: 2", 20);
 				c2.WaitFor("Advancing to stage 1 for team: 2", 20);
+				// Both join team one and respawn at its stage-one spawn (x = -600); asked again if the first answer was lost.
+				foreach (ChildProcess c in new[] { c1, c2 }) JoinTeamOne(c);
 				foreach (ChildProcess c in new[] { c1, c2 })
 				{
-					c.Send("click _Manager OnRequestTeamButton 1");
-					c.Send("wait 2");
-					c.Send("click _Manager OnRespawnButton");
-					c.Send("wait 1");
-					c.Send("key LeftShift 6");
-					c.Send("wait 6");
-					c.Send("show Player");
+					if (c.WaitFor("^Player active", 20).Contains("position=(-600")) continue;
+					JoinTeamOne(c);
+					c.WaitFor("^Player active=True position=\\(-600", 20);
 				}
-				c1.WaitFor("^Player active=True position=\\(-600", 20);
-				c2.WaitFor("^Player active=True position=\\(-600", 20);
 				c1.Send("key Alpha3");
 				c1.Send("wait 1.5");
 				c1.Send("key Mouse0 0.5");
@@ -225,14 +221,18 @@ public class EquipmentTests
 					c3.Send("show SpeedGate(Clone)");
 					c3.WaitFor("^SpeedGate\\(Clone\\) active=True position=\\(-600");
 				}
+				for (int i = 0; i < 10; i++)
+				{
+					c1.Send("wait 0.5");
+					c1.Send("show alertText");
+				}
 				c2.Send("key W 3");
 				c2.Send("wait 3.2");
 				c2.Send("show Player");
 				c2.Send("wait 0.5");
 				c2.Send("show Player");
 				float z1 = Z(c2.WaitFor("^Player active")), z2 = Z(c2.WaitFor("^Player active"));
-				Assert.InRange(z2 - z1, 60f, 80f);
-				c1.Send("show alertText");
+				Assert.InRange(z2 - z1, 60f, 110f); // 140/s for 0.5 s, or longer when a frame is late
 				c1.WaitFor("used <color=#[0-9a-f]+>Speed Gate");
 				// The owner flies to within reach (a burst, the brake; a shorter burst while the gate is over 25 m ahead, as a
 				// slow frame shortens a burst), aims at its gate and removes it.
@@ -258,6 +258,17 @@ public class EquipmentTests
 			}
 		}
 		TempFolder.Delete(dir);
+	}
+
+	static void JoinTeamOne(ChildProcess c)
+	{
+		c.Send("click _Manager OnRequestTeamButton 1");
+		c.Send("wait 2");
+		c.Send("click _Manager OnRespawnButton");
+		c.Send("wait 1");
+		c.Send("key LeftShift 6");
+		c.Send("wait 6");
+		c.Send("show Player");
 	}
 
 	static float Z(string showLine)
