@@ -61,18 +61,6 @@ public class INIParser
 		return IsSectionExists(section) && data[section].ContainsKey(key);
 	}
 
-	public void SectionDelete(string section)
-	{
-		if (IsSectionExists(section))
-			data.Sections.RemoveSection(section);
-	}
-
-	public void KeyDelete(string section, string key)
-	{
-		if (IsKeyExists(section, key))
-			data[section].RemoveKey(key);
-	}
-
 	string Raw(string section, string key)
 	{
 		return IsKeyExists(section, key) ? data[section][key] : null;
@@ -91,37 +79,11 @@ public class INIParser
 		return v != null && int.TryParse(v.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out r) ? r : defaultValue;
 	}
 
-	public long ReadValue(string section, string key, long defaultValue)
-	{
-		long r;
-		string v = Raw(section, key);
-		return v != null && long.TryParse(v.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out r) ? r : defaultValue;
-	}
-
 	public float ReadValue(string section, string key, float defaultValue)
 	{
 		float r;
 		string v = Raw(section, key);
 		return v != null && float.TryParse(v.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out r) ? r : defaultValue;
-	}
-
-	public double ReadValue(string section, string key, double defaultValue)
-	{
-		double r;
-		string v = Raw(section, key);
-		return v != null && double.TryParse(v.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out r) ? r : defaultValue;
-	}
-
-	// Booleans are kept as 1 / 0 (ConfigManager.ReadBool reads them back as ints).
-	public bool ReadValue(string section, string key, bool defaultValue)
-	{
-		string v = Raw(section, key);
-		if (v == null)
-			return defaultValue;
-		v = v.Trim();
-		if (v == "1" || v.Equals("true", StringComparison.OrdinalIgnoreCase)) return true;
-		if (v == "0" || v.Equals("false", StringComparison.OrdinalIgnoreCase)) return false;
-		return defaultValue;
 	}
 
 	public void WriteValue(string section, string key, string value)
@@ -134,8 +96,6 @@ public class INIParser
 	}
 
 	public void WriteValue(string section, string key, int value) { WriteValue(section, key, value.ToString(CultureInfo.InvariantCulture)); }
-	public void WriteValue(string section, string key, long value) { WriteValue(section, key, value.ToString(CultureInfo.InvariantCulture)); }
 	public void WriteValue(string section, string key, float value) { WriteValue(section, key, value.ToString("R", CultureInfo.InvariantCulture)); }
-	public void WriteValue(string section, string key, double value) { WriteValue(section, key, value.ToString("R", CultureInfo.InvariantCulture)); }
 	public void WriteValue(string section, string key, bool value) { WriteValue(section, key, value ? "1" : "0"); }
 }
