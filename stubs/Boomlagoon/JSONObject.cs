@@ -69,18 +69,6 @@ namespace Boomlagoon.JSON
 			return k == JsonValueKind.True;
 		}
 
-		public double GetNumber(string key)
-		{
-			JsonNode v;
-			return Kind(key, out v) == JsonValueKind.Number ? v.GetValue<double>() : 0.0;
-		}
-
-		public JSONObject GetObject(string key)
-		{
-			JsonNode v;
-			return Kind(key, out v) == JsonValueKind.Object ? new JSONObject((JsonObject)v) : null;
-		}
-
 		public void Add(string key, string value) { node[key] = value; }
 		public void Add(string key, double value) { node[key] = value; }
 		public void Add(string key, bool value) { node[key] = value; }

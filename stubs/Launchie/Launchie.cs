@@ -52,7 +52,6 @@ namespace Launchie
 		public void setOnError(ErrorHandler e) { onError = e; }
 
 		public string getAvailableVersion() { return availableVersion; }
-		public string getCurrentVersion() { return currentVersion; }
 		public double getSize() { return size; }
 		public string getReleaseNotes() { return releaseNotes; }
 		public void setCurrentVersion(string v) { currentVersion = (v ?? string.Empty).Trim(); }

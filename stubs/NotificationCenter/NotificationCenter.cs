@@ -54,13 +54,6 @@ public class NotificationCenter
         list.Add(entry);
     }
 
-    public void RemoveObserver(Component observer, string name)
-    {
-        List<Entry> list;
-        if (observers.TryGetValue(name, out list))
-            list.RemoveAll(e => e.observer == observer);
-    }
-
     public void PostNotification(Component sender, string name)
     {
         PostNotification(sender, name, null);

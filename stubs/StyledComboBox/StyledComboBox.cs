@@ -35,10 +35,4 @@ public class StyledComboBox : UnityEngine.MonoBehaviour
 		if (selectedIndex < 0 && items.Count > 0)
 			selectedIndex = 0;
 	}
-
-	public void ClearItems()
-	{
-		items.Clear();
-		selectedIndex = -1;
-	}
 }

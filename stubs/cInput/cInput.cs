@@ -51,11 +51,6 @@ public static class cInput
 		bindings[action].secondary = string.IsNullOrEmpty(secondary) ? "None" : secondary;
 	}
 
-	public static bool IsKeyDefined(string action)
-	{
-		return bindings.ContainsKey(action);
-	}
-
 	// input 1 = primary, 2 = secondary.
 	public static string GetText(string action, int input = 1)
 	{
@@ -63,11 +58,6 @@ public static class cInput
 		if (!bindings.TryGetValue(action, out b))
 			return string.Empty;
 		return input == 2 ? b.secondary : b.primary;
-	}
-
-	public static void ResetInputs()
-	{
-		bindings.Clear();
 	}
 
 	// 0 = held, 1 = went down this frame, 2 = went up this frame.

@@ -87,13 +87,6 @@ namespace UnityEngine
 			if (index < 0 || index >= EngineLoop.SceneNames.Count) { Debug.LogError("Scene index " + index + " is not in the build."); return; }
 			LoadLevel(EngineLoop.SceneNames[index]);
 		}
-		public static AsyncOperation LoadLevelAsync(string name)
-		{
-			LoadLevel(name);
-			AsyncOperation op = new AsyncOperation();
-			EngineLoop.s_PendingLevelOp = op;
-			return op;
-		}
 	}
 
 	public enum SystemLanguage { English = 10, Unknown = 42 }

@@ -48,7 +48,6 @@ namespace UnityEngine
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
 
 		public static void Break() { } // pauses the editor only
-		public static void ClearDeveloperConsole() { }
 
 		static void Write(LogType type, object message)
 		{

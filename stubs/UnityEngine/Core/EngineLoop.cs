@@ -96,18 +96,6 @@ namespace UnityEngine
 			Guard(Input.EndFrame);
 		}
 
-		/// <summary>Runs frames for the given seconds (of game time when SimulatedDeltaTime is set), or until Quit.</summary>
-		public static void RunFor(float seconds)
-		{
-			float start = SimulatedDeltaTime > 0f ? Time.unscaledTime : Time.realtimeSinceStartup;
-			while (!QuitRequested)
-			{
-				Frame();
-				float now = SimulatedDeltaTime > 0f ? Time.unscaledTime : Time.realtimeSinceStartup;
-				if (now - start >= seconds) break;
-			}
-		}
-
 		/// <summary>Destroys every scene object not marked DontDestroyOnLoad (prefabs stay), then builds the
 		/// scene through SceneBuilder inside BeginLoad/EndLoad. Application.LoadLevel ends up here at the end of a frame.</summary>
 		public static void LoadScene(string name)

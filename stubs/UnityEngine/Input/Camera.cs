@@ -58,7 +58,6 @@ namespace UnityEngine
 			get { if (m_Aspect > 0f) return m_Aspect; Rect p = pixelRect; return p.height > 0f ? p.width / p.height : 1f; }
 			set { m_Aspect = value; }
 		}
-		public void ResetAspect() { m_Aspect = -1f; }
 		public void Render() { }
 
 		static bool Usable(Camera c) { return c != null && c.gameObject != null && c.enabled && c.gameObject.activeInHierarchy; }
@@ -130,15 +129,5 @@ namespace UnityEngine
 		}
 
 		public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
-		public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
-
-		// Rays start on the near plane, as in Unity.
-		public Ray ViewportPointToRay(Vector3 position)
-		{
-			Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, m_NearClipPlane));
-			Vector3 dir = m_Orthographic ? transform.forward : (origin - transform.position).normalized;
-			return new Ray(origin, dir);
-		}
-		public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Input: keys, mouse buttons, axes and typed text set by the host's verbs, advanced once per frame.
+// Stand-in for UnityEngine's Input: keys, mouse buttons and axes set by the host's verbs, advanced once per frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,7 +9,6 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> s_HostHeld = new HashSet<KeyCode>();
 		static readonly Dictionary<KeyCode, double> s_PressUntil = new Dictionary<KeyCode, double>();
 		static readonly Dictionary<string, float> s_HostAxes = new Dictionary<string, float>();
-		static readonly System.Text.StringBuilder s_HostTyped = new System.Text.StringBuilder();
 		static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
 
 		static HashSet<KeyCode> s_Held = new HashSet<KeyCode>(), s_Prev = new HashSet<KeyCode>();
@@ -52,23 +51,12 @@ namespace UnityEngine
 			lock (s_Lock) s_HostAxes[name] = value;
 		}
 
-		public static void HostSetMousePosition(Vector3 position)
-		{
-			lock (s_Lock) mousePosition = position;
-		}
-
-		// Characters typed during the next frame (Input.inputString and OnGUI key events).
-		public static void HostType(string text)
-		{
-			lock (s_Lock) s_HostTyped.Append(text);
-		}
-
-		// Clears every held key, axis and typed text (EngineLoop.Reset).
+		// Clears every held key and axis (EngineLoop.Reset).
 		internal static void Reset()
 		{
 			lock (s_Lock)
 			{
-				s_HostHeld.Clear(); s_PressUntil.Clear(); s_HostAxes.Clear(); s_HostTyped.Clear();
+				s_HostHeld.Clear(); s_PressUntil.Clear(); s_HostAxes.Clear();
 				s_Held.Clear(); s_Prev.Clear(); s_Down.Clear(); s_Up.Clear(); s_Axes.Clear(); s_InputString = "";
 			}
 		}
@@ -77,7 +65,6 @@ namespace UnityEngine
 
 		internal static void BeginFrame()
 		{
-			string typed;
 			lock (s_Lock)
 			{
 				double now = s_Clock.Elapsed.TotalSeconds;
@@ -89,8 +76,6 @@ namespace UnityEngine
 				s_Axes = new Dictionary<string, float>(s_HostAxes);
 				foreach (string name in new List<string>(s_HostAxes.Keys))
 					if (name.StartsWith("Mouse ")) s_HostAxes.Remove(name);
-				typed = s_HostTyped.ToString();
-				s_HostTyped.Length = 0;
 			}
 			s_Down = new HashSet<KeyCode>(s_Held); s_Down.ExceptWith(s_Prev);
 			s_Up = new HashSet<KeyCode>(s_Prev); s_Up.ExceptWith(s_Held);
@@ -105,9 +90,7 @@ namespace UnityEngine
 				if (ev == null && (k < KeyCode.Mouse0 || k > KeyCode.Mouse6))
 					ev = new Event { type = EventType.KeyDown, keyCode = k, character = ch };
 			}
-			sb.Append(typed);
 			s_InputString = sb.ToString();
-			if (ev == null && typed.Length > 0) ev = new Event { type = EventType.KeyDown, keyCode = KeyCode.None, character = typed[0] };
 			if (ev == null)
 			{
 				foreach (KeyCode k in s_Up)
@@ -165,7 +148,6 @@ namespace UnityEngine
 		public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
 		public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
 
-		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 
@@ -195,7 +177,6 @@ namespace UnityEngine
 			if (axisName == "Vertical") return Pair(KeyCode.W, KeyCode.UpArrow) - Pair(KeyCode.S, KeyCode.DownArrow);
 			return 0f;
 		}
-		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 		static float Pair(KeyCode a, KeyCode b) { return GetKey(a) || GetKey(b) ? 1f : 0f; }
 
 		// ---- key names ("a", "left shift", "mouse 0", ...) as Unity's string forms; KeyCode names are accepted too ----

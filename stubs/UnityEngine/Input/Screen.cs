@@ -2,7 +2,6 @@
 namespace UnityEngine
 {
 	public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
-	public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
 
 	public struct Resolution
 	{

@@ -21,17 +21,8 @@ namespace UnityEngine
 			return x < y ? ((long)x << 32) | (uint)y : ((long)y << 32) | (uint)x;
 		}
 
-		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
-		{
-			if (ignore) s_IgnorePairs.Add(PairKey(collider1, collider2)); else s_IgnorePairs.Remove(PairKey(collider1, collider2));
-		}
 		public static bool GetIgnoreCollision(Collider collider1, Collider collider2) { return s_IgnorePairs.Contains(PairKey(collider1, collider2)); }
 
-		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-		{
-			if (ignore) { s_LayerIgnore[layer1] |= 1 << layer2; s_LayerIgnore[layer2] |= 1 << layer1; }
-			else { s_LayerIgnore[layer1] &= ~(1 << layer2); s_LayerIgnore[layer2] &= ~(1 << layer1); }
-		}
 		public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return (s_LayerIgnore[layer1] & (1 << layer2)) != 0; }
 
 		// Live colliders (drops destroyed ones from the registry).

@@ -51,7 +51,6 @@ namespace UnityEngine
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
-		public void MovePosition(Vector3 position) { m_MovePos = position; m_HasMovePos = true; }
 		public void MoveRotation(Quaternion rot) { m_MoveRot = rot; m_HasMoveRot = true; }
 
 		static void Apply(Vector3 v, ForceMode mode, float mass, ref Vector3 accel, ref Vector3 delta)
@@ -70,30 +69,11 @@ namespace UnityEngine
 			if (!m_IsKinematic) Apply(force, mode, m_Mass, ref m_Accel, ref m_DeltaV);
 		}
 		public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) { AddForce(new Vector3(x, y, z), mode); }
-		public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { AddForce(transform.rotation * force, mode); }
 
 		// Torque uses a plain inertia of `mass` about every axis.
 		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
 		{
 			if (!m_IsKinematic) Apply(torque, mode, m_Mass, ref m_AngAccel, ref m_DeltaW);
-		}
-		public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { AddTorque(transform.rotation * torque, mode); }
-
-		public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
-		{
-			AddForce(force, mode);
-			AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
-		}
-
-		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force)
-		{
-			Vector3 from = explosionPosition - Vector3.up * upwardsModifier;
-			Vector3 d = worldCenterOfMass - from;
-			float dist = d.magnitude;
-			if (explosionRadius > 0f && dist > explosionRadius) return;
-			float scale = explosionRadius > 0f ? 1f - dist / explosionRadius : 1f;
-			Vector3 dir = dist > 1e-6f ? d / dist : Vector3.up;
-			AddForce(dir * explosionForce * scale, mode);
 		}
 
 		static Vector3 Freeze(Vector3 v, RigidbodyConstraints c, RigidbodyConstraints fx, RigidbodyConstraints fy, RigidbodyConstraints fz)

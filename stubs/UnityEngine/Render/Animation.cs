@@ -15,14 +15,9 @@ namespace UnityEngine
 		public bool applyRootMotion;
 		public string currentState = "";
 
-		public void SetBool(string name, bool value) { parameters[name] = value; }
 		public bool GetBool(string name) { object o; return parameters.TryGetValue(name, out o) && o is bool && (bool)o; }
 		public void SetFloat(string name, float value) { parameters[name] = value; }
 		public float GetFloat(string name) { object o; return parameters.TryGetValue(name, out o) && o is float ? (float)o : 0f; }
-		public void SetInteger(string name, int value) { parameters[name] = value; }
-		public int GetInteger(string name) { object o; return parameters.TryGetValue(name, out o) && o is int ? (int)o : 0; }
-		public void SetTrigger(string name) { parameters[name] = true; }
-		public void ResetTrigger(string name) { parameters[name] = false; }
 		public void Play(string stateName) { currentState = stateName; }
 		public void Play(string stateName, int layer) { currentState = stateName; }
 		public void CrossFade(string stateName, float transitionDuration) { currentState = stateName; }
@@ -86,7 +81,6 @@ namespace UnityEngine
 		public void CrossFade(string animation) { Play(animation); }
 		public void CrossFade(string animation, float fadeLength) { Play(animation); }
 		public void Stop() { playing = null; foreach (AnimationState s in states.Values) s.enabled = false; }
-		public bool IsPlaying(string name) { return playing == name; }
 		public bool isPlaying { get { return playing != null; } }
 	}
 }

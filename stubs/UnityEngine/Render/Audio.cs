@@ -15,7 +15,6 @@ namespace UnityEngine
 		public int frequency { get { return 44100; } }
 		public int channels { get { return 2; } }
 		public int samples { get { return (int)(m_Length * 44100); } }
-		public bool LoadAudioData() { return true; }
 	}
 
 	public class AudioSource : Behaviour
@@ -74,8 +73,6 @@ namespace UnityEngine
 		}
 
 		public void Play(ulong delay) { Play(); }
-		public void PlayDelayed(float delay) { Play(); playStart += delay; }
-		public void PlayScheduled(double time) { Play(); }
 
 		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
 		public void PlayOneShot(AudioClip clip, float volumeScale)
@@ -94,11 +91,6 @@ namespace UnityEngine
 		public void Pause()
 		{
 			if (!paused) { paused = true; pausedAt = Time.time; }
-		}
-
-		public void UnPause()
-		{
-			if (paused) { paused = false; playStart += Time.time - pausedAt; }
 		}
 
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }

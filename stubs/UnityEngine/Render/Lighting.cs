@@ -50,7 +50,6 @@ namespace UnityEngine
 		public Color color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
 		public Rect pixelInset;
 		public int border;
-		public bool HitTest(Vector3 screenPosition) { return false; }
 	}
 
 	public class Projector : Behaviour

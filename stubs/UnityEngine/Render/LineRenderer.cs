@@ -34,23 +34,6 @@ namespace UnityEngine
 			m_Positions[index] = position;
 		}
 
-		public Vector3 GetPosition(int index)
-		{
-			return index >= 0 && index < m_Positions.Length ? m_Positions[index] : Vector3.zero;
-		}
-
-		public void SetPositions(Vector3[] positions)
-		{
-			for (int i = 0; i < positions.Length && i < m_Positions.Length; i++) m_Positions[i] = positions[i];
-		}
-
-		public int GetPositions(Vector3[] positions)
-		{
-			int n = Math.Min(positions.Length, m_Positions.Length);
-			Array.Copy(m_Positions, positions, n);
-			return n;
-		}
-
 		public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
 		public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
 	}

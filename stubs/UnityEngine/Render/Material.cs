@@ -22,23 +22,6 @@ namespace UnityEngine
 			if (!found.TryGetValue(name, out s)) { s = new Shader(name); found[name] = s; }
 			return s;
 		}
-
-		public static int PropertyToID(string name)
-		{
-			int id;
-			if (!ids.TryGetValue(name, out id)) { id = ids.Count + 1; ids[name] = id; }
-			return id;
-		}
-
-		public static void SetGlobalFloat(string name, float value) { globals[name] = value; }
-		public static void SetGlobalInt(string name, int value) { globals[name] = (float)value; }
-		public static void SetGlobalColor(string name, Color value) { globals[name] = value; }
-		public static void SetGlobalVector(string name, Vector4 value) { globals[name] = value; }
-		public static void SetGlobalTexture(string name, Texture value) { globals[name] = value; }
-		public static float GetGlobalFloat(string name) { object o; return globals.TryGetValue(name, out o) && o is float ? (float)o : 0f; }
-		public static Color GetGlobalColor(string name) { object o; return globals.TryGetValue(name, out o) && o is Color ? (Color)o : new Color(0, 0, 0, 0); }
-		public static Vector4 GetGlobalVector(string name) { object o; return globals.TryGetValue(name, out o) && o is Vector4 ? (Vector4)o : Vector4.zero; }
-		public static Texture GetGlobalTexture(string name) { object o; return globals.TryGetValue(name, out o) ? o as Texture : null; }
 	}
 
 	public class Material : Object
@@ -74,8 +57,6 @@ namespace UnityEngine
 		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
 		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
-		public bool HasProperty(string name) { return props.ContainsKey(name) || name == "_Color" || name == "_MainTex"; }
-
 		public void SetColor(string name, Color value) { props[name] = value; }
 		public Color GetColor(string name)
 		{
@@ -100,16 +81,11 @@ namespace UnityEngine
 		public void SetTextureScale(string name, Vector2 value) { props[name + "_ST.scale"] = value; }
 		public Vector2 GetTextureScale(string name) { object o; return props.TryGetValue(name + "_ST.scale", out o) ? (Vector2)o : Vector2.one; }
 
-		public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-		public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
 		public string[] shaderKeywords
 		{
 			get { string[] a = new string[keywords.Count]; keywords.CopyTo(a); return a; }
 			set { keywords.Clear(); if (value != null) foreach (string k in value) keywords.Add(k); }
 		}
-
-		public bool SetPass(int pass) { return true; }
 	}
 
 	public sealed class MaterialPropertyBlock

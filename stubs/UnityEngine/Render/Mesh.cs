@@ -69,9 +69,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int[] GetTriangles(int submesh) { return triangles; }
-		public void SetTriangles(int[] tris, int submesh) { triangles = tris; }
-
 		public void Clear() { Clear(true); }
 
 		public void Clear(bool keepVertexLayout)
@@ -113,10 +110,5 @@ namespace UnityEngine
 			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
 			m_Normals = n;
 		}
-
-		public void RecalculateTangents() { }
-		public void MarkDynamic() { }
-		public void Optimize() { }
-		public void UploadMeshData(bool markNoLongerReadable) { }
 	}
 }

@@ -17,16 +17,6 @@ namespace UnityEngine
 		public int heightmapWidth { get { return heightmapResolution; } }
 		public int heightmapHeight { get { return heightmapResolution; } }
 
-		// Heights are kept normalized (0..1) as in Unity, indexed [y, x].
-		public float[,] GetHeights(int xBase, int yBase, int width, int height)
-		{
-			float[,] r = new float[height, width];
-			for (int y = 0; y < height; y++)
-				for (int x = 0; x < width; x++)
-					r[y, x] = heights[yBase + y, xBase + x];
-			return r;
-		}
-
 		public void SetHeights(int xBase, int yBase, float[,] values)
 		{
 			for (int y = 0; y < values.GetLength(0); y++)
@@ -49,15 +39,6 @@ namespace UnityEngine
 		public static Terrain activeTerrain
 		{
 			get { return (Terrain)Object.FindObjectOfType(typeof(Terrain)); }
-		}
-
-		public float SampleHeight(Vector3 worldPosition)
-		{
-			Vector3 p = worldPosition - transform.position;
-			int n = terrainData.heightmapResolution - 1;
-			int x = Mathf.RoundToInt(p.x / terrainData.size.x * n);
-			int z = Mathf.RoundToInt(p.z / terrainData.size.z * n);
-			return terrainData.GetHeight(x, z);
 		}
 	}
 

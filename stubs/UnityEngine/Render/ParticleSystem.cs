@@ -6,7 +6,6 @@ namespace UnityEngine
 	public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
 	public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
 	public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
-	public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
 
 	public class ParticleSystem : Component
 	{
@@ -182,19 +181,6 @@ namespace UnityEngine
 			particles.Add(p);
 		}
 
-		public int GetParticles(Particle[] array)
-		{
-			int n = Mathf.Min(array.Length, particles.Count);
-			particles.CopyTo(0, array, 0, n);
-			return n;
-		}
-
-		public void SetParticles(Particle[] array, int size)
-		{
-			particles.Clear();
-			for (int i = 0; i < size && i < array.Length; i++) particles.Add(array[i]);
-		}
-
 		void ForChildren(System.Action<ParticleSystem> act)
 		{
 			ParticleSystem[] all = GetComponentsInChildren<ParticleSystem>();
@@ -203,14 +189,5 @@ namespace UnityEngine
 				if (all[i] != this) act(all[i]);
 			}
 		}
-	}
-
-	public class ParticleSystemRenderer : Renderer
-	{
-		public ParticleSystemRenderMode renderMode = ParticleSystemRenderMode.Billboard;
-		public Mesh mesh;
-		public float lengthScale = 2f;
-		public float velocityScale;
-		public float maxParticleSize = 0.5f;
 	}
 }

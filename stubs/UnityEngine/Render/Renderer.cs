@@ -80,22 +80,6 @@ namespace UnityEngine
 	{
 	}
 
-	public class SkinnedMeshRenderer : Renderer
-	{
-		public Mesh sharedMesh;
-		public Transform rootBone;
-		public Transform[] bones = new Transform[0];
-		public bool updateWhenOffscreen;
-	}
-
-	public class SpriteRenderer : Renderer
-	{
-		public Sprite sprite;
-		public Color color = Color.white;
-		public bool flipX;
-		public bool flipY;
-	}
-
 	public class MeshFilter : Component
 	{
 		[SerializeField] Mesh m_Mesh;

@@ -100,18 +100,6 @@ namespace UnityEngine
 					SetPixel(x + i, y + j, colors[j * blockWidth + i]);
 		}
 
-		public Color32[] GetPixels32()
-		{
-			Color32[] r = new Color32[pixels.Length];
-			for (int i = 0; i < pixels.Length; i++) r[i] = pixels[i];
-			return r;
-		}
-
-		public void SetPixels32(Color32[] colors)
-		{
-			for (int i = 0; i < pixels.Length && i < colors.Length; i++) pixels[i] = colors[i];
-		}
-
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
@@ -130,8 +118,6 @@ namespace UnityEngine
 			Resize(w, h);
 			return true;
 		}
-
-		public byte[] EncodeToPNG() { return imageBytes != null ? (byte[])imageBytes.Clone() : new byte[0]; }
 
 		static bool ReadImageSize(byte[] d, out int w, out int h)
 		{
@@ -194,8 +180,6 @@ namespace UnityEngine
 
 		public bool Create() { created = true; return true; }
 		public void Release() { created = false; }
-		public bool IsCreated() { return created; }
-		public void DiscardContents() { }
 
 		public static RenderTexture GetTemporary(int width, int height) { return GetTemporary(width, height, 0, RenderTextureFormat.Default); }
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default); }

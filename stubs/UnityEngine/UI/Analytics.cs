@@ -5,7 +5,6 @@ using System.Text;
 namespace UnityEngine.Analytics
 {
 	public enum AnalyticsResult { Ok = 0, NotInitialized = 1, AnalyticsDisabled = 2, TooManyItems = 3, SizeLimitReached = 4, TooManyRequests = 5, InvalidData = 6, UnsupportedPlatform = 7 }
-	public enum Gender { Male = 0, Female = 1, Unknown = 2 }
 
 	public static class Analytics
 	{
@@ -47,20 +46,13 @@ namespace UnityEngine.Analytics
 			Debug.Log("Analytics user id: " + userId);
 			return AnalyticsResult.Ok;
 		}
-
-		public static AnalyticsResult SetUserGender(Gender gender) { return AnalyticsResult.Ok; }
-		public static AnalyticsResult SetUserBirthYear(int birthYear) { return AnalyticsResult.Ok; }
-		public static AnalyticsResult Transaction(string productId, decimal amount, string currency) { return AnalyticsResult.Ok; }
-		public static AnalyticsResult FlushEvents() { return AnalyticsResult.Ok; }
 	}
 }
 
 namespace UnityEditor
 {
+	// Only SubElement's `using UnityEditor;` needs the namespace.
 	public static class EditorApplication
 	{
-		public static bool isPlaying = true;
-		public static bool isPaused;
-		public static bool isCompiling { get { return false; } }
 	}
 }

@@ -14,7 +14,6 @@ namespace UnityEngine.EventSystems
 		protected virtual void OnDisable() { }
 		protected virtual void OnDestroy() { }
 		public virtual bool IsActive() { return this != null && enabled && gameObject.activeInHierarchy; }
-		public bool IsDestroyed() { return this == null; }
 	}
 
 	public abstract class AbstractEventData
@@ -39,7 +38,6 @@ namespace UnityEngine.EventSystems
 	public class PointerEventData : BaseEventData
 	{
 		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-		public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
 
 		public GameObject pointerEnter;
 		public GameObject pointerPress;
@@ -59,8 +57,6 @@ namespace UnityEngine.EventSystems
 		public InputButton button;
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-		public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
-		public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
 	}
 
 	public class AxisEventData : BaseEventData
@@ -78,11 +74,9 @@ namespace UnityEngine.EventSystems
 	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
 	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-	public interface IInitializePotentialDragHandler : IEventSystemHandler { void OnInitializePotentialDrag(PointerEventData eventData); }
 	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-	public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
 	public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
 	public interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
 	public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
@@ -232,7 +226,6 @@ namespace UnityEngine.EventSystems
 
 		public bool IsPointerOverGameObject() { return hostPointerOverUI; }
 		public bool IsPointerOverGameObject(int pointerId) { return hostPointerOverUI; }
-		public void UpdateModules() { }
 	}
 
 	public abstract class BaseInputModule : UIBehaviour
@@ -252,7 +245,6 @@ namespace UnityEngine.EventSystems
 	}
 
 	public abstract class BaseRaycaster : UIBehaviour { }
-	public class PhysicsRaycaster : BaseRaycaster { }
 
 	public enum EventTriggerType
 	{

@@ -10,8 +10,6 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-	public enum PersistentListenerState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
-
 	// Only runtime listeners exist here (nothing is wired in an inspector). A listener that throws is
 	// logged and the others still run, as in Unity.
 	[Serializable]
@@ -21,10 +19,6 @@ namespace UnityEngine.Events
 
 		protected void Add(Delegate d) { if (d != null) listeners.Add(d); }
 		protected void Remove(Delegate d) { int i = listeners.IndexOf(d); if (i >= 0) listeners.RemoveAt(i); }
-		public void RemoveAllListeners() { listeners.Clear(); }
-		public int GetPersistentEventCount() { return 0; }
-		public string GetPersistentMethodName(int index) { return string.Empty; }
-		public void SetPersistentListenerState(int index, PersistentListenerState state) { }
 		// Not Unity API: how many runtime listeners are attached (for the host and tests).
 		public int listenerCount { get { return listeners.Count; } }
 

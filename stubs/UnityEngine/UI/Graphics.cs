@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI graphics (Graphic, Text, Image, RawImage, effects, masks): they hold their
+// Stand-in for UnityEngine.UI graphics (Graphic, Text, Image, RawImage, Shadow): they hold their
 // values; nothing is drawn. Text's preferred size is an estimate from the character count and font size.
 using System;
 using UnityEngine.EventSystems;
@@ -67,28 +67,13 @@ namespace UnityEngine.UI
 			canvasRenderer.SetColor(c);
 		}
 
-		public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
-		{
-			canvasRenderer.SetAlpha(alpha);
-		}
-
-		public virtual void SetAllDirty() { }
-		public virtual void SetLayoutDirty() { }
-		public virtual void SetVerticesDirty() { }
-		public virtual void SetMaterialDirty() { }
-		public virtual void SetNativeSize() { }
-		public virtual void Rebuild(CanvasUpdate update) { }
 		public virtual bool Raycast(Vector2 sp, Camera eventCamera) { return raycastTarget; }
 	}
-
-	public enum CanvasUpdate { Prelayout = 0, Layout = 1, PostLayout = 2, PreRender = 3, LatePreRender = 4, MaxUpdateValue = 5 }
 
 	public abstract class MaskableGraphic : Graphic
 	{
 		[SerializeField] private bool m_Maskable = true;
 		public bool maskable { get { return m_Maskable; } set { m_Maskable = value; } }
-		public virtual void RecalculateClipping() { }
-		public virtual void RecalculateMasking() { }
 	}
 
 	public class Text : MaskableGraphic
@@ -145,7 +130,6 @@ namespace UnityEngine.UI
 		public virtual float flexibleHeight { get { return -1f; } }
 		public virtual void CalculateLayoutInputHorizontal() { }
 		public virtual void CalculateLayoutInputVertical() { }
-		public void FontTextureChanged() { }
 
 		public override string ToString() { return base.ToString() + " \"" + m_Text + "\""; }
 	}
@@ -154,11 +138,6 @@ namespace UnityEngine.UI
 	{
 		public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
 		public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
-		public enum OriginHorizontal { Left = 0, Right = 1 }
-		public enum OriginVertical { Bottom = 0, Top = 1 }
-		public enum Origin90 { BottomLeft = 0, TopLeft = 1, TopRight = 2, BottomRight = 3 }
-		public enum Origin180 { Bottom = 0, Left = 1, Top = 2, Right = 3 }
-		public enum Origin360 { Bottom = 0, Right = 1, Top = 2, Left = 3 }
 
 		[SerializeField] private Sprite m_Sprite;
 		private Sprite m_OverrideSprite;
@@ -209,23 +188,5 @@ namespace UnityEngine.UI
 		public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
 		public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = value; } }
 		public bool useGraphicAlpha { get { return m_UseGraphicAlpha; } set { m_UseGraphicAlpha = value; } }
-	}
-
-	public class Outline : Shadow { }
-	public class PositionAsUV1 : BaseMeshEffect { }
-
-	[RequireComponent(typeof(RectTransform))]
-	public class Mask : UIBehaviour
-	{
-		[SerializeField] private bool m_ShowMaskGraphic = true;
-		public bool showMaskGraphic { get { return m_ShowMaskGraphic; } set { m_ShowMaskGraphic = value; } }
-		public RectTransform rectTransform { get { return transform as RectTransform; } }
-		public virtual bool MaskEnabled() { return IsActive(); }
-	}
-
-	[RequireComponent(typeof(RectTransform))]
-	public class RectMask2D : UIBehaviour
-	{
-		public RectTransform rectTransform { get { return transform as RectTransform; } }
 	}
 }

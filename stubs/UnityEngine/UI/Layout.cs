@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.UI layout and canvas helpers (ScrollRect, layout groups and elements, fitters,
-// CanvasScaler, GraphicRaycaster): plain, holding their values; no automatic layout is computed.
+// Stand-in for UnityEngine.UI layout and canvas helpers (ScrollRect, CanvasScaler, GraphicRaycaster): plain,
+// holding their values; no automatic layout is computed.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -10,7 +10,6 @@ namespace UnityEngine.UI
 	public class ScrollRect : UIBehaviour
 	{
 		public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
-		public enum ScrollbarVisibility { Permanent = 0, AutoHide = 1, AutoHideAndExpandViewport = 2 }
 
 		[Serializable]
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
@@ -58,106 +57,6 @@ namespace UnityEngine.UI
 		}
 		public float horizontalNormalizedPosition { get { return m_NormalizedPosition.x; } set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); } }
 		public float verticalNormalizedPosition { get { return m_NormalizedPosition.y; } set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); } }
-
-		public void StopMovement() { velocity = Vector2.zero; }
-	}
-
-	[RequireComponent(typeof(RectTransform))]
-	public class LayoutElement : UIBehaviour
-	{
-		[SerializeField] private bool m_IgnoreLayout;
-		[SerializeField] private float m_MinWidth = -1f;
-		[SerializeField] private float m_MinHeight = -1f;
-		[SerializeField] private float m_PreferredWidth = -1f;
-		[SerializeField] private float m_PreferredHeight = -1f;
-		[SerializeField] private float m_FlexibleWidth = -1f;
-		[SerializeField] private float m_FlexibleHeight = -1f;
-		[SerializeField] private int m_LayoutPriority = 1;
-
-		public bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; } }
-		public float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; } }
-		public float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; } }
-		public float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
-		public float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
-		public float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; } }
-		public float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; } }
-		public int layoutPriority { get { return m_LayoutPriority; } set { m_LayoutPriority = value; } }
-	}
-
-	[RequireComponent(typeof(RectTransform))]
-	public abstract class LayoutGroup : UIBehaviour
-	{
-		public virtual void CalculateLayoutInputHorizontal() { }
-		public virtual void CalculateLayoutInputVertical() { }
-		public virtual void SetLayoutHorizontal() { }
-		public virtual void SetLayoutVertical() { }
-	}
-
-	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-	{
-		[SerializeField] protected float m_Spacing;
-		[SerializeField] protected bool m_ChildForceExpandWidth = true;
-		[SerializeField] protected bool m_ChildForceExpandHeight = true;
-		[SerializeField] protected bool m_ChildControlWidth = true;
-		[SerializeField] protected bool m_ChildControlHeight = true;
-
-		public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-		public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; } }
-		public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
-		public bool childControlWidth { get { return m_ChildControlWidth; } set { m_ChildControlWidth = value; } }
-		public bool childControlHeight { get { return m_ChildControlHeight; } set { m_ChildControlHeight = value; } }
-	}
-
-	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-
-	public class GridLayoutGroup : LayoutGroup
-	{
-		public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
-		public enum Axis { Horizontal = 0, Vertical = 1 }
-		public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
-
-		[SerializeField] private Corner m_StartCorner = Corner.UpperLeft;
-		[SerializeField] private Axis m_StartAxis = Axis.Horizontal;
-		[SerializeField] private Vector2 m_CellSize = new Vector2(100f, 100f);
-		[SerializeField] private Vector2 m_Spacing = Vector2.zero;
-		[SerializeField] private Constraint m_Constraint = Constraint.Flexible;
-		[SerializeField] private int m_ConstraintCount = 2;
-
-		public Corner startCorner { get { return m_StartCorner; } set { m_StartCorner = value; } }
-		public Axis startAxis { get { return m_StartAxis; } set { m_StartAxis = value; } }
-		public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
-		public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-		public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
-		public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Mathf.Max(1, value); } }
-	}
-
-	[RequireComponent(typeof(RectTransform))]
-	public class ContentSizeFitter : UIBehaviour
-	{
-		public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
-		[SerializeField] protected FitMode m_HorizontalFit = FitMode.Unconstrained;
-		[SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
-		public FitMode horizontalFit { get { return m_HorizontalFit; } set { m_HorizontalFit = value; } }
-		public FitMode verticalFit { get { return m_VerticalFit; } set { m_VerticalFit = value; } }
-		public virtual void SetLayoutHorizontal() { }
-		public virtual void SetLayoutVertical() { }
-	}
-
-	[RequireComponent(typeof(RectTransform))]
-	public class AspectRatioFitter : UIBehaviour
-	{
-		public enum AspectMode { None = 0, WidthControlsHeight = 1, HeightControlsWidth = 2, FitInParent = 3, EnvelopeParent = 4 }
-		[SerializeField] private AspectMode m_AspectMode = AspectMode.None;
-		[SerializeField] private float m_AspectRatio = 1f;
-		public AspectMode aspectMode { get { return m_AspectMode; } set { m_AspectMode = value; } }
-		public float aspectRatio { get { return m_AspectRatio; } set { m_AspectRatio = value; } }
-	}
-
-	public static class LayoutRebuilder
-	{
-		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-		public static void MarkLayoutForRebuild(RectTransform rect) { }
 	}
 
 	[RequireComponent(typeof(RectTransform))]

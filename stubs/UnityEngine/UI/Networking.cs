@@ -10,7 +10,6 @@ namespace UnityEngine
 	public enum NetworkPeerType { Disconnected = 0, Server = 1, Client = 2, Connecting = 3 }
 	public enum RPCMode { Server = 0, Others = 1, OthersBuffered = 5, All = 2, AllBuffered = 6 }
 	public enum NetworkStateSynchronization { Off = 0, ReliableDeltaCompressed = 1, Unreliable = 2 }
-	public enum NetworkDisconnection { LostConnection = 11, Disconnected = 12 }
 	public enum NetworkConnectionError
 	{
 		NoError = 0, RSAPublicKeyMismatch = 21, InvalidPassword = 23, ConnectionFailed = 15, TooManyConnectedPlayers = 18,
@@ -52,13 +51,6 @@ namespace UnityEngine
 		public static bool operator !=(NetworkViewID lhs, NetworkViewID rhs) { return lhs.id != rhs.id; }
 		public override bool Equals(object other) { return other is NetworkViewID && ((NetworkViewID)other).id == id; }
 		public override int GetHashCode() { return id; }
-	}
-
-	public struct NetworkMessageInfo
-	{
-		public double timestamp { get { return Network.time; } }
-		public NetworkPlayer sender { get { return Network.player; } }
-		public NetworkView networkView { get { return null; } }
 	}
 
 	public class HostData
@@ -129,8 +121,6 @@ namespace UnityEngine
 			return InitializeServer(connections, listenPort, false);
 		}
 
-		public static void InitializeSecurity() { }
-
 		public static NetworkConnectionError Connect(string IP, int remotePort) { return NetworkConnectionError.ConnectionFailed; }
 		public static NetworkConnectionError Connect(string IP, int remotePort, string password) { return NetworkConnectionError.ConnectionFailed; }
 		public static NetworkConnectionError Connect(string[] IPs, int remotePort) { return NetworkConnectionError.ConnectionFailed; }
@@ -138,7 +128,6 @@ namespace UnityEngine
 
 		public static void Disconnect() { Disconnect(200); }
 		public static void Disconnect(int timeout) { peerType = NetworkPeerType.Disconnected; listenPort = 0; }
-		public static void CloseConnection(NetworkPlayer target, bool sendDisconnectionNotification) { }
 
 		public static NetworkViewID AllocateViewID()
 		{
@@ -150,15 +139,10 @@ namespace UnityEngine
 
 		// -1: no connection to that player (there is no Unity network peer in this stand-in).
 		public static int GetAveragePing(NetworkPlayer player) { return -1; }
-		public static int GetLastPing(NetworkPlayer player) { return -1; }
 		public static void Destroy(NetworkViewID viewID) { }
 		public static void Destroy(GameObject gameObject) { Object.Destroy(gameObject); }
-		public static void DestroyPlayerObjects(NetworkPlayer playerID) { }
 		public static void RemoveRPCs(NetworkPlayer playerID) { }
 		public static void RemoveRPCs(NetworkViewID viewID) { }
-		public static void SetSendingEnabled(int group, bool enabled) { }
-		public static void SetReceivingEnabled(NetworkPlayer player, int group, bool enabled) { }
-		public static bool HavePublicAddress() { return false; }
 
 		public static Object Instantiate(Object prefab, Vector3 position, Quaternion rotation, int group)
 		{
@@ -176,7 +160,6 @@ namespace UnityEngine
 		public NetworkPlayer owner { get { return Network.player; } }
 		public void RPC(string name, RPCMode mode, params object[] args) { }
 		public void RPC(string name, NetworkPlayer target, params object[] args) { }
-		public bool SetScope(NetworkPlayer player, bool relevancy) { return true; }
 		public static NetworkView Find(NetworkViewID viewID) { return null; }
 	}
 

@@ -10,7 +10,6 @@ namespace UnityEngine
 	// every RectTransform below it, as Unity does.
 	public class RectTransform : Transform
 	{
-		public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 		public enum Axis { Horizontal = 0, Vertical = 1 }
 
 		[SerializeField] private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
@@ -131,36 +130,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			Rect p = ParentRect();
-			Vector2 sd = m_SizeDelta;
-			if (axis == Axis.Horizontal) sd.x = size - p.width * (m_AnchorMax.x - m_AnchorMin.x);
-			else sd.y = size - p.height * (m_AnchorMax.y - m_AnchorMin.y);
-			sizeDelta = sd;
-		}
-
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			bool horizontal = edge == Edge.Left || edge == Edge.Right;
-			bool fromMax = edge == Edge.Top || edge == Edge.Right;
-			float anchor = fromMax ? 1f : 0f;
-			Vector2 aMin = m_AnchorMin, aMax = m_AnchorMax, sd = m_SizeDelta;
-			Vector2 ap = anchoredPosition;
-			if (horizontal)
-			{
-				aMin.x = aMax.x = anchor; sd.x = size;
-				ap.x = fromMax ? -inset - size * (1f - m_Pivot.x) : inset + size * m_Pivot.x;
-			}
-			else
-			{
-				aMin.y = aMax.y = anchor; sd.y = size;
-				ap.y = fromMax ? -inset - size * (1f - m_Pivot.y) : inset + size * m_Pivot.y;
-			}
-			ChangeRect(() => { m_AnchorMin = aMin; m_AnchorMax = aMax; m_SizeDelta = sd; });
-			anchoredPosition = ap;
-		}
-
 		// Corners in order bottom-left, top-left, top-right, bottom-right.
 		public void GetLocalCorners(Vector3[] fourCornersArray)
 		{
@@ -185,31 +154,6 @@ namespace UnityEngine
 			}
 			GetLocalCorners(fourCornersArray);
 			for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-		}
-
-		public void ForceUpdateRectTransforms() { }
-	}
-
-	public static class RectTransformUtility
-	{
-		// Screen point to a point in rect's local plane; camera null means a screen-space overlay canvas.
-		public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-		{
-			Vector3 lp = rect.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, rect.position.z));
-			localPoint = new Vector2(lp.x, lp.y);
-			return true;
-		}
-
-		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
-		{
-			return RectangleContainsScreenPoint(rect, screenPoint, null);
-		}
-
-		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-		{
-			Vector2 lp;
-			ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out lp);
-			return rect.rect.Contains(lp);
 		}
 	}
 
@@ -265,8 +209,6 @@ namespace UnityEngine
 		}
 
 		public Rect pixelRect { get { return new Rect(0f, 0f, Screen.width, Screen.height); } }
-
-		public static void ForceUpdateCanvases() { }
 	}
 
 	public class CanvasGroup : Behaviour
@@ -291,7 +233,6 @@ namespace UnityEngine
 		public void SetColor(Color color) { m_Color = color; }
 		public Color GetColor() { return m_Color; }
 		public void SetAlpha(float alpha) { m_Alpha = alpha; }
-		public float GetAlpha() { return m_Alpha; }
 		public void Clear() { }
 	}
 }

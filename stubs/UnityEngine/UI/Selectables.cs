@@ -331,21 +331,6 @@ namespace UnityEngine.UI
 			foreach (Toggle t in m_Toggles) if (t.isOn) return true;
 			return false;
 		}
-
-		public IEnumerable<Toggle> ActiveToggles()
-		{
-			List<Toggle> on = new List<Toggle>();
-			foreach (Toggle t in m_Toggles) if (t.isOn) on.Add(t);
-			return on;
-		}
-
-		public void SetAllTogglesOff()
-		{
-			bool old = m_AllowSwitchOff;
-			m_AllowSwitchOff = true;
-			foreach (Toggle t in m_Toggles.ToArray()) t.isOn = false;
-			m_AllowSwitchOff = old;
-		}
 	}
 
 	public class Slider : Selectable
@@ -449,13 +434,6 @@ namespace UnityEngine.UI
 		}
 
 		[Serializable]
-		public class OptionDataList
-		{
-			[SerializeField] private List<OptionData> m_Options = new List<OptionData>();
-			public List<OptionData> options { get { return m_Options; } set { m_Options = value; } }
-		}
-
-		[Serializable]
 		public class DropdownEvent : UnityEvent<int> { }
 
 		[SerializeField] private RectTransform m_Template;
@@ -498,7 +476,6 @@ namespace UnityEngine.UI
 		public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }
 		public void AddOptions(List<string> options) { foreach (string s in options) m_Options.Add(new OptionData(s)); RefreshShownValue(); }
 		public void AddOptions(List<Sprite> options) { foreach (Sprite s in options) m_Options.Add(new OptionData(s)); RefreshShownValue(); }
-		public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
 
 		public void Show() { }
 		public void Hide() { }
@@ -615,8 +592,6 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public void ForceLabelUpdate() { UpdateLabel(); }
-
 		// Focus starts at once here (Unity waits for the next LateUpdate).
 		public void ActivateInputField()
 		{
@@ -646,9 +621,6 @@ namespace UnityEngine.UI
 			if (m_AllowInput) DeactivateInputField();
 			else m_OnEndEdit.Invoke(m_Text);
 		}
-
-		public void MoveTextEnd(bool shift) { caretPosition = m_Text.Length; }
-		public void MoveTextStart(bool shift) { caretPosition = 0; }
 
 		public override void OnSelect(BaseEventData eventData)
 		{
