@@ -32,7 +32,7 @@ public static partial class Scenes
 	{
 		new[] { "UILoginPanel", "errorText", "loginUsernameInputField", "loginPasswordInputField", "rememberLoginPassword" },
 		new[] { "UIConnectPanel", "serverScrollList", "serverListStatusText", "toggleLAN", "connectionErrorText", "currentServerNameText", "serverBrowserUsernameText", "challengeMenuButton", "clickToUpdateButton" },
-		new[] { "UIEscapeMenuPanel", "openGuideButton", "changeLoadoutButton", "quickRespawnButton", "respawnSubMenu", "debugLogButton" },
+		new[] { "UIEscapeMenuPanel", "openGuideButton", "debugLogButton" },
 		new[] { "UISettingsPanel", "settingsErrorText", "settingsResolutionX", "settingsResolutionY", "settingsFullScreenToggle", "settingsFovInputField", "settingsFovSlider",
 			"settingsMouseSensitivityInputField", "settingsMouseSensitivitySlider", "settingsAntiAliasSlider", "settingsCurrentAntiAliasText", "settingsTextureResSlider",
 			"settingsCurrentTextureResText", "SettingsMotionBlurToggle", "SettingsVsyncToggle", "SettingsAnisotropicFilteringToggle" },
@@ -42,7 +42,7 @@ public static partial class Scenes
 		new[] { "UIConsolePanel", "ConsoleInputField", "ConsoleDisplayInputField", "consoleDisplayText", "consoleTabConsole", "consoleTabDebugLog", "consoleScrollBar" },
 		new[] { "UIScorePanel", "scoreTeamLabel1", "scoreTeamLabel2", "friendlyScorePanel", "enemyScorePanel", "readyUI", "readyStatusText", "preGameTeamSelectSubMenu" },
 		new[] { "UIPreGamePanel" },
-		new[] { "UILoadoutPanel", "loadoutBuyAttackBurstButton", "loadoutBuySpeedBurstButton", "loadoutBuyDefenseBurstButton", "loadoutBurstCostText", "currentCreditsLabel",
+		new[] { "UILoadoutPanel", "changeLoadoutButton", "quickRespawnButton", "respawnSubMenu", "loadoutBuyAttackBurstButton", "loadoutBuySpeedBurstButton", "loadoutBuyDefenseBurstButton", "loadoutBurstCostText", "currentCreditsLabel",
 			"loadoutStageText", "changeLoadoutPriceLabel", "quickRespawnPriceLabel", "loadoutMenuErrorText", "loadoutBurstStageNumber1", "loadoutBurstStageNumber2",
 			"loadoutBurstStageNumber3", "loadoutRespawnButton", "loadoutRespawnTimerText" },
 		new[] { "UILoadoutEquippableSelectionPanel", "loadoutSelectionWeaponHub", "loadoutSelectionEquipmentHub", "loadoutEquippableScreenTitleText" },
@@ -58,7 +58,7 @@ public static partial class Scenes
 	static void BuildGame()
 	{
 		GameAssets();
-		LANBroadcastService.AnnounceInfo = LanAnnounce;
+		LANBroadcastService.AnnounceInfo = MasterServerManager.LanAnnounceInfo;
 		// SCENE_TRACE=1: exception stack traces on the console, and the script references left null (SceneTools).
 		if (Environment.GetEnvironmentVariable("SCENE_TRACE") != null && !traced) { traced = true; Application.logMessageReceived += (m, st, t) => { if (t == LogType.Exception) Console.WriteLine(st); }; }
 
@@ -151,6 +151,7 @@ public static partial class Scenes
 		menu.localPlayer = pilot;
 		menu.playerPrefab = playerPrefab;
 		menu.loadoutMgr = pilot.loadoutMgr;
+		pilot.loadoutMgr.loadoutMenuErrorText = menu.loadoutMenuErrorText;
 		menu.burstMgr = pilot.burstMgr;
 		hudMgr.playerMgr = pilot;
 		hudMgr.burstMgr = pilot.burstMgr;
@@ -648,21 +649,5 @@ public static partial class Scenes
 		SceneTools.Layer(p, LayerManager.playerInt);
 		hitbox.layer = LayerManager.playerHitboxInt;
 		return p;
-	}
-
-	// What the LAN announce sends: the running server's info and its version without the last part.
-	static HostData LanAnnounce()
-	{
-		ServerListItem.ServerInfo info = NetworkTrafficManager.activeServerInfo;
-		if (info == null) return null;
-		HostData h = new HostData();
-		h.gameName = info.serverName;
-		h.ip = new[] { info.externalIP };
-		int.TryParse(info.externalPort, out h.port);
-		h.connectedPlayers = info.playerCount;
-		h.playerLimit = info.maxPlayers;
-		h.guid = info.guid;
-		h.comment = PRIRITIX_Utilities.GetVersionWithoutLast(Sys.buildVersion).ToString();
-		return h;
 	}
 }

@@ -1,6 +1,7 @@
-// The game scene's menu wiring as the saved scene held it: which MenuManager handler each settings, browser and
-// feedback control calls when its value changes, the slider ranges, the control rows' set buttons, the quick-voice
-// lines (texts are plain placeholders for the scene's recorded lines), the FPS helper and the IRC stand-in on _Manager.
+// The game scene's menu wiring as the saved scene held it: each panel's buttons and the MenuManager handler each
+// calls, the buttons MenuManager holds itself, which handler each settings, browser and feedback control calls when
+// its value changes, the slider ranges, the control rows' set buttons, the quick-voice lines (texts are plain
+// placeholders for the scene's recorded lines), the FPS helper and the IRC stand-in on _Manager.
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -15,8 +16,47 @@ public static partial class Scenes
 		"Done.", "Sorry.", "Awesome!", "", "Thanks!", "", "Let's start!", "Good game.", "Hi.", "Bye.", "Woohoo!", "Ready.",
 	};
 
+	// Each panel (a MenuManager field) and the handlers of its buttons. A button MenuManager holds itself is wired
+	// in WireMenus and pressed by its own name, so a greyed-out one does nothing.
+	static readonly string[][] PanelButtons =
+	{
+		new[] { "UILoginPanel", "OnLoginButton", "OnRegisterButton", "OnForgotPasswordButton" },
+		new[] { "UIConnectPanel", "OnRefreshServerListButton", "OnConnectButton", "OnConnectPlaytestButton", "OnPlayOfflineButton", "OnLogoutButton", "OnSettingsButton", "OnQuitButton" },
+		new[] { "UIEscapeMenuPanel", "OnResumeButton", "OnSettingsButton", "OnSubmitFeedbackButton", "OnChangeTeamButton", "OnMumbleButton", "OnLeaveServerButton", "OnQuitButton" },
+		new[] { "UISettingsPanel", "OnApplyResolutionButton", "OnControlSettingsButton", "OnEscapeMenuButton" },
+		new[] { "UIControlSettingsPanel", "OnResetDefaultControlsButton", "OnEscapeMenuButton" },
+		new[] { "UISubmitFeedbackPanel", "OnSubmitFeedbackSubmitButton", "OnEscapeMenuButton" },
+		new[] { "UIConsolePanel", "OnSubmitConsoleCommand" },
+		new[] { "UIScorePanel", "OnRequestTeamButton" },
+		new[] { "UILoadoutPanel", "OnChangeCurrentLoadoutButton", "OnSwapButton" },
+		new[] { "UILoadoutEquippableSelectionPanel", "OnSelectedNewSlotButton" },
+		new[] { "UIPostGamePanel", "OnDismissPostMatchScreenButton" },
+		new[] { "UIChallengeBrowserPanel", "OnBackFromChallengeMenuButton" },
+		new[] { "UIExpoLoginPanel", "OnExpoPlayButton" },
+	};
+
+	/// <summary>Whether a shown panel holds a button that calls this MenuManager handler.</summary>
+	public static bool OnShownPanel(MenuManager menu, string handler)
+	{
+		foreach (string[] panel in PanelButtons)
+		{
+			GameObject go = (GameObject)typeof(MenuManager).GetField(panel[0]).GetValue(menu);
+			if (go.activeInHierarchy && Array.IndexOf(panel, handler, 1) > 0) return true;
+		}
+		return false;
+	}
+
 	static void WireMenus(GameObject manager, MenuManager menu)
 	{
+		menu.changeLoadoutButton.onClick.AddListener(menu.OnChangeLoadoutButton);
+		menu.quickRespawnButton.onClick.AddListener(menu.OnQuickRespawnButton);
+		menu.loadoutRespawnButton.onClick.AddListener(menu.OnRespawnButton);
+		menu.loadoutBuyAttackBurstButton.onClick.AddListener(() => menu.OnBuyBurstButton((int)BurstManager.BurstType.attack));
+		menu.loadoutBuySpeedBurstButton.onClick.AddListener(() => menu.OnBuyBurstButton((int)BurstManager.BurstType.speed));
+		menu.loadoutBuyDefenseBurstButton.onClick.AddListener(() => menu.OnBuyBurstButton((int)BurstManager.BurstType.defense));
+		menu.challengeMenuButton.onClick.AddListener(menu.OnChallengeMenuButton);
+		menu.clickToUpdateButton.onClick.AddListener(menu.OnClickToUpdateButton);
+		menu.openGuideButton.onClick.AddListener(menu.OnOpenGuideButton);
 		menu.toggleLAN.onValueChanged.AddListener(on => menu.OnLANToggle());
 
 		Range(menu.settingsFovSlider, 70f, 110f, true);

@@ -2,6 +2,7 @@
 // and feeds a user's input verbs, one per line on standard input, between frames.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using System.Threading;
@@ -76,11 +77,11 @@ public static class HostProgram
 					Input.HostSetAxis(line.Substring(5, cut - 5).Trim(), Single.Parse(line.Substring(cut + 1), CultureInfo.InvariantCulture));
 					break;
 				case "type":
-					Find(parts[1]).GetComponent<InputField>().text = parts.Length > 2 ? parts[2] : "";
+					Find(parts[1], true).GetComponent<InputField>().text = parts.Length > 2 ? parts[2] : "";
 					break;
 				case "click":
 					string[] click = line.Split(new[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
-					Click(Find(click[1]), click[2], click.Length > 3 ? click[3] : null);
+					Click(Find(click[1], true), click[2], click.Length > 3 ? click[3] : null);
 					break;
 				case "gui":
 					GUI.HostClick(line.Substring(4).Trim());
@@ -102,53 +103,74 @@ public static class HostProgram
 		}
 	}
 
-	/// <summary>Finds an object by name or path, active or not.</summary>
-	public static GameObject Find(string name)
+	/// <summary>
+	/// Finds an object by name or path; name#n is the n-th object of that name in hierarchy order. What a user
+	/// acts on (click, type) is found among the objects active in the hierarchy; show reads inactive ones too.
+	/// </summary>
+	public static GameObject Find(string name, bool activeOnly = false)
 	{
-		GameObject found = GameObject.Find(name);
-		if (found != null)
+		int hash = name.LastIndexOf('#'), n = 1;
+		if (hash > 0 && int.TryParse(name.Substring(hash + 1), out n)) name = name.Substring(0, hash);
+		else n = 1;
+		if (name.IndexOf('/') >= 0 && n == 1 && GameObject.Find(name) != null)
 		{
-			return found;
+			return GameObject.Find(name);
 		}
+		List<GameObject> found = new List<GameObject>();
 		foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
 		{
-			if (go.name == name)
-			{
-				return go;
-			}
+			if (go.transform.parent == null && !go.isPrefab) Collect(go.transform, name, activeOnly, found);
 		}
-		throw new ArgumentException("no object " + name);
+		if (n < 1 || n > found.Count)
+		{
+			throw new ArgumentException((activeOnly ? "refused: no shown object " : "no object ") + name + (n > 1 ? " #" + n : ""));
+		}
+		return found[n - 1];
 	}
 
-	/// <summary>What a scene-wired button does: calls the named method on a component of the object.</summary>
+	static void Collect(Transform t, string name, bool activeOnly, List<GameObject> found)
+	{
+		if (t.gameObject.name == name && (!activeOnly || t.gameObject.activeInHierarchy)) found.Add(t.gameObject);
+		foreach (Transform child in t) Collect(child, name, activeOnly, found);
+	}
+
+	/// <summary>
+	/// What a user presses: a public method of a component on a shown object. A MenuManager handler only while a
+	/// shown panel holds a button that calls it (Scenes.PanelButtons); anything else is refused and nothing changes.
+	/// </summary>
 	static void Click(GameObject target, string method, string arg)
 	{
 		foreach (MonoBehaviour behaviour in target.GetComponents<MonoBehaviour>())
 		{
-			foreach (MethodInfo m in behaviour.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+			foreach (MethodInfo m in behaviour.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
 			{
 				ParameterInfo[] ps = m.GetParameters();
 				if (m.Name != method || ps.Length > 1 || (arg == null) != (ps.Length == 0))
 				{
 					continue;
 				}
+				if (behaviour is MenuManager && !Scenes.OnShownPanel((MenuManager)behaviour, method))
+				{
+					Console.WriteLine("host: click " + target.name + " " + method + ": refused: no shown panel has a button for it");
+					return;
+				}
 				object[] values = ps.Length == 0 ? new object[0] : new[] { Convert(arg, ps[0].ParameterType) };
 				m.Invoke(behaviour, values);
 				return;
 			}
 		}
-		throw new ArgumentException("no method " + method + " on " + target.name);
+		throw new ArgumentException("refused: no public method " + method + " on " + target.name);
 	}
 
 	static object Convert(string arg, Type type)
 	{
 		if (type == typeof(GameObject))
 		{
-			return Find(arg);
+			return Find(arg, true);
 		}
 		if (typeof(Component).IsAssignableFrom(type))
 		{
-			return Find(arg).GetComponent(type);
+			return Find(arg, true).GetComponent(type);
 		}
 		if (type.IsEnum)
 		{

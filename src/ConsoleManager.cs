@@ -144,7 +144,7 @@ public class ConsoleManager : MonoBehaviour
 		if (args.Length > 0)
 		{
 			int newSetting = -1;
-			int.TryParse(args[0], out newSetting);
+			if (!int.TryParse(args[0], out newSetting)) return "invalid arg";
 			PlayerPrefs.SetInt("SimulatedPacketLoss", newSetting);
 			if (newSetting == -1)
 			{
@@ -164,7 +164,7 @@ public class ConsoleManager : MonoBehaviour
 		if (args.Length > 0)
 		{
 			int newSetting = -1;
-			int.TryParse(args[0], out newSetting);
+			if (!int.TryParse(args[0], out newSetting)) return "invalid arg";
 			PlayerPrefs.SetInt("SimulatedLatency", newSetting);
 			if (newSetting == -1)
 			{

@@ -27,10 +27,36 @@ public class MasterServerManager : MonoBehaviour
 		MasterServer.dedicatedServer = true;
 		MasterServer.HostSetPlayerCount(serverInfo.playerCount);
 
-		string comment = PRIRITIX_Utilities.GetVersionWithoutLast(Sys.buildVersion).ToString();
 		Debug.Log("Registering " + serverInfo.serverName + " (" + serverInfo.externalIP + ":" + serverInfo.externalPort + ") with the master server");
-		MasterServer.RegisterHost(gameType, serverInfo.serverName, comment);
+		MasterServer.RegisterHost(gameType, serverInfo.serverName, VersionComment());
 		isRegistered = true;
+	}
+
+	static string VersionComment()
+	{
+		return PRIRITIX_Utilities.GetVersionWithoutLast(Sys.buildVersion).ToString();
+	}
+
+	/// <summary>
+	/// What a LAN server announces instead of registering: the running server's info, with the same
+	/// version comment the browser filters on. Null while no server runs.
+	/// </summary>
+	public static HostData LanAnnounceInfo()
+	{
+		ServerListItem.ServerInfo info = NetworkTrafficManager.activeServerInfo;
+		if (info == null)
+		{
+			return null;
+		}
+		HostData host = new HostData();
+		host.gameName = info.serverName;
+		host.ip = new[] { info.externalIP };
+		int.TryParse(info.externalPort, out host.port);
+		host.connectedPlayers = info.playerCount;
+		host.playerLimit = info.maxPlayers;
+		host.guid = info.guid;
+		host.comment = VersionComment();
+		return host;
 	}
 
 	public void OnPlayerCountUpdate()

@@ -2248,7 +2248,7 @@ public class PlayerManager : Damageable
         {
             Dbug.LogError( "Boost consumed more than 40hp -- current hp: " + currentHealth);
         }
-        DamageData newDamage = new DamageData( boostDamagePackage, netSyncer.id );
+        DamageData newDamage = new DamageData( boostDamagePackage, netSyncer.owner );
 
 
         StartCoroutine( BoostAnimation() );
@@ -3050,7 +3050,7 @@ public class PlayerManager : Damageable
         // set the velocity to the sum of our boost velocity and our current velocity with all the side/fwd/bwd/up/down components removed
         currentVelocity = finalBoostVelocity + newBoostVelocity;
 
-        DamageData newDamage = new DamageData( boostDamagePackage, netSyncer.id );
+        DamageData newDamage = new DamageData( boostDamagePackage, netSyncer.owner );
 
 
         StartCoroutine( BoostAnimation() );

@@ -65,28 +65,25 @@ public class MenusTests
 		return host;
 	}
 
-	// A plain client joins the LAN server through the browser: LAN toggle, the listed item, connect, a team.
-	static ChildProcess JoinByLan(string dir, ChildProcess servers, int team)
+	// A test client: the test build joins 127.0.0.1:65432 by itself and takes a team; its pilot's x tells the team.
+	static ChildProcess TestClient(string dir, ChildProcess servers)
 	{
 		Directory.CreateDirectory(dir);
-		ChildProcess client = ChildProcess.StartHost(dir, servers);
-		try
+		ChildProcess client = ChildProcess.StartHost(dir, servers, "client");
+		client.WaitFor("Finished receiving catchup snapshot", 30);
+		return client;
+	}
+
+	static string PilotX(ChildProcess client)
+	{
+		for (int i = 0; i < 60; i++)
 		{
-			client.WaitFor("total challenge count");
-			client.Send("click toggleLAN set_isOn true\nwait 3\nshow serverListStatusText");
-			// A busy machine may miss the announce within one search: search again until the list is built.
-			for (int i = 0; i < 4 && !client.WaitFor("serverListStatusText active").Contains("text=\"\""); i++)
-				client.Send("click _Manager OnRefreshServerListButton\nwait 3\nshow serverListStatusText");
-			client.Send("click serverListItemPrefab(Clone) OnClick\nclick _Manager OnConnectButton");
-			client.WaitFor("Finished receiving catchup snapshot", 30);
-			client.Send("click _Manager OnRequestTeamButton " + team + "\nwait 4");
-			return client;
+			client.Send("wait 0.5\nshow Player");
+			string shown = client.WaitFor("^Player active");
+			if (shown.Contains("position=(-600")) return "-600";
+			if (shown.Contains("position=(600")) return "600";
 		}
-		catch
-		{
-			client.Dispose();
-			throw;
-		}
+		throw new TimeoutException("no pilot at a spawn:\n" + client.Output);
 	}
 
 	[Fact]
@@ -118,7 +115,8 @@ public class MenusTests
 		TempFolder.Delete(dir);
 	}
 
-	// A LAN server and a master-server-listed server; the client's browser lists each and joins the picked one.
+	// A LAN server and a master-server-listed server; the browser (behind the login: the test's own call logs in)
+	// lists each and joins the picked one; the console connects too.
 	[Fact]
 	public void G4_ServerBrowser_LanAndMasterLists_PickAndConnect()
 	{
@@ -127,14 +125,18 @@ public class MenusTests
 		using (ChildProcess servers = ChildProcess.StartServers(dir, Path.Combine(dir, "up")))
 		using (ChildProcess lan = StartServer(Path.Combine(dir, "lan"), null, lanPort, true))
 		using (ChildProcess listed = StartServer(Path.Combine(dir, "listed"), servers, listedPort, false))
-		using (GameWorld w = PlainClient())
+		using (GameWorld w = new GameWorld(Scenes.Game))
 		{
+			Sys.buildType = Sys.BuildType.client;
+			AccountManager.activeAccountInfo = new AccountManager.AccountInfo { email = "pilot@example.com", username = "Pilot" };
+			w.Frames(5);
 			servers.WaitFor("masterserver/register .*gameName=\"Menus " + listedPort + "\"");
 			Environment.SetEnvironmentVariable("GAME_WWW_REDIRECT", servers.BaseUrl);
 			MenuManager menu = Menu;
+			Assert.True(menu.UIConnectPanel.activeSelf);
 			Func<string> shown = () => string.Join(",", menu.serverScrollList.GetComponentsInChildren<ServerListItem>(true).Select(i => i.serverNameText.text));
 			HostProgram.RunVerb("click toggleLAN set_isOn true");
-			for (int i = 0; i < 3 && !Until(() => shown() == "Menus " + lanPort, 4); i++) menu.OnRefreshServerListButton();
+			for (int i = 0; i < 3 && !Until(() => shown() == "Menus " + lanPort, 4); i++) HostProgram.RunVerb("click _Manager OnRefreshServerListButton");
 			Assert.Equal("Menus " + lanPort, shown());
 			HostProgram.RunVerb("click toggleLAN set_isOn false");
 			Assert.True(Until(() => shown() == "Menus " + listedPort, 8), shown());
@@ -144,59 +146,68 @@ public class MenusTests
 			Assert.True(Until(() => UDPManager.isServer == false && NetworkTrafficManager.localId > 0, 10));
 			listed.WaitFor("OnUdpPlayerConnected ran on server");
 			Assert.Equal("connecting local", ConsoleCommandsRepository.Instance.ExecuteCommand("connect", new[] { "local" }));
-			Assert.Equal("please log in first", ConsoleCommandsRepository.Instance.ExecuteCommand("connect", new[] { "127.0.0.1", listedPort.ToString() }));
+			Assert.Equal("Connecting to 127.0.0.1:" + lanPort, ConsoleCommandsRepository.Instance.ExecuteCommand("connect", new[] { "127.0.0.1", lanPort.ToString() }));
 		}
 		TempFolder.Delete(dir);
 	}
 
-	// Two clients on one team: global and team chat typed by one, a quick-voice line keyed by the other, relayed by the server.
+	// Two test clients, the second changing to the first's team (escape menu): global and team chat typed by one,
+	// a quick-voice line keyed by the other, relayed by the server.
 	[Fact]
 	public void G15_ChatAndQuickVoice_RelayedToAllAndTeam()
 	{
 		string dir = TempFolder.Create("menus-chat");
-		using (ChildProcess server = StartServer(Path.Combine(dir, "server"), null, ChildProcess.FreeUdpPort(), true))
-		using (ChildProcess a = JoinByLan(Path.Combine(dir, "a"), null, 1))
-		using (ChildProcess b = JoinByLan(Path.Combine(dir, "b"), null, 1))
+		using (ChildProcess server = StartServer(Path.Combine(dir, "server"), null, 65432, true))
+		using (ChildProcess a = TestClient(Path.Combine(dir, "a"), null))
+		using (ChildProcess b = TestClient(Path.Combine(dir, "b"), null))
 		{
+			string team = PilotX(a);
+			for (int i = 0; i < 3 && PilotX(b) != team; i++) b.Send("key Escape\nwait 0.3\nclick _Manager OnChangeTeamButton\nwait 5");
+			Assert.Equal(team, PilotX(b));
 			a.Send("key Y\nwait 0.3\ntype chatInputField hello all\nkey Return\nwait 0.5\nkey U\nwait 0.3\ntype chatInputField team only\nkey Return");
-			b.Send("wait 1.5\nkey V\nwait 0.3\nkey A\nwait 0.3\nkey F\nwait 1\nshow communicationText");
-			string lines = "[Global] <color=#a0d0ff></color>: hello all\n<color=#a0d0ff></color>: team only\n"
-				+ "<color=#a0d0ff></color>: <color=#1dff81>[VAF] </color>Attack the enemy flag!";
+			b.Send("wait 2\nkey V\nwait 0.3\nkey A\nwait 0.3\nkey F\nwait 1\nshow communicationText");
+			// Names as the server knows them (a test client tells it "Tester" and a number).
+			string lines = "\\[Global] <color=#a0d0ff>(Tester\\d+)</color>: hello all\n<color=#a0d0ff>\\1</color>: team only\n"
+				+ "<color=#a0d0ff>(?!\\1</)Tester\\d+</color>: <color=#1dff81>\\[VAF] </color>Attack the enemy flag!";
 			b.WaitFor("communicationText active=True");
-			Assert.Contains(lines, b.Output);
+			Assert.Matches(lines, b.Output);
 			a.Send("wait 1\nshow communicationText");
 			a.WaitFor("communicationText active=True");
-			Assert.Contains(lines, a.Output);
+			Assert.Matches(lines, a.Output);
 			Assert.DoesNotContain("[Exception]", a.Output + b.Output);
 		}
 		TempFolder.Delete(dir);
 	}
 
-	// The feedback panel (bug, then suggestion) and the console's bug/feedback reach the mailer and the log upload;
-	// m.log makes the test server save its log.
+	// The feedback panel (bug, then suggestion; from the escape menu) and the console's bug/feedback reach the mailer
+	// and the log upload; m.log makes the test server save its log.
 	[Fact]
 	public void G18_BugAndFeedbackReports_ServerSavesLog()
 	{
 		string dir = TempFolder.Create("menus-reports");
 		string serverDir = Path.Combine(dir, "server");
 		using (ChildProcess servers = ChildProcess.StartServers(dir, Path.Combine(dir, "up")))
-		using (ChildProcess server = StartServer(serverDir, servers, ChildProcess.FreeUdpPort(), true))
-		using (ChildProcess client = JoinByLan(Path.Combine(dir, "client"), servers, 1))
+		using (ChildProcess server = StartServer(serverDir, servers, 65432, true))
+		using (ChildProcess client = TestClient(Path.Combine(dir, "client"), servers))
 		{
-			client.Send("click _Manager OnSubmitFeedbackButton\ntype submitFeedbackTitleInput Gun jams\ntype submitFeedbackDescriptionInput It jams\n"
+			string name = client.Lines.First(l => l.StartsWith("playerName: ")).Substring(12);
+			PilotX(client);
+			client.Send("key Escape\nwait 0.3\nclick _Manager OnSubmitFeedbackButton\ntype submitFeedbackTitleInput Gun jams\ntype submitFeedbackDescriptionInput It jams\n"
 				+ "click _Manager OnSubmitFeedbackSubmitButton\nwait 0.5\nclick _Manager OnSubmitFeedbackButton\nclick submitFeedbackFeedbackToggle Press\n"
 				+ "type submitFeedbackTitleInput More maps\ntype submitFeedbackDescriptionInput Please\nclick _Manager OnSubmitFeedbackSubmitButton\n"
 				+ "key Escape\nwait 0.3\nkey BackQuote\nwait 0.3\ntype ConsoleInputField bug it broke\nkey Return\nwait 0.3\n"
 				+ "type ConsoleInputField feedback nice\nkey Return\nwait 0.3\ntype ConsoleInputField m.log crash test\nkey Return");
-			servers.WaitFor("upload fileToUpload=\"bugReport__Gun_jams_");
-			servers.WaitFor("mail subject=\"Gun jams\" message=\"It jams.*Log: https://account.gameaccounts.example/gamelogs/uploads/bugReport__Gun_jams_");
+			// The log is named after the pilot name the client gave the server, the mails signed with its player name.
+			string report = "bugReport_Tester\\d+_";
+			servers.WaitFor("upload fileToUpload=\"" + report + "Gun_jams_");
+			servers.WaitFor("mail subject=\"Gun jams\" message=\"It jams.*Log: https://account.gameaccounts.example/gamelogs/uploads/" + report + "Gun_jams_");
 			servers.WaitFor("mail subject=\"New feedback: More maps\" message=\"Please");
-			servers.WaitFor("upload fileToUpload=\"bugReport__it_broke_");
-			servers.WaitFor("mail subject=\"New feedback submitted by: Pilot\" message=\"Description: nice");
+			servers.WaitFor("upload fileToUpload=\"" + report + "it_broke_");
+			servers.WaitFor("mail subject=\"New feedback submitted by: " + Regex.Escape(name) + "\" message=\"Description: nice");
 			string logs = Path.Combine(serverDir, "logs");
 			Func<string> saved = () => Directory.Exists(logs) ? string.Join(",", Directory.GetFiles(logs).Select(Path.GetFileName).OrderBy(n => n)) : "";
 			for (int i = 0; i < 100 && saved().Split(',').Length < 3; i++) Thread.Sleep(100);
-			Assert.Matches("^log_bugReport__Gun_jams_[^,]*,log_bugReport__it_broke_[^,]*,log_crash_test_[^,]*$", saved());
+			Assert.Matches("^log_" + report + "Gun_jams_[^,]*,log_" + report + "it_broke_[^,]*,log_crash_test_[^,]*$", saved());
 		}
 		TempFolder.Delete(dir);
 	}
@@ -305,8 +316,13 @@ public class MenusTests
 			HostProgram.RunVerb("key K");
 			w.Frames(2);
 			Assert.Equal("K K", PlayerPrefs.GetString("Bind_MoveForward") + " " + forward.bindDisplayText.text);
-			menu.ShowPanel(menu.UIHeadsUpDisplayPanel);
-			w.Frames(2);
+			// Into the flight by the test build's offline key, then out of the challenge list it opens.
+			Sys.buildType = Sys.BuildType.testClient;
+			HostProgram.RunVerb("key Alpha9");
+			w.Frames(5);
+			HostProgram.RunVerb("key Escape");
+			w.Frames(5);
+			Assert.True(menu.UIHeadsUpDisplayPanel.activeSelf);
 			Input.HostSetKey(KeyCode.K, true);
 			w.Frames(2);
 			Assert.True(menu.localPlayer.inputMoveForward);

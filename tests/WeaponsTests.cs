@@ -88,7 +88,7 @@ public class WeaponsMatchTests : IClassFixture<WeaponsMatch>
 			m.Two.Send(verb);
 		WeaponsMatch.Show(m.Two, "LoadoutSlot1");
 		m.Two.WaitFor("nameText: \"Orbital Blade\"", 5);
-		m.Two.Send("click _Manager OnChangeLoadoutButton");
+		m.Two.Send("click changeLoadoutButton Press");
 		m.Two.Send("key L");
 		Assert.True(WeaponsMatch.Poll(m.Two, "alertText", "Changed Kit", 5));
 		// Saved for the next start, and rebuilt on the server and the other client.
@@ -186,13 +186,23 @@ public class WeaponsRulesTests
 			BurstManager burst = pilot.burstMgr;
 			CombatManager combat = GameObject.Find("_Manager").GetComponent<CombatManager>();
 			combat.currentGameState = CombatManager.GameState.game;
-			burst.currentExp = 460;
+			// Short of the step's cost (50 of 33), the loadout panel's change button is greyed out: a press spends nothing.
+			MenuManager menu = combat.GetComponent<MenuManager>();
+			burst.currentExp = 33;
+			burst.currentLoadoutChangeCostIndex = 1;
+			pilot.loadoutMgr.currentSlot0 = 2;
+			menu.ShowPanel(menu.UILoadoutPanel);
+			HostProgram.RunVerb("click changeLoadoutButton Press");
+			Assert.Equal(33, burst.currentExp);
+			Assert.False(pilot.loadoutMgr.paidForLoadoutChange);
 			// In a match each kit change costs the current step and moves up to the last one.
-			burst.currentLoadoutChangeCostIndex = 2;
+			burst.currentExp = 510;
+			menu.SetChangeLoadoutButtonStatus();
+			HostProgram.RunVerb("click changeLoadoutButton Press");
+			Assert.Equal(2, burst.currentLoadoutChangeCostIndex);
 			pilot.loadoutMgr.PayForLoadoutChange();
 			pilot.loadoutMgr.PayForLoadoutChange();
-			pilot.loadoutMgr.PayForLoadoutChange();
-			Assert.Equal(460 - 100 - 200 - 200, burst.currentExp);
+			Assert.Equal(510 - 50 - 100 - 200, burst.currentExp);
 			Assert.Equal(3, burst.currentLoadoutChangeCostIndex);
 			Assert.True(pilot.loadoutMgr.paidForLoadoutChange);
 

@@ -45,6 +45,7 @@ public sealed class GameWorld : IDisposable
 		NetworkTrafficManager.rpcBuffer = null;
 		NetworkTrafficManager.nextSnapshotToSendToClients = null;
 		ConfigManager.ini = null;
+		AccountManager.activeAccountInfo = null;
 		Sys.buildType = Sys.BuildType.client;
 	}
 
