@@ -1,5 +1,8 @@
 // G7 fly and walk: the pilot in offline play (the Play Offline button, then Escape out of the challenge list
 // respawns it), moved by the movement keys through InputManager and PlayerManager under the engine's plain physics.
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -81,6 +84,22 @@ public class FlyTests
 			Assert.InRange(p.currentSoftDamage, 9f, 11f);
 			world.Frames(60);
 			Assert.Equal(0f, p.currentSoftDamage);
+
+			// Online the client sends the boost as damage from the pilot's own owner; the server keeps it soft.
+			p.netSyncer.owner = 3;
+			PlayerManager.localPlayerTeam = 1;
+			UDPManager.isServer = false;
+			Hold(world, KeyCode.F, 1);
+			List<NetworkTrafficManager.Snapshot> sent = (List<NetworkTrafficManager.Snapshot>)typeof(NetworkTrafficManager)
+				.GetField("snapshotBuffer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameObject.Find("_Manager").GetComponent<NetworkTrafficManager>());
+			byte[] boost = sent.SelectMany(x => x.rpcUpdates).Concat(NetworkTrafficManager.rpcBuffer).First(r => r.rpcName == "OnClientDamage").rpcParams;
+			UDPManager.isServer = true;
+			NetworkTrafficManager.connectedClients = new List<NetworkTrafficManager.ClientInfo> { new NetworkTrafficManager.ClientInfo(new NetworkPlayer()) { id = 3 } };
+			p.currentSoftDamage = 0f;
+			p.OnClientDamage(boost);
+			Assert.Equal(100, p.currentHealth);
+			Assert.True(p.currentSoftDamage > 0f);
+			UDPManager.isServer = null;
 
 			p.SetHealth(10);
 			p.currentSoftDamage = 15f;

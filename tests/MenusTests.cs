@@ -274,6 +274,9 @@ public class MenusTests
 			for (int i = 0; i < cases.GetLength(0); i++)
 				Assert.Equal(cases[i, 1], Command(w, cases[i, 0]));
 			Sys.buildType = Sys.BuildType.testClient;
+			Assert.Equal("invalid arg", Command(w, "loss x"));
+			Assert.Equal("invalid arg", Command(w, "lag abc"));
+			Assert.False(PlayerPrefs.HasKey("SimulatedPacketLoss") || PlayerPrefs.HasKey("SimulatedLatency"));
 			Assert.Equal("invalid arg", Command(w, "loss -1"));
 			Assert.Equal("invalid arg", Command(w, "lag"));
 			Assert.Equal(before, Ini(w));

@@ -46,6 +46,7 @@ public sealed class GameWorld : IDisposable
 		NetworkTrafficManager.nextSnapshotToSendToClients = null;
 		ConfigManager.ini = null;
 		AccountManager.activeAccountInfo = null;
+		PlayerManager.localPlayerTeam = 0;
 		Sys.buildType = Sys.BuildType.client;
 	}
 
