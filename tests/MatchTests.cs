@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using UdpKit;
 using UnityEngine;
 using Xunit;
 
@@ -39,10 +40,10 @@ public class MatchTests
 		Has(shown, part);
 	}
 
+	// The console opened by its key, the command typed and entered, the console closed.
 	static void Console(ChildProcess host, string command)
 	{
-		host.Send("type ConsoleInputField " + command);
-		host.Send("click _Manager OnSubmitConsoleCommand");
+		host.Send("key BackQuote\nwait 0.3\ntype ConsoleInputField " + command + "\nkey Return\nwait 0.3\nkey BackQuote");
 	}
 
 	// The second client starts once the server has the first one's name: a name that comes while a client is still
@@ -103,9 +104,14 @@ public class MatchTests
 		public readonly MenuManager Menu;
 		public readonly CombatManager Combat;
 		public readonly List<string> Rpcs = new List<string>();
+		readonly int port;
+		// The clients joined over UDP by the test, by their owner id: a socket each and its link to the server.
+		readonly Dictionary<int, UdpSocket> peers = new Dictionary<int, UdpSocket>();
+		readonly Dictionary<UdpSocket, UdpConnection> links = new Dictionary<UdpSocket, UdpConnection>();
 
 		public Server(int port)
 		{
+			this.port = port;
 			World = new GameWorld();
 			WriteIni(World.Folder, port);
 			EngineLoop.LoadScene(Scenes.Game);
@@ -120,7 +126,8 @@ public class MatchTests
 
 		readonly HashSet<object> sent = new HashSet<object>();
 
-		// Frames, noting the RPCs in the snapshots the server sends its clients ("name int-param").
+		// Frames, noting the RPCs in the snapshots the server sends its clients ("name int-param"), and taking what
+		// reaches the test's own clients.
 		public void Frames(int count)
 		{
 			System.Reflection.FieldInfo field = typeof(NetworkTrafficManager).GetField("snapshotBuffer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
@@ -132,23 +139,50 @@ public class MatchTests
 					if (sent.Add(snapshot))
 						foreach (NetworkTrafficManager.RPCUpdate r in snapshot.rpcUpdates)
 							Rpcs.Add(r.rpcName + (r.rpcParams != null && r.rpcParams.Length == 4 ? " " + BitConverter.ToInt32(r.rpcParams, 0) : ""));
+				UdpEvent ev;
+				foreach (UdpSocket peer in peers.Values.Concat(links.Keys).ToArray())
+					while (peer.Poll(out ev))
+						if (ev.EventType == UdpEventType.Connected) links[peer] = ev.Connection;
 			}
 		}
 
-		// A client joins as OnUdpPlayerConnected joins it (its syncer ids, the spawn), then asks for a team.
-		public PlayerManager Join(int owner, int team)
+		// Frames in real time (sockets, child processes) until the condition holds.
+		public bool Until(Func<bool> condition, double seconds = 20)
 		{
-			NetworkTrafficManager.ClientInfo client = new NetworkTrafficManager.ClientInfo(new NetworkPlayer());
-			client.id = owner;
-			client.pilotName = "P" + owner;
-			NetworkTrafficManager.connectedClients.Add(client);
-			NetSyncer.NetSyncerContainer spawn = new NetSyncer.NetSyncerContainer { id = NetworkTrafficManager.GetNetSyncerId(), owner = owner };
-			for (int i = 0; i < 4; i++) NetworkTrafficManager.GetNetSyncerId();
-			Menu.SpawnPlayer(NetworkSerializer.sClass(spawn, typeof(NetSyncer.NetSyncerContainer)));
+			for (DateTime end = DateTime.UtcNow.AddSeconds(seconds); !condition() && DateTime.UtcNow < end; System.Threading.Thread.Sleep(10)) Frames(1);
+			return condition();
+		}
+
+		// A client joins over UDP: the server's own OnUdpPlayerConnected spawns its pilot; it then asks for a team with
+		// the RPC a client sends (0: any).
+		public PlayerManager Join(int team)
+		{
+			UdpSocket peer = UdpSocket.Create<UdpPlatformManaged, UDPManager.SnapshotSerializer>(new UdpConfig());
+			peer.Start(UdpEndPoint.Parse("127.0.0.1:0"));
+			peer.Connect(UdpEndPoint.Parse("127.0.0.1:" + port));
+			int joined = NetworkTrafficManager.connectedClients.Count;
+			links[peer] = null;
+			Assert.True(Until(() => links[peer] != null && NetworkTrafficManager.connectedClients.Count > joined));
+			NetworkTrafficManager.ClientInfo client = NetworkTrafficManager.connectedClients[joined];
+			peers[client.id] = peer;
 			Frames(2);
-			PlayerManager pilot = NetworkTrafficManager.FindPlayerNetSyncerWithOwner(owner).GetComponent<PlayerManager>();
-			Combat.OnClientRequestTeam(NetworkSerializer.sVector3(new Vector3(pilot.netSyncer.id, team, 0)));
+			PlayerManager pilot = NetworkTrafficManager.FindPlayerNetSyncerWithOwner(client.id).GetComponent<PlayerManager>();
+			NetworkTrafficManager.Snapshot request = new NetworkTrafficManager.Snapshot();
+			request.sequenceId = 1;
+			request.rpcUpdates.Add(new NetworkTrafficManager.RPCUpdate(0, "OnClientRequestTeam", NetworkSerializer.sVector3(new Vector3(pilot.netSyncer.id, team, 0))));
+			links[peer].Send(request);
+			Assert.True(Until(() => client.lastSnapshotConfirmed == 1));
+			Frames(2);
 			return pilot;
+		}
+
+		// The client leaves: its link closes and the server's own OnUdpPlayerDisconnected cleans up after it.
+		public void Leave(PlayerManager pilot)
+		{
+			int owner = pilot.netSyncer.owner;
+			links[peers[owner]].Disconnect();
+			Assert.True(Until(() => NetworkTrafficManager.GetClientFromOwner(owner) == null));
+			Frames(2);
 		}
 
 		public void StartMatch()
@@ -164,7 +198,11 @@ public class MatchTests
 			Frames(3);
 		}
 
-		public void Dispose() { World.Dispose(); }
+		public void Dispose()
+		{
+			foreach (UdpSocket peer in links.Keys) peer.Close();
+			World.Dispose();
+		}
 	}
 
 	static readonly Vector3 Away = new Vector3(0f, 500f, 0f);
@@ -184,7 +222,7 @@ public class MatchTests
 	{
 		using (Server s = new Server(44011))
 		{
-			PlayerManager ann = s.Join(1, 1), bob = s.Join(2, 2);
+			PlayerManager ann = s.Join(1), bob = s.Join(2);
 			s.StartMatch();
 			CombatManager c = s.Combat;
 			Flag[] enemyFlags = { c.teamTwoFlag_stage1, c.teamTwoFlag_stage2 };
@@ -202,7 +240,7 @@ public class MatchTests
 				Assert.True(enemyFlags[stage].flagStand.healGem.isActive);
 			}
 			Assert.Equal(CombatManager.TeamStage.stage1, c.teamOneStage);
-			Assert.Equal(6, NetworkTrafficManager.GetClientFromOwner(1).caps);
+			Assert.Equal(6, NetworkTrafficManager.GetClientFromOwner(ann.netSyncer.owner).caps);
 			Assert.Contains("ToAdv3 2", s.Rpcs);
 
 			// A heal gem at a passed stand heals a hurt pilot near it.
@@ -234,8 +272,8 @@ public class MatchTests
 	{
 		using (Server s = new Server(44012))
 		{
-			s.Join(1, 1);
-			s.Join(2, 2);
+			s.Join(1);
+			s.Join(2);
 			s.StartMatch();
 			s.Combat.teamOneStageProgress = teamOneProgress;
 			s.Combat.teamTwoStageProgress = teamTwoProgress;
@@ -246,31 +284,71 @@ public class MatchTests
 		}
 	}
 
+	// The carrier is a test client (it joins 127.0.0.1:65432 by itself and takes the free team) that drops the flag
+	// with its own keys; a team-two pilot joined by the test returns it, the second time the timer does.
 	[Fact]
 	public void FlagReturn_ByTeammateTouchOrTimer()
 	{
-		using (Server s = new Server(44013))
+		string dir = TempFolder.Create("match-drop");
+		using (Server s = new Server(65432))
+		using (ChildProcess client = ChildProcess.StartHost(dir, null, "client"))
 		{
-			PlayerManager ann = s.Join(1, 1), bob = s.Join(2, 2);
+			PlayerManager bob = s.Join(2), ann = null;
+			Assert.True(s.Until(() => (ann = Pilot(NetworkTrafficManager.connectedClients.Find(c => c.id != bob.netSyncer.owner))) != null && ann.playerTeam == 1, 40));
 			s.StartMatch();
+			client.Send("wait 3\nkey LeftShift 6\nwait 6\nshow Player");
+			Assert.True(s.Until(() => client.Lines.Any(l => l.StartsWith("Player active")), 30));
 			Flag flag = s.Combat.activeTeamTwoFlag;
-			CombatManager._flagResetTime = 1f;
 			for (int i = 0; i < 2; i++)
 			{
-				s.Move(ann, Away);
+				CombatManager._flagResetTime = i == 0 ? 60f : 1f;
 				s.Move(ann, flag.transform.position);
 				Assert.Equal(Flag.status.held, flag.currentStatus);
-				flag.OnClientDrop(NetworkSerializer.sVector3(new Vector3(100f, 200f, 0f)));
-				s.Move(ann, Away);
+				// Once the client holds it (its flag block shows), the held item (Alpha5, out when the ammo shows "--") lets
+				// go of it (Mouse1); pressed again if the flag was not out yet.
+				Await(s, client, "FlagBlockFrame", "FlagBlockFrame active=True");
+				client.Send("key Alpha5");
+				Await(s, client, "clipText", "text=\"--\"");
+				for (int k = 0; k < 3 && flag.currentStatus != Flag.status.away; k++)
+				{
+					client.Send("wait 0.5\nkey Mouse1");
+					s.Until(() => flag.currentStatus == Flag.status.away, 4);
+				}
 				Assert.Equal(Flag.status.away, flag.currentStatus);
-				if (i == 0) { s.Move(bob, flag.transform.position); s.Move(bob, -Away); }
-				else s.Frames(60);
+				if (i == 0)
+				{
+					// Dropped where its carrier stands still, the flag stays down.
+					s.Until(() => false, 1.5);
+					Assert.Equal(Flag.status.away, flag.currentStatus);
+					s.Move(bob, flag.transform.position);
+					s.Move(bob, -Away);
+				}
+				else Assert.True(s.Until(() => flag.currentStatus != Flag.status.away, 5));
 				Assert.Equal(Flag.status.home, flag.currentStatus);
 				Assert.Equal(flag.standPos, flag.transform.position);
 			}
+			Assert.True(s.Until(() => s.Rpcs.Contains("ReturnNotice -2"), 5));
 			Assert.Contains("ReturnNotice " + bob.netSyncer.id, s.Rpcs);
-			Assert.Contains("ReturnNotice -2", s.Rpcs);
 		}
+		TempFolder.Delete(dir);
+	}
+
+	// Runs the server while the client shows the object every half second, until a new line holds part.
+	static void Await(Server s, ChildProcess client, string obj, string part)
+	{
+		int from = client.Lines.Length;
+		DateTime next = DateTime.MinValue;
+		Assert.True(s.Until(() =>
+		{
+			if (DateTime.UtcNow > next) { client.Send("show " + obj); next = DateTime.UtcNow.AddSeconds(0.5); }
+			return client.Lines.Skip(from).Any(l => l.Contains(part));
+		}), client.Output);
+	}
+
+	static PlayerManager Pilot(NetworkTrafficManager.ClientInfo client)
+	{
+		NetSyncer syncer = client == null ? null : NetworkTrafficManager.FindPlayerNetSyncerWithOwner(client.id);
+		return syncer == null ? null : syncer.GetComponent<PlayerManager>();
 	}
 
 	[Fact]
@@ -279,19 +357,16 @@ public class MatchTests
 		using (Server s = new Server(44014))
 		{
 			PlayerManager[] p = new PlayerManager[7];
-			for (int i = 0; i < 6; i++) p[i] = s.Join(i + 1, 1);
+			for (int i = 0; i < 6; i++) p[i] = s.Join(1);
 			Assert.Equal(new[] { 1, 1, 1, 1, 1, 0 }, p.Take(6).Select(x => x.playerTeam));
-			p[6] = s.Join(7, 0);
+			p[6] = s.Join(0);
 			Assert.Equal(2, p[6].playerTeam);
 			// The 5th and 6th leave: four on team one with scores 1000-4000, one on team two with 500.
-			foreach (int owner in new[] { 5, 6 })
-			{
-				CombatManager.RemovePlayer(p[owner - 1].gameObject);
-				NetworkTrafficManager.connectedClients.Remove(NetworkTrafficManager.GetClientFromOwner(owner));
-			}
+			s.Leave(p[4]);
+			s.Leave(p[5]);
 			s.StartMatch();
-			for (int i = 1; i <= 4; i++) NetworkTrafficManager.GetClientFromOwner(i).score = 1000 * i;
-			NetworkTrafficManager.GetClientFromOwner(7).score = 500;
+			for (int i = 1; i <= 4; i++) NetworkTrafficManager.GetClientFromOwner(p[i - 1].netSyncer.owner).score = 1000 * i;
+			NetworkTrafficManager.GetClientFromOwner(p[6].netSyncer.owner).score = 500;
 			s.Combat.AttemptToEndMatch();
 			s.Frames(400);
 			// Highest average first, each to the team with the lower total, at most three (half, rounded up) a team.

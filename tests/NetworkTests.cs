@@ -110,8 +110,7 @@ public class NetworkTests
 		using (ChildProcess one = Host(root, "one", "client"))
 		using (ChildProcess two = Host(root, "two", "client"))
 		{
-			two.Send("type ConsoleInputField loss 20");
-			two.Send("click _Manager OnSubmitConsoleCommand");
+			two.Send("key BackQuote\nwait 0.3\ntype ConsoleInputField loss 20\nkey Return\nwait 0.3\nkey BackQuote");
 			one.WaitFor("^Finished receiving catchup snapshot$", 30);
 			two.WaitFor("^Finished receiving catchup snapshot$", 30);
 			string[] names = { server.WaitFor("New player's name"), server.WaitFor("New player's name") };
