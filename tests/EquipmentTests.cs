@@ -177,6 +177,7 @@ public class EquipmentTests
 
 	// G12 online: a speed gate placed by one test client builds on every side and reaches a late joiner; a teammate
 	// flying through is boosted and its owner told; the owner aims at it and removes it, and gets the charge back.
+	// Pilots are steered by the positions they show, each move followed by the brake until they stand still.
 	[Fact]
 	public void SpeedGate_Online_SyncedToAllAndLateJoiner_BoostsTeammate_RemovedByOwner()
 	{
@@ -193,24 +194,18 @@ public class EquipmentTests
 			{
 				c1.WaitFor("Finished receiving catchup snapshot", 30);
 				c2.WaitFor("Finished receiving catchup snapshot", 30);
-				srv.Send("click _Manager AttemptToBeginMatch");
-				c1.WaitFor("Advancing to stage 1 for team: 2", 20);
-				c2.WaitFor("Advancing to stage 1 for team: 2", 20);
-				// Both join team one and respawn at its stage-one spawn (x = -600); asked again if the first answer was lost.
+				// With a team (the console is up only then), the owner starts the match from its console.
+				JoinTeamOne(c1);
+				c1.Send("key BackQuote\nwait 0.3\ntype ConsoleInputField m.start\nkey Return\nwait 0.3\nkey BackQuote");
+				c1.WaitFor("Advancing to stage 1 for team: 2", 30);
+				c2.WaitFor("Advancing to stage 1 for team: 2", 30);
+				// Both on team one (x = -600), standing still; the owner places its gate 40 ahead.
 				foreach (ChildProcess c in new[] { c1, c2 }) JoinTeamOne(c);
-				foreach (ChildProcess c in new[] { c1, c2 })
-				{
-					if (c.WaitFor("^Player active", 20).Contains("position=(-600")) continue;
-					JoinTeamOne(c);
-					c.WaitFor("^Player active=True position=\\(-600", 20);
-				}
-				c1.Send("key Alpha3");
-				c1.Send("wait 1.5");
-				c1.Send("key Mouse0 0.5");
-				c1.Send("wait 3.5");
-				c1.Send("show SpeedGate(Clone)");
-				c1.Send("show clipText");
+				Vector3 owner = Stop(c1);
+				Stop(c2);
+				c1.Send("key Alpha3\nwait 1.5\nkey Mouse0 0.5\nwait 3.5\nshow SpeedGate(Clone)\nshow clipText");
 				float gate = Z(c1.WaitFor("^SpeedGate\\(Clone\\) active=True position=\\(-600"));
+				Assert.InRange(gate - owner.z, 30f, 50f);
 				c1.WaitFor("^clipText .* text=\"0\"");
 				c2.Send("show SpeedGate(Clone)");
 				c2.WaitFor("^SpeedGate\\(Clone\\) active=True position=\\(-600");
@@ -221,34 +216,15 @@ public class EquipmentTests
 					c3.Send("show SpeedGate(Clone)");
 					c3.WaitFor("^SpeedGate\\(Clone\\) active=True position=\\(-600");
 				}
-				for (int i = 0; i < 10; i++)
-				{
-					c1.Send("wait 0.5");
-					c1.Send("show alertText");
-				}
-				c2.Send("key W 3");
-				c2.Send("wait 3.2");
-				c2.Send("show Player");
-				c2.Send("wait 0.5");
-				c2.Send("show Player");
-				float z1 = Z(c2.WaitFor("^Player active")), z2 = Z(c2.WaitFor("^Player active"));
-				Assert.InRange(z2 - z1, 60f, 110f); // 140/s for 0.5 s, or longer when a frame is late
-				c1.WaitFor("used <color=#[0-9a-f]+>Speed Gate");
-				// The owner flies to within reach (a burst, the brake; a shorter burst while the gate is over 25 m ahead, as a
-				// slow frame shortens a burst), aims at its gate and removes it.
-				for (int i = 0; i < 3; i++)
-				{
-					string burst = i == 0 ? "0.4" : "0.2";
-					c1.Send("key W " + burst);
-					c1.Send("wait " + burst);
-					c1.Send("key LeftShift 5");
-					c1.Send("wait 5.5");
-					c1.Send("show Player");
-					if (gate - Z(c1.WaitFor("^Player active")) < 25f) break;
-				}
-				c1.Send("key Mouse1 0.3");
-				c1.Send("wait 2");
-				c1.Send("show clipText");
+				// The teammate backs off to behind the gate, then flies through it: boosted far past the normal top speed
+				// (Speed shows twice the units a second), and the owner is told.
+				Steer(c2, gate - 50f, gate - 20f);
+				c2.Send("key W 4");
+				Assert.True(WeaponsMatch.Poll(c2, "speedometer", "Speed: [2-9][0-9][0-9]", 15));
+				Assert.True(WeaponsMatch.Poll(c1, "alertText", "used <color=#[0-9a-f]+>Speed Gate", 10));
+				// The owner comes within reach (its aim ray reaches the gate's sphere up to 40 away), aims at it, removes it.
+				Steer(c1, gate - 35f, gate - 15f);
+				c1.Send("key Mouse1 0.3\nwait 2\nshow clipText");
 				c1.WaitFor("^clipText .* text=\"1\"");
 				foreach (ChildProcess c in new[] { c1, c2, srv })
 				{
@@ -260,15 +236,45 @@ public class EquipmentTests
 		TempFolder.Delete(dir);
 	}
 
+	static Vector3 At(ChildProcess c) { return WeaponsMatch.Vector(WeaponsMatch.Position(c)); }
+
+	// A test client takes the free team; the one on team two (x = 600) changes team in the escape menu and respawns.
 	static void JoinTeamOne(ChildProcess c)
 	{
-		c.Send("click _Manager OnRequestTeamButton 1");
-		c.Send("wait 2");
-		c.Send("click _Manager OnRespawnButton");
-		c.Send("wait 1");
-		c.Send("key LeftShift 6");
-		c.Send("wait 6");
-		c.Send("show Player");
+		for (int i = 0; i < 60; i++)
+		{
+			float x = At(c).x;
+			if (x == -600f) return;
+			if (x == 600f) c.Send("key Escape\nwait 0.3\nclick _Manager OnChangeTeamButton\nwait 3");
+			c.Send("wait 0.5");
+		}
+		throw new System.TimeoutException("not on team one:\n" + c.Output);
+	}
+
+	// Brakes until the pilot stands still (two readings half a second apart agree).
+	static Vector3 Stop(ChildProcess c)
+	{
+		for (int i = 0; i < 10; i++)
+		{
+			c.Send("key LeftShift 2\nwait 2.2");
+			Vector3 a = At(c);
+			c.Send("wait 0.5");
+			Vector3 b = At(c);
+			if ((a - b).magnitude < 0.05f) return b;
+		}
+		throw new System.TimeoutException("still moving:\n" + c.Output);
+	}
+
+	// Short thrusts forward or back, each braked to a stop, until the pilot's z is within the range.
+	static void Steer(ChildProcess c, float from, float to)
+	{
+		for (int i = 0; i < 20; i++)
+		{
+			float z = Stop(c).z;
+			if (z >= from && z <= to) return;
+			c.Send("key " + (z < from ? "W" : "S") + " 0.3\nwait 0.3");
+		}
+		throw new System.TimeoutException("not between " + from + " and " + to + ":\n" + c.Output);
 	}
 
 	static float Z(string showLine)

@@ -185,7 +185,8 @@ public class NetworkTests
 		return s;
 	}
 
-	// Runs frames in real time, collecting the peers' events, until the condition holds.
+	// Runs frames no faster than their 0.02 s of game time, collecting the peers' events, until the condition holds:
+	// game-time timers (a notification shows for 10 s) never run out while the sockets wait.
 	static List<UdpEvent> Run(GameWorld w, Func<List<UdpEvent>, bool> until, params UdpSocket[] peers)
 	{
 		List<UdpEvent> seen = new List<UdpEvent>();
@@ -194,7 +195,7 @@ public class NetworkTests
 		{
 			Assert.True(DateTime.UtcNow < end, "timed out; events: " + string.Join(",", seen.Select(e => e.EventType)));
 			w.Frames(1);
-			Thread.Sleep(1);
+			Thread.Sleep(20);
 			UdpEvent ev;
 			foreach (UdpSocket p in peers) while (p.Poll(out ev)) seen.Add(ev);
 		}
