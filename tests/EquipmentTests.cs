@@ -1,6 +1,7 @@
 // G11 equipment (Healer, Shield, Grapple, SpeedGateDeployer) and G12 deployables: offline play in the game scene
 // for each item and the rules, and a server with test clients for a speed gate placed, synced, used and removed.
 using System.IO;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -195,12 +196,12 @@ public class EquipmentTests
 				c1.WaitFor("Finished receiving catchup snapshot", 30);
 				c2.WaitFor("Finished receiving catchup snapshot", 30);
 				// With a team (the console is up only then), the owner starts the match from its console.
-				JoinTeamOne(c1);
+				WeaponsMatch.JoinTeam(c1, -600f);
 				c1.Send("key BackQuote\nwait 0.3\ntype ConsoleInputField m.start\nkey Return\nwait 0.3\nkey BackQuote");
 				c1.WaitFor("Advancing to stage 1 for team: 2", 30);
 				c2.WaitFor("Advancing to stage 1 for team: 2", 30);
 				// Both on team one (x = -600), standing still; the owner places its gate 40 ahead.
-				foreach (ChildProcess c in new[] { c1, c2 }) JoinTeamOne(c);
+				foreach (ChildProcess c in new[] { c1, c2 }) WeaponsMatch.JoinTeam(c, -600f);
 				Vector3 owner = Stop(c1);
 				Stop(c2);
 				c1.Send("key Alpha3\nwait 1.5\nkey Mouse0 0.5\nwait 3.5\nshow SpeedGate(Clone)\nshow clipText");
@@ -216,11 +217,16 @@ public class EquipmentTests
 					c3.Send("show SpeedGate(Clone)");
 					c3.WaitFor("^SpeedGate\\(Clone\\) active=True position=\\(-600");
 				}
-				// The teammate backs off to behind the gate, then flies through it: boosted far past the normal top speed
-				// (Speed shows twice the units a second), and the owner is told.
-				Steer(c2, gate - 50f, gate - 20f);
-				c2.Send("key W 4");
-				Assert.True(WeaponsMatch.Poll(c2, "speedometer", "Speed: [2-9][0-9][0-9]", 15));
+				// The teammate flies at the gate (from ahead of it, backwards) until the gate boosts it far past the normal
+				// top speed (the speedometer shows twice the units a second); the owner is told.
+				string toward = Stop(c2).z < gate ? "W" : "S";
+				bool boosted = false;
+				for (int i = 0; i < 30 && !boosted; i++)
+				{
+					c2.Send("key " + toward + " 1\nwait 1\nshow speedometer");
+					boosted = Regex.IsMatch(c2.WaitFor("^speedometer "), "Speed: [2-9][0-9][0-9]");
+				}
+				Assert.True(boosted, c2.Output);
 				Assert.True(WeaponsMatch.Poll(c1, "alertText", "used <color=#[0-9a-f]+>Speed Gate", 10));
 				// The owner comes within reach (its aim ray reaches the gate's sphere up to 40 away), aims at it, removes it.
 				Steer(c1, gate - 35f, gate - 15f);
@@ -238,19 +244,6 @@ public class EquipmentTests
 
 	static Vector3 At(ChildProcess c) { return WeaponsMatch.Vector(WeaponsMatch.Position(c)); }
 
-	// A test client takes the free team; the one on team two (x = 600) changes team in the escape menu and respawns.
-	static void JoinTeamOne(ChildProcess c)
-	{
-		for (int i = 0; i < 60; i++)
-		{
-			float x = At(c).x;
-			if (x == -600f) return;
-			if (x == 600f) c.Send("key Escape\nwait 0.3\nclick _Manager OnChangeTeamButton\nwait 3");
-			c.Send("wait 0.5");
-		}
-		throw new System.TimeoutException("not on team one:\n" + c.Output);
-	}
-
 	// Brakes until the pilot stands still (two readings half a second apart agree).
 	static Vector3 Stop(ChildProcess c)
 	{
@@ -265,14 +258,15 @@ public class EquipmentTests
 		throw new System.TimeoutException("still moving:\n" + c.Output);
 	}
 
-	// Short thrusts forward or back, each braked to a stop, until the pilot's z is within the range.
+	// Thrusts forward or back (longer the farther off), each braked to a stop, until the pilot's z is within the range.
 	static void Steer(ChildProcess c, float from, float to)
 	{
-		for (int i = 0; i < 20; i++)
+		for (int i = 0; i < 30; i++)
 		{
-			float z = Stop(c).z;
-			if (z >= from && z <= to) return;
-			c.Send("key " + (z < from ? "W" : "S") + " 0.3\nwait 0.3");
+			float z = Stop(c).z, off = z < from ? from - z : z - to;
+			if (off <= 0f) return;
+			string seconds = Mathf.Min(3f, 0.2f + off / 40f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+			c.Send("key " + (z < from ? "W " : "S ") + seconds + "\nwait " + seconds);
 		}
 		throw new System.TimeoutException("not between " + from + " and " + to + ":\n" + c.Output);
 	}

@@ -65,25 +65,13 @@ public class MenusTests
 		return host;
 	}
 
-	// A test client: the test build joins 127.0.0.1:65432 by itself and takes a team; its pilot's x tells the team.
+	// A test client: the test build joins 127.0.0.1:65432 by itself and takes a team.
 	static ChildProcess TestClient(string dir, ChildProcess servers)
 	{
 		Directory.CreateDirectory(dir);
 		ChildProcess client = ChildProcess.StartHost(dir, servers, "client");
 		client.WaitFor("Finished receiving catchup snapshot", 30);
 		return client;
-	}
-
-	static string PilotX(ChildProcess client)
-	{
-		for (int i = 0; i < 60; i++)
-		{
-			client.Send("wait 0.5\nshow Player");
-			string shown = client.WaitFor("^Player active");
-			if (shown.Contains("position=(-600")) return "-600";
-			if (shown.Contains("position=(600")) return "600";
-		}
-		throw new TimeoutException("no pilot at a spawn:\n" + client.Output);
 	}
 
 	[Fact]
@@ -151,7 +139,7 @@ public class MenusTests
 		TempFolder.Delete(dir);
 	}
 
-	// Two test clients, the second changing to the first's team (escape menu): global and team chat typed by one,
+	// Two test clients on team one (one changes team in the escape menu): global and team chat typed by one,
 	// a quick-voice line keyed by the other, relayed by the server.
 	[Fact]
 	public void G15_ChatAndQuickVoice_RelayedToAllAndTeam()
@@ -161,9 +149,8 @@ public class MenusTests
 		using (ChildProcess a = TestClient(Path.Combine(dir, "a"), null))
 		using (ChildProcess b = TestClient(Path.Combine(dir, "b"), null))
 		{
-			string team = PilotX(a);
-			for (int i = 0; i < 3 && PilotX(b) != team; i++) b.Send("key Escape\nwait 0.3\nclick _Manager OnChangeTeamButton\nwait 5");
-			Assert.Equal(team, PilotX(b));
+			WeaponsMatch.JoinTeam(a, -600f);
+			WeaponsMatch.JoinTeam(b, -600f);
 			a.Send("key Y\nwait 0.3\ntype chatInputField hello all\nkey Return\nwait 0.5\nkey U\nwait 0.3\ntype chatInputField team only\nkey Return");
 			b.Send("wait 2\nkey V\nwait 0.3\nkey A\nwait 0.3\nkey F\nwait 1\nshow communicationText");
 			// Names as the server knows them (a test client tells it "Tester" and a number).
@@ -191,7 +178,7 @@ public class MenusTests
 		using (ChildProcess client = TestClient(Path.Combine(dir, "client"), servers))
 		{
 			string name = client.Lines.First(l => l.StartsWith("playerName: ")).Substring(12);
-			PilotX(client);
+			WeaponsMatch.JoinTeam(client, -600f);
 			client.Send("key Escape\nwait 0.3\nclick _Manager OnSubmitFeedbackButton\ntype submitFeedbackTitleInput Gun jams\ntype submitFeedbackDescriptionInput It jams\n"
 				+ "click _Manager OnSubmitFeedbackSubmitButton\nwait 0.5\nclick _Manager OnSubmitFeedbackButton\nclick submitFeedbackFeedbackToggle Press\n"
 				+ "type submitFeedbackTitleInput More maps\ntype submitFeedbackDescriptionInput Please\nclick _Manager OnSubmitFeedbackSubmitButton\n"

@@ -69,6 +69,22 @@ public sealed class WeaponsMatch : IDisposable
 		return false;
 	}
 
+	// Until the pilot stands at the spawn (x) of the team: a test client takes the free team, so one at the other spawn
+	// changes team in the escape menu; one left without a pilot asks for the team on the team panel, or presses
+	// respawn, where those show.
+	public static void JoinTeam(ChildProcess c, float spawnX)
+	{
+		int team = spawnX < 0f ? 1 : 2;
+		for (DateTime end = DateTime.UtcNow.AddSeconds(90); DateTime.UtcNow < end; )
+		{
+			float x = Vector(Position(c)).x;
+			if (x == spawnX) return;
+			if (x == -spawnX) c.Send("key Escape\nwait 0.3\nclick _Manager OnChangeTeamButton\nwait 3");
+			else c.Send("wait 2\nclick _Manager OnRequestTeamButton " + team + "\nclick loadoutRespawnButton Press\nwait 1");
+		}
+		throw new TimeoutException("not on team " + team + ":\n" + c.Output);
+	}
+
 	public void Dispose()
 	{
 		foreach (ChildProcess p in new[] { Two, One, Server }) if (p != null) p.Dispose();
