@@ -157,10 +157,12 @@ public static class HostProgram
 		return System.Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
 	}
 
-	/// <summary>Active state, position and UI values of an object.</summary>
+	/// <summary>Active state, position, rotation, scale, mesh and UI values of an object.</summary>
 	public static string Show(GameObject go)
 	{
-		string text = go.name + " active=" + go.activeInHierarchy + " position=" + go.transform.position + " rotation=" + go.transform.eulerAngles;
+		string text = go.name + " active=" + go.activeInHierarchy + " position=" + go.transform.position + " rotation=" + go.transform.eulerAngles + " scale=" + go.transform.localScale;
+		Mesh mesh = go.GetComponent<MeshFilter>() != null ? go.GetComponent<MeshFilter>().sharedMesh : null;
+		if (mesh != null && mesh.vertexCount > 0) text += " vertices=" + mesh.vertexCount + " last=" + mesh.vertices[mesh.vertexCount - 1] + (mesh.colors.Length > 0 ? " colour=" + mesh.colors[0] : "");
 		Text label = go.GetComponent<Text>();
 		if (label != null) text += " text=\"" + label.text + "\"";
 		InputField field = go.GetComponent<InputField>();

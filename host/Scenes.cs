@@ -17,6 +17,7 @@ public static partial class Scenes
 			case Downloader: BuildDownloader(); break;
 			case Updater: BuildUpdater(); break;
 			case Game: BuildGame(); break;
+			case Demo: BuildDemo(); break;
 			default:
 				Console.WriteLine("host: no scene " + name + ", running an empty scene");
 				break;
