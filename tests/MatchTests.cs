@@ -309,6 +309,7 @@ public class MatchTests
 				Await(s, client, "FlagBlockFrame", "FlagBlockFrame active=True");
 				client.Send("key Alpha5");
 				Await(s, client, "clipText", "text=\"--\"");
+				BrakeToStill(s, client, ann);
 				for (int k = 0; k < 3 && flag.currentStatus != Flag.status.away; k++)
 				{
 					client.Send("wait 0.5\nkey Mouse1");
@@ -343,6 +344,21 @@ public class MatchTests
 			if (DateTime.UtcNow > next) { client.Send("show " + obj); next = DateTime.UtcNow.AddSeconds(0.5); }
 			return client.Lines.Skip(from).Any(l => l.Contains(part));
 		}), client.Output);
+	}
+
+	// The carrier brakes until the server sees it, and the flag on its smoothed model, stand still.
+	static void BrakeToStill(Server s, ChildProcess client, PlayerManager pilot)
+	{
+		Transform model = pilot.GetComponent<TimestepSmoother>().rendererT;
+		for (int i = 0; i < 10; i++)
+		{
+			client.Send("key LeftShift 2");
+			s.Until(() => false, 2.5);
+			Vector3 at = pilot.transform.position, modelAt = model.position;
+			s.Until(() => false, 0.5);
+			if ((pilot.transform.position - at).magnitude < 0.05f && (model.position - modelAt).magnitude < 0.05f) return;
+		}
+		Assert.Fail("the carrier still moves:\n" + client.Output);
 	}
 
 	static PlayerManager Pilot(NetworkTrafficManager.ClientInfo client)
