@@ -110,10 +110,12 @@ public class NetworkTests
 		using (ChildProcess one = Host(root, "one", "client"))
 		using (ChildProcess two = Host(root, "two", "client"))
 		{
-			two.Send("key BackQuote\nwait 0.3\ntype ConsoleInputField loss 20\nkey Return\nwait 0.3\nkey BackQuote");
 			one.WaitFor("^Finished receiving catchup snapshot$", 30);
 			two.WaitFor("^Finished receiving catchup snapshot$", 30);
 			string[] names = { server.WaitFor("New player's name"), server.WaitFor("New player's name") };
+			// Two drops a fifth of what reaches it once it holds the other's copy: the game lets its first loss go unasked.
+			Eventually(two, "show Player(Clone)", @"^Player\(Clone\) active=True");
+			two.Send("key BackQuote\nwait 0.3\ntype ConsoleInputField loss 20\nkey Return\nwait 0.3\nkey BackQuote");
 			// Each respawns at its team's spawn; the other sees its copy leave the join position.
 			Eventually(one, "show Player(Clone)", Moved, 40);
 			Eventually(two, "show Player(Clone)", Moved, 40);
