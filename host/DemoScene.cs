@@ -40,10 +40,7 @@ public static partial class Scenes
 	// A type of the game by full or short name (ProFlares.Zoom or Zoom).
 	static Type DemoType(string name)
 	{
-		Type found = typeof(Sys).Assembly.GetType(name);
-		foreach (Type t in typeof(Sys).Assembly.GetTypes())
-			if (found == null && t.Name == name && !t.IsNested) found = t;
-		return found;
+		return typeof(Sys).Assembly.GetType(name) ?? Array.Find(typeof(Sys).Assembly.GetTypes(), t => t.Name == name && !t.IsNested);
 	}
 
 	// The script on go (a scene object or a prefab) with its values set, its other references filled.

@@ -109,9 +109,9 @@ public static class HostProgram
 	/// </summary>
 	public static GameObject Find(string name, bool activeOnly = false)
 	{
-		int hash = name.LastIndexOf('#'), n = 1;
-		if (hash > 0 && int.TryParse(name.Substring(hash + 1), out n)) name = name.Substring(0, hash);
-		else n = 1;
+		int hash = name.LastIndexOf('#'), n;
+		if (hash <= 0 || !int.TryParse(name.Substring(hash + 1), out n)) n = 1;
+		else name = name.Substring(0, hash);
 		if (name.IndexOf('/') >= 0 && n == 1 && GameObject.Find(name) != null)
 		{
 			return GameObject.Find(name);
