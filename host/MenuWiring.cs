@@ -16,7 +16,7 @@ public static partial class Scenes
 		"Done.", "Sorry.", "Awesome!", "", "Thanks!", "", "Let's start!", "Good game.", "Hi.", "Bye.", "Woohoo!", "Ready.",
 	};
 
-	// Each panel (a MenuManager field) and the handlers of its buttons. A button MenuManager holds itself is wired
+	// Each panel or sub-menu (a MenuManager field) and the handlers of its buttons. A button MenuManager holds itself is wired
 	// in WireMenus and pressed by its own name, so a greyed-out one does nothing.
 	static readonly string[][] PanelButtons =
 	{
@@ -27,7 +27,7 @@ public static partial class Scenes
 		new[] { "UIControlSettingsPanel", "OnResetDefaultControlsButton", "OnEscapeMenuButton" },
 		new[] { "UISubmitFeedbackPanel", "OnSubmitFeedbackSubmitButton", "OnEscapeMenuButton" },
 		new[] { "UIConsolePanel", "OnSubmitConsoleCommand" },
-		new[] { "UIScorePanel", "OnRequestTeamButton" },
+		new[] { "preGameTeamSelectSubMenu", "OnRequestTeamButton" },
 		new[] { "UILoadoutPanel", "OnChangeCurrentLoadoutButton", "OnSwapButton" },
 		new[] { "UILoadoutEquippableSelectionPanel", "OnSelectedNewSlotButton" },
 		new[] { "UIPostGamePanel", "OnDismissPostMatchScreenButton" },

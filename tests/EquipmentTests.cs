@@ -195,12 +195,13 @@ public class EquipmentTests
 			{
 				c1.WaitFor("Finished receiving catchup snapshot", 30);
 				c2.WaitFor("Finished receiving catchup snapshot", 30);
-				// With a team (the console is up only then), the owner starts the match from its console.
-				WeaponsMatch.JoinTeam(c1, -600f);
+				// Both on team one (x = -600) before the owner starts the match from its console (up only with a team):
+				// a pilot still without a team when the match starts is never shown the loadout to respawn from.
+				foreach (ChildProcess c in new[] { c1, c2 }) WeaponsMatch.JoinTeam(c, -600f);
 				c1.Send("key BackQuote\nwait 0.3\ntype ConsoleInputField m.start\nkey Return\nwait 0.3\nkey BackQuote");
 				c1.WaitFor("Advancing to stage 1 for team: 2", 30);
 				c2.WaitFor("Advancing to stage 1 for team: 2", 30);
-				// Both on team one (x = -600), standing still; the owner places its gate 40 ahead.
+				// Respawned by the match start and standing still; the owner places its gate 40 ahead.
 				foreach (ChildProcess c in new[] { c1, c2 }) WeaponsMatch.JoinTeam(c, -600f);
 				Vector3 owner = Stop(c1);
 				Stop(c2);

@@ -68,7 +68,9 @@ public class NetworkTests
 			{
 				server.WaitFor("^Starting server at 127.0.0.1:" + port + "$", 30);
 				servers.WaitFor("checkip.dyndns.org/ -> public ip 127.0.0.1");
-				servers.WaitFor(@"masterserver/register -> register gameType=""FlagMatchUdpServer"" gameName=""Arms of Telos Server"" comment=""1.0"" port=""65432""");
+				// Registered under the server name the server wrote to its server.ini.
+				string name = Regex.Match(File.ReadAllText(Path.Combine(dir, "cfg", "server.ini")), @"ServerName\s*=\s*(.*)").Groups[1].Value.Trim();
+				servers.WaitFor(@"masterserver/register -> register gameType=""FlagMatchUdpServer"" gameName=""" + Regex.Escape(name) + @""" comment=""1.0"" port=""65432""");
 				Eventually(server, "show notificationText", "MATCH STARTED!", 15);
 				server.Send("quit");
 				Assert.True(server.WaitForExit(20));
