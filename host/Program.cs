@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class HostProgram
@@ -84,7 +85,8 @@ public static class HostProgram
 					Click(Find(click[1], true), click[2], click.Length > 3 ? click[3] : null);
 					break;
 				case "gui":
-					GUI.HostClick(line.Substring(4).Trim());
+					// Bare `gui`: the first button drawn without text (an image button).
+					GUI.HostClick(line.Length > 3 ? line.Substring(4).Trim() : "");
 					break;
 				case "show":
 					Console.WriteLine(Show(Find(line.Substring(5).Trim())));
@@ -104,7 +106,7 @@ public static class HostProgram
 	}
 
 	/// <summary>
-	/// Finds an object by name or path; name#n is the n-th object of that name in hierarchy order. What a user
+	/// Finds an object by name or path (a/b: b under a); name#n is the n-th match in hierarchy order. What a user
 	/// acts on (click, type) is found among the objects active in the hierarchy; show reads inactive ones too.
 	/// </summary>
 	public static GameObject Find(string name, bool activeOnly = false)
@@ -112,10 +114,6 @@ public static class HostProgram
 		int hash = name.LastIndexOf('#'), n;
 		if (hash <= 0 || !int.TryParse(name.Substring(hash + 1), out n)) n = 1;
 		else name = name.Substring(0, hash);
-		if (name.IndexOf('/') >= 0 && n == 1 && GameObject.Find(name) != null)
-		{
-			return GameObject.Find(name);
-		}
 		List<GameObject> found = new List<GameObject>();
 		foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
 		{
@@ -130,8 +128,19 @@ public static class HostProgram
 
 	static void Collect(Transform t, string name, bool activeOnly, List<GameObject> found)
 	{
-		if (t.gameObject.name == name && (!activeOnly || t.gameObject.activeInHierarchy)) found.Add(t.gameObject);
+		if (Matches(t, name) && (!activeOnly || t.gameObject.activeInHierarchy)) found.Add(t.gameObject);
 		foreach (Transform child in t) Collect(child, name, activeOnly, found);
+	}
+
+	// Whether t ends the path (its name, its parent's before a '/', ...; a leading '/' starts at a root).
+	static bool Matches(Transform t, string path)
+	{
+		string[] names = path.TrimStart('/').Split('/');
+		for (int i = names.Length - 1; i >= 0; i--, t = t.parent)
+		{
+			if (t == null || t.gameObject.name != names[i]) return false;
+		}
+		return !path.StartsWith("/") || t == null;
 	}
 
 	/// <summary>
@@ -195,6 +204,19 @@ public static class HostProgram
 		if (slider != null) text += " value=" + slider.value;
 		Image image = go.GetComponent<Image>();
 		if (image != null) text += " fill=" + image.fillAmount + " color=" + image.color;
+		// The stand-in LineRenderer has no GetPosition; its positions are read where it keeps them.
+		LineRenderer line = go.GetComponent<LineRenderer>();
+		if (line != null) text += " line=" + string.Join(" ", (Vector3[])typeof(LineRenderer).GetField("m_Positions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(line));
+		LensFlare flare = go.GetComponent<LensFlare>();
+		if (flare != null) text += " brightness=" + flare.brightness;
+		NetSyncer syncer = go.GetComponent<NetSyncer>();
+		if (syncer != null) text += " netSyncer id=" + syncer.id + " owner=" + syncer.owner + (NetworkTrafficManager.netSyncers != null && NetworkTrafficManager.netSyncers.Contains(syncer) ? " registered" : "");
+		EventSystem events = go.GetComponent<EventSystem>();
+		if (events != null) text += " selected=" + (events.currentSelectedGameObject != null ? events.currentSelectedGameObject.name : "none");
+		foreach (StyledComboBox box in go.GetComponentsInChildren<StyledComboBox>(true))
+		{
+			text += (box.gameObject != go ? "\n  " + box.name + ":" : "") + " items=[" + string.Join(", ", box.items) + "] selected=" + (box.SelectedItem ?? "none");
+		}
 		foreach (Text child in go.GetComponentsInChildren<Text>())
 		{
 			if (child != label) text += "\n  " + child.name + ": \"" + child.text + "\"";
