@@ -16,8 +16,8 @@ public static partial class Scenes
 		"Done.", "Sorry.", "Awesome!", "", "Thanks!", "", "Let's start!", "Good game.", "Hi.", "Bye.", "Woohoo!", "Ready.",
 	};
 
-	// Each panel or sub-menu (a MenuManager field) and the handlers of its buttons. A button MenuManager holds itself is wired
-	// in WireMenus and pressed by its own name, so a greyed-out one does nothing.
+	// Each panel or sub-menu (a MenuManager field) and the handlers of its buttons. A button MenuManager holds itself
+	// is wired in WireMenus and pressed by its own name, so a greyed-out one does nothing.
 	static readonly string[][] PanelButtons =
 	{
 		new[] { "UILoginPanel", "OnLoginButton", "OnRegisterButton", "OnForgotPasswordButton" },
