@@ -238,7 +238,10 @@ public class ChallengeDrone : Damageable
 			// Damage is sent to the hit collider and to its root object, so a receiver on either
 			// one gets it. If both carry a receiver, one tick reaches both.
 			hit.collider.gameObject.SendMessage("OnLocalDamage", damageDatas, SendMessageOptions.DontRequireReceiver);
-			hit.transform.root.gameObject.SendMessage("OnLocalDamage", damageDatas, SendMessageOptions.DontRequireReceiver);
+			if(hit.transform.root.gameObject != hit.collider.gameObject)
+			{
+				hit.transform.root.gameObject.SendMessage("OnLocalDamage", damageDatas, SendMessageOptions.DontRequireReceiver);
+			}
 			// Damage is gated by the cooldown. With damageTickFrequency 0.5 there are at most 2
 			// ticks per second while the beam stays on a collider.
 			StartCoroutine(DamageCooldownRoutine());
