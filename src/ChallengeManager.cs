@@ -508,7 +508,7 @@ public class ChallengeManager : MonoBehaviour
         string finalString = string.Empty;
         for (int i = 0; i < currentCheckpointTimes.Count; i++)
         {
-            finalString += currentCheckpointTimes[i].ToString();
+            finalString += currentCheckpointTimes[i].ToString(System.Globalization.CultureInfo.InvariantCulture);
             if (i != currentCheckpointTimes.Count - 1)
             {
                 finalString += ",";
