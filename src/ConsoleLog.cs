@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 public class ConsoleLog
 {
-    public List<string> logHistory;
+    public List<string> logHistory = new List<string>();
     private static ConsoleLog instance;
 
     void Awake ()
