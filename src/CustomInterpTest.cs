@@ -155,7 +155,7 @@ public class CustomInterpTest : MonoBehaviour {
                 {
                     // Steps from currentPosition, the last tick sample, because CustomInterp
                     // overwrites transform.position every frame.
-                    previousPosition = transform.position;
+                    previousPosition = currentPosition;
                     previousTimestamp = Time.time;
 
                     // With a fixed step of 0.02 this is 8 * 0.02 = 0.16 units per tick.
@@ -204,7 +204,7 @@ public class CustomInterpTest : MonoBehaviour {
                 }
                 else
                 {
-                    previousPosition = transform.position;
+                    previousPosition = currentPosition;
                     previousTimestamp = Time.time;
 
                     movementAmount = movementSpeed * Time.fixedDeltaTime;
