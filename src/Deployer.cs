@@ -375,8 +375,8 @@ public class Deployer : Equippable
 		newDeployable.SetTeam(newDeployInfo.team);
 		newDeployable.myDeployer = this;
 
-		//no build time for this deployer
-		if (newDeployable.buildTime == 0)
+		//no build time for this deployer, or a catch-up copy that stands built
+		if (newDeployable.buildTime == 0 || newDeployInfo.skipBuilder)
 		{
 			newDeployInfo.skipBuilder = true;
 		}

@@ -173,6 +173,9 @@ public class EquipmentTests
 			Assert.True(gate == null);
 			Assert.Empty(d.activeDeployables);
 			Assert.Equal(1, d.currentClip);
+			// A late joiner's copy (catch-up, skipBuilder) stands built at once.
+			d.Deploy(new Deployer.DeployInfo(d.barrelT.position, p.team, 5, "P's Speed Gate", true));
+			Assert.True(d.activeDeployables[0].gameObject.activeSelf);
 		}
 	}
 
