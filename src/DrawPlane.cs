@@ -44,6 +44,8 @@ public class DrawPlane : MonoBehaviour
             }
         }
 
+        if (vertices.Length > 65535)
+            mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
         mesh.vertices = vertices;
         mesh.uv = uv;
         mesh.triangles = triangles;

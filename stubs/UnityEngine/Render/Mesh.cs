@@ -13,6 +13,7 @@ namespace UnityEngine
 		Color[] m_Colors = new Color[0];
 		int[] m_Triangles = new int[0];
 		public Bounds bounds;
+		public Rendering.IndexFormat indexFormat;
 
 		public Mesh() { }
 
