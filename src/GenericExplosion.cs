@@ -26,6 +26,7 @@ public class GenericExplosion : MonoBehaviour {
 
 		while (lerper < 1) {
 			Vector3 newScale = Vector3.one * Mathf.Lerp(0, expansionSize, lerper);
+			foreach (Transform puff in puffs) puff.localScale = newScale;
 			lerper += Time.deltaTime / (expansionDuration);
 			yield return null;
 		}
@@ -34,6 +35,7 @@ public class GenericExplosion : MonoBehaviour {
 
 		while (lerper < 1) {
 			Vector3 newScale = Vector3.one * Mathf.Lerp(expansionSize, 0, lerper);
+			foreach (Transform puff in puffs) puff.localScale = newScale;
 			lerper += Time.deltaTime / (dissipationDuration);
 			yield return null;
 		}
