@@ -1380,7 +1380,7 @@ public class HUDManager : MonoBehaviour {
 						if (nameTags[i].occlude) {
 							nameTags[i].SetOcclusion(!TelosUtilities.CheckLineOfSight(playerMgr.normCam.transform.position, nameTags[i].playerMgr.hitbox.transform.root));
 						}
-					} else if (nameTags[i].playerMgr.playerTeam == PlayerManager.localPlayerTeam) {
+					} else if (nameTags[i].playerMgr.playerTeam != PlayerManager.localPlayerTeam) {
 						float nameTagConeDistance = 3000f;
 						float nameTagConeFactor = GetAimFactorWithDistance(nameTags[i].playerMgr.hitbox.gameObject, nameTagConeDistance);
 						if (nameTagConeFactor > nameTagConeTolerance) {
