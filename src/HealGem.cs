@@ -168,12 +168,17 @@ public class HealGem : MonoBehaviour
     public void Activate()
     {
         isActive = true;
+        StopAllCoroutines();
         StartCoroutine(ActivateRoutine());
     }
 
     public void Deactivate()
     {
         isActive = false;
+        if (isHealing)
+        {
+            StopHealing();
+        }
         StartCoroutine(DeactivateRoutine());
     }
 

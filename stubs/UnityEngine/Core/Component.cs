@@ -100,6 +100,7 @@ namespace UnityEngine
 		public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, c => c.m_Routine == routine); }
 		public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, c => c == routine); }
 		public void StopCoroutine(string methodName) { Coroutines.Stop(this, c => c.m_MethodName == methodName); }
+		public void StopAllCoroutines() { Coroutines.Stop(this, c => true); }
 
 		// ---- Invoke ----
 		internal sealed class Invocation { public MonoBehaviour owner; public string name; public float time; public float rate; }
