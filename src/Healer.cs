@@ -748,9 +748,10 @@ public class Healer : Equipment {
             weaponMgr.hudMgr.ToggleDefaultCrosshair(true);
 
             //Drop healing action
-            if (currentHealerStatus == HealerStatus.healingBeam) {
+            if (currentHealerStatus == HealerStatus.healingBeam || currentHealerStatus == HealerStatus.healingBeamAttempt) {
                 currentHealerStatus = HealerStatus.idle;
                 healerBeamLR.enabled = false;
+                lastActiveTarget = currentTarget = null;
                 beamParticlesPR.Stop();
                 GetComponent<AudioSource>().Stop();
 
