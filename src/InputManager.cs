@@ -84,7 +84,7 @@ public class InputManager : MonoBehaviour {
 			playerMgr.inputMoveBackwardUp   = true;
 			playerMgr.inputMoveLeftUp       = true;
 			playerMgr.inputMoveRightUp      = true;
-			playerMgr.inputMoveUpUp         = false;
+			playerMgr.inputMoveUpUp         = true;
 			playerMgr.inputMoveDownUp       = true;
 			playerMgr.inputRollLeftUp       = true;
 			playerMgr.inputRollRightUp      = true;
