@@ -29,6 +29,9 @@ public class IntegerFloatTests
 	{
 		Assert.Equal(410L, IFloat.Create(0.1f).Value);
 		Assert.Equal(12288L, IFloat.Create(3).Value);
+		// Past 2^19 the value still fits: it is a long.
+		Assert.Equal(600000f, IFloat.Create(600000).AsFloat());
+		Assert.Equal(600000f, IFloat.Create(600000f).AsFloat());
 		Assert.Equal(1.5f, (IFloat.Create(3) / IFloat.Create(2)).AsFloat());
 		Assert.Equal(3f, (IFloat.Create(1.5f) * 2).AsFloat());
 		Assert.Equal(-2, (int)IFloat.Create(-1.5f));

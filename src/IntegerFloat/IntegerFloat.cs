@@ -18,7 +18,7 @@ namespace IntegerFloat
         {
             IFloat num;
             // Rounds to the nearest step: 0.1 becomes 410, which reads back as about 0.1001.
-            num.Value = (int)Math.Round((double)(FloatValue * 4096f));
+            num.Value = (long)Math.Round((double)(FloatValue * 4096f));
             return num;
         }
 
@@ -26,7 +26,7 @@ namespace IntegerFloat
         {
             IFloat num;
             // Shifting by 12 multiplies by 4096, so 3 becomes 12288.
-            num.Value = IntValue << SHIFT_AMOUNT;
+            num.Value = (long)IntValue << SHIFT_AMOUNT;
             return num;
         }
 
