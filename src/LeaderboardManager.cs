@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using System.Globalization;
 
 public class LeaderboardManager : MonoBehaviour {
 
@@ -21,7 +22,7 @@ public class LeaderboardManager : MonoBehaviour {
         {
             
             string[] phpParts = phpText.Split(new string[]{"::"},System.StringSplitOptions.None);
-            string newScoreString = PRIRITIX_Utilities.FormatTimerToMilliSeconds( float.Parse( phpParts[2] ) );
+            string newScoreString = PRIRITIX_Utilities.FormatTimerToMilliSeconds( float.Parse( phpParts[2], CultureInfo.InvariantCulture ) );
             string[] checkpointParts = phpParts[3].Split(new string[]{","},System.StringSplitOptions.None);
 
             
@@ -34,7 +35,7 @@ public class LeaderboardManager : MonoBehaviour {
                 
                 for ( int i = 0; i < checkpointParts.Length; i++ )
                 {
-                    checkpointTimes[i] = float.Parse(checkpointParts[i]);
+                    checkpointTimes[i] = float.Parse(checkpointParts[i], CultureInfo.InvariantCulture);
                 }
             }
             
@@ -93,7 +94,7 @@ public class LeaderboardManager : MonoBehaviour {
 	    form.AddField("userid", Sys.accountId.ToString());
         form.AddField("username", CombatManager._localPlayerMgr.displayName );
         form.AddField("kit", CombatManager._localPlayerMgr.loadoutMgr.GetCurrentLoadoutString() );
-        form.AddField("challengetime", challengeTimerTime.ToString() ); //old style time
+        form.AddField("challengetime", challengeTimerTime.ToString(CultureInfo.InvariantCulture) ); //old style time
         form.AddField("checkpoints", checkpointTimes );
         form.AddField("clientver", Sys.buildVersion.ToString());
 	      
