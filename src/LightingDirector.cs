@@ -70,6 +70,7 @@ public class LightingDirector : MonoBehaviour {
 		        
 		        if ( shadowsEnabled )
 		        {
+		            renderers[i].shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On;
 		            if ( renderers[i].gameObject.layer == 0 ) //Default, convert to NPC_Shadow
 		                renderers[i].gameObject.layer = 31;
 		            else //don't change
