@@ -9,6 +9,7 @@ public class LogManager : MonoBehaviour {
 	/// Static, so the history outlives any one instance. logHistory is the same list, not a copy.
 	/// </summary>
 	public static List<Log> staticLogHistory;
+	static readonly object logLock = new object();
 
 	public List<Log> logHistory;
 
@@ -59,9 +60,11 @@ public class LogManager : MonoBehaviour {
 	public string GetRecentLogs () {
 		string message = "Recent logs:";
 		// Last 10 entries, oldest first.
-		int startIndex = Mathf.Max(0, logHistory.Count - 10);
-		for (int i = startIndex; i < logHistory.Count; i++){
-			message += "\n" + logHistory[i].ToString();
+		lock (logLock) {
+			int startIndex = Mathf.Max(0, logHistory.Count - 10);
+			for (int i = startIndex; i < logHistory.Count; i++){
+				message += "\n" + logHistory[i].ToString();
+			}
 		}
 		
 		return message;
@@ -69,7 +72,8 @@ public class LogManager : MonoBehaviour {
 
 	public string SaveLogToFile (string logFilename) {
 		// A reversed copy, newest first, capped at 200 entries.
-		List<Log> log = new List<Log>(logHistory);
+		List<Log> log;
+		lock (logLock) { log = new List<Log>(logHistory); }
 		log.Reverse();
 		
 		int maxSize = Mathf.Min(200, log.Count);
@@ -88,7 +92,8 @@ public class LogManager : MonoBehaviour {
 		
 		if (UDPManager.isServer == false) message += "\nServer: " + menuMgr.serverInfo;
 		
-		List<Log> log = new List<Log>(logHistory);
+		List<Log> log;
+		lock (logLock) { log = new List<Log>(logHistory); }
 		log.Reverse();
 		// An entry is added only if it stays under maxSize. A later, shorter entry can still fit,
 		// so gaps are possible.
@@ -123,8 +128,10 @@ public class LogManager : MonoBehaviour {
 		if (matchLogHistory == null) return;
 
 		string messages = "Log export for match at " + System.DateTime.Now.ToString() + ":";
-		for (int i = 0; i < matchLogHistory.Count; i++) {
-			messages += "\n" + matchLogHistory[i].ToString();
+		lock (logLock) {
+			for (int i = 0; i < matchLogHistory.Count; i++) {
+				messages += "\n" + matchLogHistory[i].ToString();
+			}
 		}
 
 		string path = Application.dataPath + "/../logs/";
@@ -141,10 +148,12 @@ public class LogManager : MonoBehaviour {
 	}
 
 	void AddEntry (Log newEntry) {
-		logHistory.Add(newEntry);
+		lock (logLock) {
+			logHistory.Add(newEntry);
 
-		if (matchLogHistory != null) {
-			matchLogHistory.Add(newEntry);
+			if (matchLogHistory != null) {
+				matchLogHistory.Add(newEntry);
+			}
 		}
 	}
 }
