@@ -77,6 +77,11 @@ public class MGDownloader : MonoBehaviour
             _PP.ProgressBar(downloadFile.progress * 100);
             yield return null;
         }
+        if (!string.IsNullOrEmpty(downloadFile.error))
+        {
+            _PP.errorText(2, downloadFile.error);
+            yield break;
+        }
         if (downloadFile.isDone)
         {
             _PP.StatusUpdate(2, string.Empty);
@@ -98,6 +103,7 @@ public class MGDownloader : MonoBehaviour
             catch (System.Exception exc)
             {
                 _PP.errorText(2, exc);
+                yield break;
             }
 
             for (int i = 0; i < end_installation.Length; i++)
