@@ -383,6 +383,11 @@ public class MGPatcherScript : MonoBehaviour
                     }
                     yield return null;
                 }
+                if (!string.IsNullOrEmpty(downloadFile.error))
+                {
+                    _PP.errorText(2, downloadFile.error);
+                    break;
+                }
                 if (downloadFile.isDone)
                 {
                     for (int j = 0; j < patch_available.Length; j++)
@@ -435,7 +440,9 @@ public class MGPatcherScript : MonoBehaviour
                         if (current_version_string == last_version_string)
                         {
                             LoadGameScene();
+                            yield break;
                         }
+                        break;
                     }
                 }
             }

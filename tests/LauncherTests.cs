@@ -173,10 +173,12 @@ public class LauncherTests : IDisposable
 	[Fact]
 	public void L2_FailedPatch_IsReported()
 	{
-		PatchHost("1.0.0.0\n1.0.0.1\n");
+		PatchHost("1.0.0.0\n1.0.0.1\n1.0.0.2\n");
 		Start(Scenes.Launcher);
 		string data = ClientDataFolder();
 		Put("patch.example/Win/x64/1_0_0_0_1_0_0_1.patch", "not a zip");
+		// The chain stops at the failed patch: the next one is not applied over the old version.
+		Put("patch.example/Win/x64/1_0_0_1_1_0_0_2.patch", Zip(data + "/Ver.txt", "1.0.0.2"));
 		UpdaterManager updater = Find<UpdaterManager>("_Manager");
 		Assert.True(RunUntil(() => updater.continueButton.activeSelf));
 		Assert.NotNull(Logged("ProgressPatch: The patch could not be applied"));
