@@ -14,16 +14,16 @@ public class NetworkTestPlayer : MonoBehaviour {
 		// even if localId also reads -1.
 		if(NetworkTrafficManager.localId == netSyncer.owner && netSyncer.owner != -1) {
 			if(Input.GetKey(KeyCode.W)) {
-				transform.Translate(transform.forward * moveSpeed * Time.deltaTime);
+				transform.Translate(transform.forward * moveSpeed * Time.deltaTime, Space.World);
 			}
 			if(Input.GetKey(KeyCode.A)) {
-				transform.Translate(-transform.right * moveSpeed * Time.deltaTime);
+				transform.Translate(-transform.right * moveSpeed * Time.deltaTime, Space.World);
 			}
 			if(Input.GetKey(KeyCode.S)) {
-				transform.Translate(-transform.forward * moveSpeed * Time.deltaTime);
+				transform.Translate(-transform.forward * moveSpeed * Time.deltaTime, Space.World);
 			}
 			if(Input.GetKey(KeyCode.D)) {
-				transform.Translate(transform.right * moveSpeed * Time.deltaTime);
+				transform.Translate(transform.right * moveSpeed * Time.deltaTime, Space.World);
 			}
 			// Queued every frame the owner is local, even when no key is held, so remote copies
 			// keep receiving the current position.
