@@ -35,6 +35,7 @@ public class NetworkTesting : MonoBehaviour {
 		socket.Close ();
 
 		clientConnection = null;
+		clients.Clear ();
 		isServer = null;
 
 		LogStuff ("Dsiconnected");
@@ -88,7 +89,7 @@ public class NetworkTesting : MonoBehaviour {
 				clients[i].Send (newData);
 			}
 		}
-		else if(isServer == false) {
+		else if(isServer == false && clientConnection != null) {
 			clientConnection.Send (newData);
 		}
 	}
