@@ -42,6 +42,7 @@ public class NetworkTrafficManager : MonoBehaviour
 	public List<int> receivedSequenceIds;
 	private bool freePassPacketLossUsed;
 	private int nextSnapshotIdFromServer;
+	private int pendingPieceSequenceId = -1;
 	private List<Snapshot> snapshotBacklog;
 	private List<Snapshot> failedSnapshotsToResend;
 	// End
@@ -205,6 +206,12 @@ public class NetworkTrafficManager : MonoBehaviour
 				return;
 			}
 			
+			if(newSnapshot.sequenceId == pendingPieceSequenceId)
+			{
+				ReceiveSnapshotPiece(newSnapshot);
+				return;
+			}
+			
 			if(nextSnapshotIdFromServer != 0 && newSnapshot.sequenceId < nextSnapshotIdFromServer)
 			{
 				return;
@@ -260,6 +267,11 @@ public class NetworkTrafficManager : MonoBehaviour
 				if(snapshotBacklog != null)
 				{
 					ReceiveServerSnapshot(newSnapshot);
+
+					if(newSnapshot.rpcUpdates != null && newSnapshot.rpcUpdates.Count == maxRPCfromBuffer)
+					{
+						pendingPieceSequenceId = newSnapshot.sequenceId;
+					}
 
 					int currentSequence = 0;
 
@@ -340,6 +352,16 @@ public class NetworkTrafficManager : MonoBehaviour
 		snapshotBacklog.Sort(delegate(Snapshot x, Snapshot y) {
 			return x.sequenceId.CompareTo(y.sequenceId);
 		});
+	}
+	
+	private void ReceiveSnapshotPiece(Snapshot piece)
+	{
+		if(piece.rpcUpdates == null || piece.rpcUpdates.Count < maxRPCfromBuffer)
+		{
+			pendingPieceSequenceId = -1;
+		}
+		receivedSnapshot = piece;
+		UnpackSnapshotFromServer();
 	}
 	
 	public void OnClientRequestResend(PackageWithHeader pkgWithHeader)
