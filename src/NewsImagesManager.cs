@@ -109,6 +109,11 @@ public class NewsImagesManager : MonoBehaviour
 
 	public void OnNewsButton()
 	{
+        if (currentNewsItem < 0 || currentNewsItem >= newsEntries.Count)
+        {
+            return;
+        }
+
         Uri link;
         // Only absolute http or https links are opened; anything else is only logged.
         if (Uri.TryCreate(newsEntries[currentNewsItem].URL.Trim(), UriKind.Absolute, out link)
