@@ -650,6 +650,7 @@ public class OrbitalBlade : Weapon {
 
     private IEnumerator ResetBlade()
     {
+        currentOrbitalBladeState = OrbitalBladeState.cooldown;
         bladeBlinker.enabled = false;
         Destroy(currentBlinkerHub);
         GetComponent<AudioSource>().pitch = 1f;
@@ -710,6 +711,11 @@ public class OrbitalBlade : Weapon {
     }
     private void ChargeExplosion()
     {
+        if (currentTarget == null)
+        {
+            StartCoroutine(ResetBlade());
+            return;
+        }
         float aimFactor = crosshairAimFactor = GetAimFactor(currentTarget.visualTransform.gameObject);
 		float chargeDurationValue = chargeDuration.remoteVal(weaponMgr.playerMgr.burstMgr);
         if ( aimFactor > 0)
