@@ -41,6 +41,7 @@ public class PlayerExplosion : MonoBehaviour {
 		// The quaternion carries packed data: x, y, z hold the inherited velocity, and w exactly 1
 		// turns gib gravity on.
 		var newVelocity = new Vector3(newQuat.x, newQuat.y, newQuat.z);
+		inheretedVelocity = newVelocity;
 
 		// explode gibs
 		if (newQuat.w == 1f)
@@ -52,9 +53,6 @@ public class PlayerExplosion : MonoBehaviour {
 			ExplodeGibs(false);	
 		}
 
-		// set inhereted velocity
-		inheretedVelocity = newVelocity;
-		
 		// launch a shockwave expanding sphere
 		StartCoroutine(ShockwaveRoutine());
 		
@@ -69,6 +67,7 @@ public class PlayerExplosion : MonoBehaviour {
 	public void ExplodeBurst(Quaternion newQuat)
 	{
 		var newVelocity = new Vector3(newQuat.x, newQuat.y, newQuat.z);
+		inheretedVelocity = newVelocity;
 
 		// explode gibs
 		if (newQuat.w == 1f)
@@ -79,9 +78,6 @@ public class PlayerExplosion : MonoBehaviour {
 		{
 			ExplodeGibs(false);	
 		}
-
-		// set inhereted velocity
-		inheretedVelocity = newVelocity;
 
 		// launch a shockwave expanding sphere
 		StartCoroutine(BurstShockwaveRoutine());
