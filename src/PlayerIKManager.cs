@@ -307,7 +307,7 @@ public class PlayerIKManager : MonoBehaviour
         float hubHeight = processedHeight;
         // landingMover is positive during a landing, so -landingMover caps the height below zero
         // while a landing plays out. Otherwise the charged jump height applies.
-        hub.localPosition = Vector3.zero + Vector3.up * (Mathf.Min(hubHeight, -landingMover) - currentSlopeDip);
+        hub.localPosition = Vector3.zero + Vector3.up * ((landingMover > 0f ? Mathf.Min(hubHeight, -landingMover) : hubHeight) - currentSlopeDip);
     }
 
     void SetDiscCenter()
