@@ -777,7 +777,7 @@ public class PlayerManager : Damageable
         NetworkTrafficManager.QueueRPCUpdateForClients( netSyncer.id, "OnServerDamage", newHealthBytes );
 
         // send damage direction indicator
-        if ( healthDelta > 0 )
+        if ( healthDelta > 0 && NetworkTrafficManager.FindPlayerNetSyncerWithOwner( damageData.shooter ) != null )
         {
             Vector3 posOfSource = NetworkTrafficManager.FindPlayerNetSyncerWithOwner( damageData.shooter ).transform.position;
             DamageIndicatorPackage damageIndicatorPackage = new DamageIndicatorPackage( posOfSource, (float)healthDelta / 100 );
@@ -840,7 +840,7 @@ public class PlayerManager : Damageable
         if ( newDamage != null )
         {
             var source = NetworkTrafficManager.GetClientFromOwner( newDamage.shooter );
-            if ( source.team != playerTeam )
+            if ( source != null && source.team != playerTeam )
             {
                 var netSourceSyncer = NetworkTrafficManager.FindPlayerNetSyncerWithOwner( newDamage.shooter );
 
@@ -864,7 +864,7 @@ public class PlayerManager : Damageable
         GameObject.Find( "_Manager" ).SendMessage( "UpdateScores" );
 
         string eventText = "";
-        if ( newDamage != null )
+        if ( newDamage != null && NetworkTrafficManager.GetClientFromOwner( newDamage.shooter ) != null )
             eventText = NetworkTrafficManager.GetClientFromOwner( newDamage.shooter ).pilotName + " KILLED " + NetworkTrafficManager.GetClientFromOwner( netSyncer.owner ).pilotName;
         else
             eventText = NetworkTrafficManager.GetClientFromOwner( netSyncer.owner ).pilotName + " died";

@@ -189,6 +189,10 @@ public class WeaponsRulesTests
 			Assert.Equal(1, NetworkTrafficManager.GetClientFromOwner(2).kills);
 			Assert.Equal(1, NetworkTrafficManager.GetClientFromOwner(1).deaths);
 			Assert.False(pilot.canDamage);
+			// A kill by a shooter who has left (no client, no pilot) still counts the death.
+			pilot.canDamage = true;
+			Hit(pilot, 9, 200f);
+			Assert.Equal(2, NetworkTrafficManager.GetClientFromOwner(1).deaths);
 		}
 	}
 
