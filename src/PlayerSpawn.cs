@@ -41,7 +41,7 @@ public class PlayerSpawn : MonoBehaviour {
         if(currentQueue.Count > 0){
             // Waits until the most recently queued player is at least minimumSpaceBetweenPlayers,
             // 15 by default, from beginT.
-            while (Vector3.Distance(currentQueue[currentQueue.Count-1].transform.position, beginT.position) < minimumSpaceBetweenPlayers) // Wait till player ahead of me is NOT still close to the portal
+            while (currentQueue.Count > 0 && Vector3.Distance(currentQueue[currentQueue.Count-1].transform.position, beginT.position) < minimumSpaceBetweenPlayers) // Wait till player ahead of me is NOT still close to the portal
             {
                 yield return null;
             }
@@ -60,6 +60,7 @@ public class PlayerSpawn : MonoBehaviour {
             if (playerMgrToSpawn.currentPlayerState != PlayerManager.PlayerState.kinematic)
             { // if the user has moved themself in any way, cancel the portal code
                 currentQueue.Remove(playerMgrToSpawn);
+                GameObject.Find("_Manager").SendMessage("ToggleRespawnCam", false);
                 yield break;
             }
 
