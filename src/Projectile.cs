@@ -24,6 +24,8 @@ public class Projectile : MonoBehaviour
 
     public bool hasCheckedClose = false;
 
+    private bool hasExploded = false;
+
     [System.Serializable]
     public class ProjectileData
     {
@@ -308,6 +310,12 @@ public class Projectile : MonoBehaviour
     /// </summary>
     public virtual void Explode(RaycastHit hit = new RaycastHit())
     {
+        if (hasExploded)
+        {
+            return;
+        }
+        hasExploded = true;
+
         if (hit.transform != null)
         {
             if (owner != null)
@@ -348,11 +356,11 @@ public class Projectile : MonoBehaviour
             hit.point = transform.position;
             hit.normal = Vector3.zero;
 
-            if (owner.owner == NetworkTrafficManager.localId)
+            if (owner != null && owner.owner == NetworkTrafficManager.localId)
             {
                 BroadcastLocalExplosionForRemotePlayers();
             }
-            else
+            else if (owner != null)
             {
                 myData.sourceEquippable.gameObject.SendMessage("ProjectileReportedStaticExplosion", this, SendMessageOptions.DontRequireReceiver);
             }
