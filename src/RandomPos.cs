@@ -14,11 +14,13 @@ public class RandomPos : MonoBehaviour
     {
         thisTransform = transform;
         startPosition = transform.position;
+        StopAllCoroutines();
         StartCoroutine(update());
     }
 
     void OnEnable()
     {
+        StopAllCoroutines();
         StartCoroutine(update());
     }
 
