@@ -389,19 +389,21 @@ public class Shield : Deployer {
     {
 		Deployable spawned = null;
 		for (int i = 0; i < activeDeployables.Count; i++) {
+			if (activeDeployables[i] == null) {
+				Debug.Log("Active deployable already destroyed? not good");
+				continue;
+			}
 			if (activeDeployables[i].id == deployableId) {
-				if (activeDeployables[i] == null) {
-					Debug.Log("Active deployable already destroyed? not good");
-					continue;
-				}
 				spawned = activeDeployables[i];
 			}
 		}
 
-		activeDeployables.Remove(spawned);
-		Destroy(spawned.gameObject);
-
-		StartCoroutine(DeployCooldownRoutine());
+		// A death for an id not in the list (a sphere already removed) returns no charge.
+		if (spawned != null) {
+			activeDeployables.Remove(spawned);
+			Destroy(spawned.gameObject);
+			StartCoroutine(DeployCooldownRoutine());
+		}
     }
 
 	IEnumerator DeployCooldownRoutine()
