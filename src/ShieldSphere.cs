@@ -45,6 +45,8 @@ public class ShieldSphere : Deployable
     private bool localPlayerWasSlowed;
 
     private List<Transform> nodes;
+    private Coroutine deployRoutine;
+    private bool isDying;
 
     /// <summary>
     /// Switches rendering, collision and isActive together. Switching on resets the shader to its
@@ -110,7 +112,7 @@ public class ShieldSphere : Deployable
             SetMat();
         }
         base.Start();
-        StartCoroutine(DeployRoutine());
+        deployRoutine = StartCoroutine(DeployRoutine());
     }
 
     public override void SetUpForHighlight()
@@ -306,7 +308,7 @@ public class ShieldSphere : Deployable
     private IEnumerator NodeMoveRoutine(Transform nodeToMove, Vector3 originPos)
     {
         float lerper = 0f;
-        while (lerper < 1f)
+        while (lerper < 1f && !isDying)
         {
             // Recomputed from the current position each frame, so nodes follow the dome. The
             // assignment after the loop snaps each node to exactly radius.
@@ -314,11 +316,20 @@ public class ShieldSphere : Deployable
             lerper += Time.deltaTime / nodeMoveDuration;
             yield return null;
         }
+        if (isDying)
+        {
+            yield break;
+        }
         nodeToMove.position = transform.position + (originPos * radius);
     }
 
     public override void KillDeployable()
     {
+        isDying = true;
+        if (deployRoutine != null)
+        {
+            StopCoroutine(deployRoutine);
+        }
         StartCoroutine(DeathRoutine());
     }
 
