@@ -5,6 +5,7 @@ public class SkyboxCam : MonoBehaviour {
     public Transform target;
 
     public void Initialize(Transform newTarget) {
+        target = newTarget;
         GetComponent<Camera>().fieldOfView = target.GetComponent<Camera>().fieldOfView;
     }
     // Use this for initialization
