@@ -400,10 +400,9 @@ public class Thunder : Weapon
 		List<GameObject> thunderVictims = new List<GameObject>();
 		int victimCount = 0;
 		
-		// The length is the camera hit distance plus a small margin, so the pierce stops at the
-		// first non-dynamic surface. When the camera ray hit nothing, viewHit.distance is 0 and
-		// the ray finds almost nothing, even though leakedHit points far away.
-		RaycastHit[] hits = Physics.RaycastAll(startPos, (leakedHit - startPos).normalized, viewHit.distance + 0.001f, LayerManager.bulletCollisions.value);
+		// The length is the distance to leakedHit plus a small margin, so the pierce stops at the
+		// first non-dynamic surface, or reaches far out when the camera ray hit nothing.
+		RaycastHit[] hits = Physics.RaycastAll(startPos, (leakedHit - startPos).normalized, Vector3.Distance(startPos, leakedHit) + 0.001f, LayerManager.bulletCollisions.value);
 		for (int i = 0; i < hits.Length; i++)
 		{
 			if (hits[i].transform.root != weaponMgr.playerMgr.transform)
@@ -929,13 +928,15 @@ public class Thunder : Weapon
 		// Extends the end one unit past the hit point along the barrel-to-hit direction, so the
 		// drawn beam reaches into the target rather than stopping at its surface.
 		Vector3 endPos = startPos + ((hit.point - startPos).normalized * (hit.distance + 1f));
+		if (hit.collider == null)
+		{
+			endPos = weaponMgr.viewCamera.transform.position + weaponMgr.viewCamera.transform.forward * 99999f;
+		}
 
 		ThunderShot newShot = new ThunderShot(startPos, endPos);
 		
-		// No null check here: if the camera ray hits nothing, hit.collider is null and this line
-		// throws. The stored exp and charger were already cleared in ChainShot, so the charge is
-		// lost.
-		if (hit.collider.gameObject.tag == "Player")
+		// If the camera ray hits nothing, the beam is drawn to a far point and no sphere is left.
+		if (hit.collider != null && hit.collider.gameObject.tag == "Player")
 		{
 			bool? didHit = CombatManager.DidHitEnemy(weaponMgr.playerMgr, hit);
 			if (didHit == isFunction)
@@ -957,12 +958,12 @@ public class Thunder : Weapon
 				StartCoroutine(ChainSphereRoutine(hit.point, defaultChainSphereRadius));
 			}
 		}
-		else if (hit.collider.gameObject.tag == "Equipment")
+		else if (hit.collider != null && hit.collider.gameObject.tag == "Equipment")
 		{
 			StartCoroutine(ChainSphereRoutine(hit.collider.gameObject.transform.position, defaultChainSphereRadius));
 		}
 		
-		else
+		else if (hit.collider != null)
 		{
 			StartCoroutine(ChainSphereRoutine(hit.point, defaultChainSphereRadius));
 		}

@@ -313,6 +313,18 @@ public class WeaponsRulesTests
 	}
 
 	[Fact]
+	public void Thunder_BoltHitsAnEnemyWithOpenSkyBehind()
+	{
+		using (GameWorld world = new GameWorld(Scenes.Game))
+		{
+			PlayerManager target;
+			PlayerManager pilot = Range(world, 1, 2, 60f, out target);
+			pilot.weaponMgr.currentEquip[1].SendMessage("PrimaryFireStart");
+			Assert.Equal(70, target.currentHealth);
+		}
+	}
+
+	[Fact]
 	public void OrbitalBlade_StabsTheTargetInReach()
 	{
 		using (GameWorld world = new GameWorld(Scenes.Game))
