@@ -126,9 +126,9 @@ public class TimestepSmoother : MonoBehaviour
             
             if (player != null)
             {
-                // Divides by the fixed step, not the frame time: 0.1 units moved with a 0.02 step
+                // Divides by the frame time: 0.1 units moved in a 0.02 s frame
                 // gives 5.
-                player.currentVelocity = (rendererT.transform.position - lastrendererTPosition) / (Time.fixedDeltaTime);
+                player.currentVelocity = (rendererT.transform.position - lastrendererTPosition) / (Time.deltaTime);
                 player.currentAcceleration = player.currentVelocity - player.lastVelocity;
                 player.lastVelocity = player.currentVelocity;
             }
@@ -163,11 +163,21 @@ public class TimestepSmoother : MonoBehaviour
             
             if (rotation)
             {
-                rendererT.transform.rotation = transform.transform.rotation * Quaternion.Euler(networkAngularVelocity.eulerAngles * lerpFactor * networkRotationDeltaTime * 60f);
+                rendererT.transform.rotation = transform.transform.rotation * ScaleRotation(networkAngularVelocity, lerpFactor * networkRotationDeltaTime * 60f);
             }
         }
     }
 	
+    private static Quaternion ScaleRotation(Quaternion q, float scale)
+    {
+        float angle;
+        Vector3 axis;
+        q.ToAngleAxis(out angle, out axis);
+        if (angle > 180f)
+            angle -= 360f;
+        return Quaternion.AngleAxis(angle * scale, axis);
+    }
+
     // these are called when the smartPhysics component receives network updates
     public void UpdateNetworkPosition(Vector3 newPos) 
     {
@@ -177,14 +187,14 @@ public class TimestepSmoother : MonoBehaviour
         // by zero.
         if (Time.time == lastNetworkPositionUpdateTimestamp)
         {
-            networkVelocity = previousPosition - transform.position;
+            networkVelocity = transform.position - previousPosition;
             
             previousPosition = transform.position;
             lastNetworkPositionUpdateTimestamp = Time.time;
         }
         else
         {
-            networkVelocity = previousPosition - transform.position;
+            networkVelocity = transform.position - previousPosition;
             networkPositionDeltaTime = Time.time - lastNetworkPositionUpdateTimestamp;
             previousPosition = transform.position;
             lastNetworkPositionUpdateTimestamp = Time.time;

@@ -72,6 +72,15 @@ namespace UnityEngine
 			return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
 		}
 
+		// The inverse of AngleAxis: angle in degrees, 0 to 360.
+		public void ToAngleAxis(out float angle, out Vector3 axis)
+		{
+			Quaternion q = Normalize(this);
+			angle = 2f * (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
+			float s = (float)Math.Sqrt(1f - Mathf.Min(1f, q.w * q.w));
+			axis = s < 0.0001f ? new Vector3(1f, 0f, 0f) : new Vector3(q.x / s, q.y / s, q.z / s);
+		}
+
 		// Unity applies Z, then X, then Y: q = Ry * Rx * Rz.
 		public static Quaternion Euler(float x, float y, float z)
 		{
