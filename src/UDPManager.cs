@@ -467,8 +467,8 @@ public class UDPManager : MonoBehaviour
 
             NetworkTrafficManager.Snapshot final = unpackedSnapshot;
 
-            // Requires the role to be set by the time any snapshot arrives.
-            bool serverToggle = isServer.Value;
+            // A snapshot may arrive before the role is set; an unset role is described as client.
+            bool serverToggle = isServer == true;
             String snapshotMessage = "Received Snapshot " + (serverToggle ? "as server " : "as client ") + final.sequenceId + " data:\nSize: " + snapshotBytes.Length; 
             if (final.positionUpdates != null)
             {
