@@ -290,7 +290,7 @@ public class WeaponManager : MonoBehaviour
             }
         }
 
-        if (this.inputReloadDown)
+        if (this.inputReloadDown && this.currentActiveWeaponSlot <= this.currentEquip.Length)
         {
             this.currentEquip[this.currentActiveWeaponSlot - 1].SendMessage("OnReload");
         }
@@ -441,7 +441,10 @@ public class WeaponManager : MonoBehaviour
         // switching.
         if (!(this.currentActiveWeaponSlot != newWeapon || !this.playerMgr.isMine))
         {
-            this.currentEquip[this.currentActiveWeaponSlot - 1].SendMessage("Reselect");
+            if (this.currentActiveWeaponSlot <= this.currentEquip.Length)
+            {
+                this.currentEquip[this.currentActiveWeaponSlot - 1].SendMessage("Reselect");
+            }
             return;
         }
 
