@@ -536,6 +536,12 @@ public class Deployer : Equippable
 			}
 		}
 
+		// A death for an id not in the list (one already removed) returns no charge.
+		if (deadDeployable == null)
+		{
+			return;
+		}
+
 		activeDeployables.Remove(deadDeployable);
 		Destroy(deadDeployable.gameObject);
 
