@@ -1598,7 +1598,7 @@ public class MenuManager : MonoBehaviour {
 				} else if (defaultPreferences[i].PrefType == Preference.PrefTypes.PrefInt){
 					PlayerPrefs.SetInt(defaultPreferences[i].key, int.Parse(defaultPreferences[i].value));
 				} else if (defaultPreferences[i].PrefType == Preference.PrefTypes.PrefFloat){
-					PlayerPrefs.SetFloat(defaultPreferences[i].key, float.Parse(defaultPreferences[i].value));
+					PlayerPrefs.SetFloat(defaultPreferences[i].key, float.Parse(defaultPreferences[i].value, System.Globalization.CultureInfo.InvariantCulture));
 				} else if (defaultPreferences[i].PrefType == Preference.PrefTypes.PrefBool){
 					PlayerPrefs.SetInt(defaultPreferences[i].key, int.Parse(defaultPreferences[i].value));
 				}
