@@ -240,7 +240,6 @@ public class BurstManager : MonoBehaviour {
 	
 	public void EarnExp(int expToEarn) {
 	
-		bool serveYes = true;
 
 		if(combatMgr == null) {
 			combatMgr = GameObject.Find("_Manager").GetComponent<CombatManager>();
@@ -269,7 +268,7 @@ public class BurstManager : MonoBehaviour {
 			currentExp += expToEarn;
 	
 			// Only the server pushes the new total, so clients keep the server's balance.
-			if(UDPManager.isServer == serveYes) {
+			if(UDPManager.isServer == true) {
 				NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "UpdateExp", NetworkSerializer.sInt(currentExp));
 			}
 		}
@@ -371,7 +370,6 @@ public class BurstManager : MonoBehaviour {
 	}
 	
 	public void BuyBurstLevelNetwork(byte[] buyBytes) {
-		bool serveYes = true;
 
 		// The owner already applied the purchase in BuyBurstLevel, so the echo must not apply it a
 		// second time.
@@ -383,7 +381,7 @@ public class BurstManager : MonoBehaviour {
 
 		// On rejection the server resends only credits. Boost levels on the buyer's side are not
 		// rolled back by this path.
-		if(UDPManager.isServer == serveYes && !CanBuyBurstLevel(burstTypeInt)) {
+		if(UDPManager.isServer == true && !CanBuyBurstLevel(burstTypeInt)) {
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "UpdateExp", NetworkSerializer.sInt(currentExp));
 			return;
 		}
@@ -405,7 +403,7 @@ public class BurstManager : MonoBehaviour {
 		// server.
 		currentExp -= burstLevelPrice;
 		
-		if(UDPManager.isServer == serveYes) {
+		if(UDPManager.isServer == true) {
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "BuyBurstLevelNetwork", buyBytes);
 		}
 	}
@@ -450,7 +448,6 @@ public class BurstManager : MonoBehaviour {
 	}
 	
 	public void EnableBurstNetwork() {
-		bool serveYes = true;
 
 		// The owning instance changes state before sending, so it skips its own echo.
 		if(playerMgr.isMine) {
@@ -459,7 +456,7 @@ public class BurstManager : MonoBehaviour {
 	
 		EnableBurst();
 		
-		if(UDPManager.isServer == serveYes) {
+		if(UDPManager.isServer == true) {
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "EnableBurstNetwork");
 
 			// Only the server announces the burst to everyone, using the owner's pilot name.
@@ -469,7 +466,6 @@ public class BurstManager : MonoBehaviour {
 	}
 	
 	public void HaltBurstNetwork() {
-		bool serveYes = true;
 
 		if(playerMgr.isMine) {
 			return;
@@ -477,13 +473,12 @@ public class BurstManager : MonoBehaviour {
 	
 		HaltBurst();
 		
-		if(UDPManager.isServer == serveYes) {
+		if(UDPManager.isServer == true) {
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "HaltBurstNetwork");
 		}
 	}
 	
 	public void DisableBurstNetwork() {
-		bool serveYes = true;
 
 		if(playerMgr.isMine) {
 			return;
@@ -491,7 +486,7 @@ public class BurstManager : MonoBehaviour {
 	
 		DisableBurst();
 		
-		if(UDPManager.isServer == serveYes) {
+		if(UDPManager.isServer == true) {
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "DisableBurstNetwork");
 		}
 	}

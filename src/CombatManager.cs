@@ -1641,9 +1641,8 @@ public class CombatManager : MonoBehaviour {
 		if (UDPManager.isServer == true) {
 			for (int i=0; i < _players.Count; i++) {
 				Collider pCollider =_players[i].physicalCollider;
-				bool haxVal = newVal;
-				_players[i].hitbox.collider.enabled = haxVal;
-				pCollider.enabled = haxVal;
+				_players[i].hitbox.collider.enabled = newVal;
+				pCollider.enabled = newVal;
 			}
 			
 		} else {
@@ -1652,14 +1651,12 @@ public class CombatManager : MonoBehaviour {
 					if (_localPlayerMgr != _players[i]) {			
 						if (_players[i].team == _localPlayerMgr.team ) {
 							Collider pCollider =_players[i].physicalCollider;
-							bool haxVal = false;
-							_players[i].hitbox.collider.enabled = haxVal;
-							pCollider.enabled = haxVal;
+							_players[i].hitbox.collider.enabled = false;
+							pCollider.enabled = false;
 						} else {
 							Collider pCollider =_players[i].physicalCollider;
-							bool haxVal = newVal;
-							_players[i].hitbox.collider.enabled = haxVal;
-							pCollider.enabled = haxVal;
+							_players[i].hitbox.collider.enabled = newVal;
+							pCollider.enabled = newVal;
 						}
 						_players[i].isPainted = !newVal;
 					}

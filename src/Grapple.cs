@@ -111,7 +111,6 @@ public class Grapple : Equipment {
 
     public void NetworkGrappleClawHit(byte [] clawHitPointBytes) {
 
-        bool we_are_server = true;
 
         // The owner already applied the hit locally. Ignoring the echo avoids running it twice.
         if (weaponMgr.playerMgr.isMine) {
@@ -124,7 +123,7 @@ public class Grapple : Equipment {
         OnGrappleClawHit(hit);
 
         // On the server, the hit received from the owner is forwarded to all clients.
-        if (UDPManager.isServer == we_are_server) {
+        if (UDPManager.isServer == true) {
             NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "NetworkGrappleClawHit", clawHitPointBytes);
         }
 
@@ -219,7 +218,6 @@ public class Grapple : Equipment {
     }
 
     public void ShootGrappleNetwork( byte[] posRot) {
-        bool we_are_server = true;
 
         if (netSyncer.owner == NetworkTrafficManager.localId) {
             return;
@@ -229,7 +227,7 @@ public class Grapple : Equipment {
 
         StartCoroutine(ShootGrappleNetwork(grappleInfo));
 
-        if (UDPManager.isServer == we_are_server) {
+        if (UDPManager.isServer == true) {
             NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "ShootGrappleNetwork", posRot);
         }
     }
@@ -564,14 +562,13 @@ public class Grapple : Equipment {
     }
 
     public void ResetGrappleNetwork() {
-        bool we_are_server = true;
 
         if (netSyncer.owner == NetworkTrafficManager.localId) {
             return;
         }
         ResetGrapple();
 
-        if (UDPManager.isServer == we_are_server) {
+        if (UDPManager.isServer == true) {
             NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "ResetGrappleNetwork");
         }
 

@@ -2938,7 +2938,6 @@ public class MenuManager : MonoBehaviour {
 	
 	void Update(){
 
-		bool isServerTemp = true;
 
 		//Testing
 		if (Input.GetKeyDown(KeyCode.End) && (Application.isEditor)){
@@ -2978,7 +2977,7 @@ public class MenuManager : MonoBehaviour {
 			}
 		}
 		
-		if (UDPManager.isServer == isServerTemp) {
+		if (UDPManager.isServer == true) {
 			
 			if (Input.GetKeyDown(KeyCode.P)){
 				ReportPings();
@@ -3350,9 +3349,8 @@ public class MenuManager : MonoBehaviour {
 	///////////////////////////////////////////////////////////////////////////
 	private void SpawnSelf(){
 		
-		bool serverBool = true;
 		
-		if (UDPManager.isServer != serverBool) {
+		if (UDPManager.isServer != true) {
 			byte[] sData = BitConverter.GetBytes(netSyncer.owner);
 			NetworkTrafficManager.QueueLocalRPCUpdate(0, "RequestPlayerSpawn", sData);
 		}
@@ -3416,7 +3414,6 @@ public class MenuManager : MonoBehaviour {
 	
 	public void OnUdpConnectedToServer(){
 		
-		bool serverBool = true;
 
 		inputMgr.currentInputState = InputManager.InputState.mouseAndKeyboardDisabled;
 
@@ -3424,7 +3421,7 @@ public class MenuManager : MonoBehaviour {
         preGameTeamSelectSubMenu.SetActive(true);
 		
 		isConnected = true;
-		if (UDPManager.isServer == serverBool) {
+		if (UDPManager.isServer == true) {
 			status = "Server started";
 		} else {
 			status = "Connected to server";

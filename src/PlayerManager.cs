@@ -4198,22 +4198,20 @@ public class PlayerManager : Damageable
 
     public void SetJumpChargeTrue ()
     {
-        bool serv = UDPManager.isServer == true;
         if ( isMine == false )
             jumpCharging = true;
 
-        if ( serv )
+        if ( UDPManager.isServer == true )
         {
             NetworkTrafficManager.QueueRPCUpdateForClients( netSyncer.id, "SetJumpChargeTrue" );
         }
     }
     public void SetJumpChargeFalse()
     {
-        bool serv = UDPManager.isServer == true;
         if ( isMine == false )
             jumpCharging = false;
 
-        if ( serv )
+        if ( UDPManager.isServer == true )
         {
             NetworkTrafficManager.QueueRPCUpdateForClients( netSyncer.id, "SetJumpChargeFalse" );
         }

@@ -361,7 +361,6 @@ public class Thunder : Weapon
 
 	public override void PrimaryFireStart()
 	{
-		bool isFunction = true;
 		if (!canFire)
 			return;
 		
@@ -418,7 +417,7 @@ public class Thunder : Weapon
 				if (hits[i].collider.gameObject.tag == "Player")
 				{
 					bool? didHit = CombatManager.DidHitEnemy(weaponMgr.playerMgr, hits[i]);
-					if (didHit == isFunction)
+					if (didHit == true)
 					{
 						victimCount++;
 					}
@@ -426,7 +425,7 @@ public class Thunder : Weapon
 				else if (hits[i].collider.gameObject.tag == "Equipment")
 				{
 					bool? didHit = CombatManager.DidHitEnemyDeployable(weaponMgr.playerMgr, hits[i]);
-					if (didHit == isFunction)
+					if (didHit == true)
 					{
 						victimCount++;
 					}
@@ -544,14 +543,13 @@ public class Thunder : Weapon
 	/// </summary>
 	public void NetworkLightningShot(byte[] thunderShotBytes)
 	{
-		bool isFunction = true;
 		if (weaponMgr.playerMgr.isMine)
 			return;
 		
 		ThunderShot receivedShot = (ThunderShot)NetworkSerializer.dClass(thunderShotBytes, typeof(ThunderShot));
 		
 		StartCoroutine(ShotRoutine(receivedShot.startPos, receivedShot.endPos));
-		if (UDPManager.isServer == isFunction)
+		if (UDPManager.isServer == true)
 		{
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "NetworkLightningShot", thunderShotBytes);
 		}
@@ -563,14 +561,13 @@ public class Thunder : Weapon
 	/// </summary>
 	public void NetworkThunderParticles()
 	{
-		bool isFunction = true;
 		if (weaponMgr.playerMgr.isMine)
 			return;
 		
 		SetUpStaticParticles(currentStartPos, currentEndPos);
 		hasLatentThunder = true;
 		
-		if (UDPManager.isServer == isFunction)
+		if (UDPManager.isServer == true)
 		{
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "NetworkThunderParticles");
 		}
@@ -578,7 +575,6 @@ public class Thunder : Weapon
 	
 	public void NetworkThunderParticlesColor(byte[] colorBoolBytes)
 	{
-		bool isFunction = true;
 		if (weaponMgr.playerMgr.isMine)
 			return;
 		
@@ -592,7 +588,7 @@ public class Thunder : Weapon
 			staticParticles.startColor = staticParticlesIdleColor;
 		}
 		
-		if (UDPManager.isServer == isFunction)
+		if (UDPManager.isServer == true)
 		{
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "NetworkThunderParticlesColor", colorBoolBytes);
 		}
@@ -600,12 +596,11 @@ public class Thunder : Weapon
 	
 	public void NetworkThunderShot()
 	{
-		bool isFunction = true;
 		if (weaponMgr.playerMgr.isMine)
 			return;
 		
 		StartCoroutine(ThunderRoutine());
-		if (UDPManager.isServer == isFunction)
+		if (UDPManager.isServer == true)
 		{
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "NetworkThunderShot");
 		}
@@ -623,7 +618,6 @@ public class Thunder : Weapon
 	/// </summary>
 	IEnumerator ShotRoutine(Vector3 startPos, Vector3 endPos)
 	{
-		bool isFunction = true;
 		currentStartPos = startPos;
 		currentEndPos = endPos;
 		
@@ -632,7 +626,7 @@ public class Thunder : Weapon
 		canFire = false;
 		
 		// The server has no local listener, so it plays no sound.
-		if (UDPManager.isServer != isFunction)
+		if (UDPManager.isServer != true)
 		{
 			rayAudio.transform.position = PRIRITIX_Utilities.GetClosestPointOnLine(currentStartPos, currentEndPos, CombatManager._localPlayerMgr.visualTransform.position);
 			rayAudio.PlayOneShot(lightningShotSfx);
@@ -678,7 +672,6 @@ public class Thunder : Weapon
 	/// </summary>
 	bool CheckForThunderHit()
 	{
-		bool isFunction = true;
 		// check hitbox
 		List<GameObject> thunderVictims = new List<GameObject>();
 		
@@ -710,7 +703,7 @@ public class Thunder : Weapon
 					if (hits[j].collider.gameObject.tag == "Player")
 					{
 						bool? didHitPlayer = CombatManager.DidHitEnemy(weaponMgr.playerMgr, hits[j]);
-						if (didHitPlayer == isFunction)
+						if (didHitPlayer == true)
 						{
 							foundEnemy = true;
 						}
@@ -718,7 +711,7 @@ public class Thunder : Weapon
 					else if (hits[j].collider.gameObject.tag == "Equipment")
 					{
 						bool? didHitDeployable = CombatManager.DidHitEnemyDeployable(weaponMgr.playerMgr, hits[j]);
-						if (didHitDeployable == isFunction)
+						if (didHitDeployable == true)
 						{
 							foundEnemy = true;
 						}
@@ -740,7 +733,7 @@ public class Thunder : Weapon
 				if (originHits[j].collider.gameObject.tag == "Player")
 				{
 					bool? didHitPlayer = CombatManager.DidHitEnemy(weaponMgr.playerMgr, originHits[j]);
-					if (didHitPlayer == isFunction)
+					if (didHitPlayer == true)
 					{
 						foundEnemy = true;
 					}
@@ -748,7 +741,7 @@ public class Thunder : Weapon
 				else if (originHits[j].collider.gameObject.tag == "Equipment")
 				{
 					bool? didHitDeployable = CombatManager.DidHitEnemyDeployable(weaponMgr.playerMgr, originHits[j]);
-					if (didHitDeployable == isFunction)
+					if (didHitDeployable == true)
 					{
 						foundEnemy = true;
 					}
@@ -766,13 +759,12 @@ public class Thunder : Weapon
 	/// </summary>
 	IEnumerator ThunderRoutine()
 	{
-		bool isFunction = true;
 		hasLatentThunder = false;
 		float shotDistance = Vector3.Distance(currentStartPos, currentEndPos);
 		staticParticles.Stop();
 		
 		// The sound plays only on clients, at the point on the beam closest to the local player.
-		if (UDPManager.isServer != isFunction)
+		if (UDPManager.isServer != true)
 		{
 			rayAudio.transform.position = PRIRITIX_Utilities.GetClosestPointOnLine(currentStartPos, currentEndPos, CombatManager._localPlayerMgr.visualTransform.position);
 			rayAudio.PlayOneShot(thunderShotSfx);
@@ -820,7 +812,7 @@ public class Thunder : Weapon
 						if (secondaryHits[j].collider.gameObject.tag == "Player")
 						{
 							bool? didHitPlayer = CombatManager.DidHitEnemy(weaponMgr.playerMgr, secondaryHits[j]);
-							if (didHitPlayer == isFunction)
+							if (didHitPlayer == true)
 							{
 								didHit = true;
 							}
@@ -828,7 +820,7 @@ public class Thunder : Weapon
 						else if (secondaryHits[j].collider.gameObject.tag == "Equipment")
 						{
 							bool? didHitDeployable = CombatManager.DidHitEnemyDeployable(weaponMgr.playerMgr, secondaryHits[j]);
-							if (didHitDeployable == isFunction)
+							if (didHitDeployable == true)
 							{
 								didHit = true;
 							}
@@ -850,7 +842,7 @@ public class Thunder : Weapon
 						if (hits[i].collider.gameObject.tag == "Player")
 						{
 							bool? didHitPlayer = CombatManager.DidHitEnemy(weaponMgr.playerMgr, hits[i]);
-							if (didHitPlayer == isFunction)
+							if (didHitPlayer == true)
 							{
 								didHit = true;
 							}
@@ -858,7 +850,7 @@ public class Thunder : Weapon
 						else if (hits[i].collider.gameObject.tag == "Equipment")
 						{
 							bool? didHitDeployable = CombatManager.DidHitEnemyDeployable(weaponMgr.playerMgr, hits[i]);
-							if (didHitDeployable == isFunction)
+							if (didHitDeployable == true)
 							{
 								didHit = true;
 							}
@@ -910,11 +902,10 @@ public class Thunder : Weapon
 	/// </summary>
 	IEnumerator ChainShotRoutine()
 	{
-		bool isFunction = true;
 		// Firing is locked for 2 seconds whatever shotCooldown is.
 		StartCoroutine(CanFireCooldown(2f, false));
 		victimTransforms = new List<Transform>();
-		if (UDPManager.isServer != isFunction)
+		if (UDPManager.isServer != true)
 		{
 			rayAudio.transform.position = PRIRITIX_Utilities.GetClosestPointOnLine(currentStartPos, currentEndPos, CombatManager._localPlayerMgr.visualTransform.position);
 			rayAudio.PlayOneShot(lightningShotSfx);
@@ -939,7 +930,7 @@ public class Thunder : Weapon
 		if (hit.collider != null && hit.collider.gameObject.tag == "Player")
 		{
 			bool? didHit = CombatManager.DidHitEnemy(weaponMgr.playerMgr, hit);
-			if (didHit == isFunction)
+			if (didHit == true)
 			{
 
 				if (weaponMgr.playerMgr.isMine)
@@ -981,14 +972,13 @@ public class Thunder : Weapon
 	
 	public void NetworkAnimateLightning(byte[] dataBytes)
 	{
-		bool isFunction = true;
 		if (weaponMgr.playerMgr.isMine)
 			return;
 		
 		ThunderShot receivedShot = (ThunderShot)NetworkSerializer.dClass(dataBytes, typeof(ThunderShot));
 		
 		StartCoroutine(AnimateLightning(receivedShot.startPos, receivedShot.endPos, 0));
-		if (UDPManager.isServer == isFunction)
+		if (UDPManager.isServer == true)
 		{
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "NetworkAnimateLightning", dataBytes);
 		}
@@ -996,14 +986,13 @@ public class Thunder : Weapon
 	
 	public void NetworkChainSphereRoutine(byte[] posBytes)
 	{
-		bool isFunction = true;
 		
 		if (weaponMgr.playerMgr.isMine)
 			return;
 		
 		StartCoroutine(ChainSphereRoutine(NetworkSerializer.dVector3(posBytes), defaultChainSphereRadius));
 		
-		if (UDPManager.isServer == isFunction)
+		if (UDPManager.isServer == true)
 		{
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "NetworkChainSphereRoutine", posBytes);
 		}
