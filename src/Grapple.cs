@@ -143,7 +143,7 @@ public class Grapple : Equipment {
         claw.transform.parent = null;
 
         if (weaponMgr.playerMgr.isMine) {
-            claw.gameObject.layer = 0;
+            claw.gameObject.layer = LayerManager.defaultLayer;
         }
 
         grappleLineRenderer.enabled = true;
@@ -319,7 +319,7 @@ public class Grapple : Equipment {
         claw.transform.parent = null;
 
         if (weaponMgr.playerMgr.isMine) {
-            claw.gameObject.layer = 0;
+            claw.gameObject.layer = LayerManager.defaultLayer;
         }
 
         if (weaponMgr.playerMgr.isMine) {

@@ -206,10 +206,10 @@ public class LoadoutManager : MonoBehaviour {
 		
 		// Items of other players go to layer 0. The owner's items keep their prefab layer.
 		if (weaponMgr.playerMgr.isMine == false) {
-			weaponMgr.currentEquip[0].transform.SetLayer(0);
-			weaponMgr.currentEquip[1].transform.SetLayer(0);
-			weaponMgr.currentEquip[2].transform.SetLayer(0);
-			weaponMgr.currentEquip[3].transform.SetLayer(0);
+			weaponMgr.currentEquip[0].transform.SetLayer(LayerManager.defaultLayer);
+			weaponMgr.currentEquip[1].transform.SetLayer(LayerManager.defaultLayer);
+			weaponMgr.currentEquip[2].transform.SetLayer(LayerManager.defaultLayer);
+			weaponMgr.currentEquip[3].transform.SetLayer(LayerManager.defaultLayer);
 		}
 
 		// Runs on server and clients alike. Each new item takes its predecessor's id, list

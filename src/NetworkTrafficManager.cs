@@ -1157,7 +1157,7 @@ public class NetworkTrafficManager : MonoBehaviour
                 {
                     if (FindNetSyncer(receivedSnapshot.rotationUpdates[i].netSyncerId).owner != localId)
                     {
-                        if(target.gameObject.layer == 8)
+                        if(target.gameObject.layer == LayerManager.playerInt)
                         {
                             Quaternion tmpRad = Quaternion.Euler(receivedRotation.x, receivedRotation.y, receivedRotation.z);
                             target.rotation = tmpRad;
@@ -1957,7 +1957,7 @@ public class NetworkTrafficManager : MonoBehaviour
 	                    Transform target = FindNetTransform(clientSnapshotsToUnpack[i].rotationUpdates[j].netSyncerId);
 	                    if (target != null)
 	                    {
-	                        if (target.gameObject.layer == 8)
+	                        if (target.gameObject.layer == LayerManager.playerInt)
 	                        {
 	                            Quaternion tmpRad = Quaternion.Euler(receivedRotation.x, receivedRotation.y, receivedRotation.z);
 	                            target.rotation = tmpRad;

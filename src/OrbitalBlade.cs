@@ -1088,7 +1088,7 @@ public class OrbitalBlade : Weapon {
         for (int i = 0; i < weaponMgr.playerMgr.bodyRenderers.Length; i++)
         {
             GameObject newArtifact = Instantiate(weaponMgr.playerMgr.bodyRenderers[i].gameObject, weaponMgr.playerMgr.bodyRenderers[i].transform.position, weaponMgr.playerMgr.bodyRenderers[i].transform.rotation) as GameObject;
-            newArtifact.layer = 0;
+            newArtifact.layer = LayerManager.defaultLayer;
             newArtifact.transform.localScale = weaponMgr.playerMgr.bodyRenderers[i].transform.lossyScale;
             artifactRenderers[i] = newArtifact.GetComponent<Renderer>();
             newArtifact.GetComponent<Renderer>().material = artifactM;

@@ -118,20 +118,20 @@ public class Shield : Deployer {
 		}
 		
 		ShieldState s = (ShieldState)NetworkSerializer.dClass(stateBytes, typeof(ShieldState));
-		if (s.status == 0) {
+		if (s.status == (int)ShieldStatus.fixated) {
 			if (currentShieldStatus == ShieldStatus.detached) {
 				Reattach(true);
 			} else {
                 StartFixed();
             }
-		} else if (s.status == 1) {
+		} else if (s.status == (int)ShieldStatus.free) {
 			if (currentShieldStatus == ShieldStatus.detached) {
 				Reattach(false);
 			} else {
 				EndFixed();
 			}
 			shieldHubT.eulerAngles = new Vector3(s.rotX, s.rotY, s.rotZ);
-		} else if (s.status == 2) {
+		} else if (s.status == (int)ShieldStatus.detached) {
 			Detach();
 			shieldHubT.position = new Vector3(s.posX, s.posY, s.posZ);
 			shieldHubT.eulerAngles = new Vector3(s.rotX, s.rotY, s.rotZ);
@@ -166,7 +166,7 @@ public class Shield : Deployer {
 		if (weaponMgr.playerMgr.isMine) {
 			if(UDPManager.isServer == false)
             {
-                Shield.ShieldState s = new Shield.ShieldState(0);
+                Shield.ShieldState s = new Shield.ShieldState((int)ShieldStatus.fixated);
                 NetworkTrafficManager.QueueLocalRPCUpdate(netSyncer.id, "UpdateStatusNetwork", NetworkSerializer.sClass(s, typeof(Shield.ShieldState)));
             }
 		}

@@ -89,7 +89,7 @@ public class SpeedGate : Deployable {
 
     void OnTriggerEnter(Collider other)
     {
-        if(other.gameObject.layer == 8)
+        if(other.gameObject.layer == LayerManager.playerInt)
         {
             PlayerManager p = other.gameObject.GetComponent<PlayerManager>();
             // Only a client's own player on the gate's team triggers this, so every client applies

@@ -17,8 +17,8 @@ public class VolumetricExplosion : MonoBehaviour
 	{
 		// 6.2831855 is 2π, so one full cycle takes loopduration seconds.
 		float num = Mathf.Sin(Time.time / this.loopduration * 6.2831855f) * 0.5f + 0.25f;
-		float num2 = Mathf.Sin((Time.time / this.loopduration + 0.333333343f) * 2f * 3.14159274f) * 0.5f + 0.25f;
-		float num3 = Mathf.Sin((Time.time / this.loopduration + 0.6666667f) * 2f * 3.14159274f) * 0.5f + 0.25f;
+		float num2 = Mathf.Sin((Time.time / this.loopduration + 0.333333343f) * 2f * Mathf.PI) * 0.5f + 0.25f;
+		float num3 = Mathf.Sin((Time.time / this.loopduration + 0.6666667f) * 2f * Mathf.PI) * 0.5f + 0.25f;
 		float num4 = 1f / (num + num2 + num3);
 		num *= num4;
 		num2 *= num4;
