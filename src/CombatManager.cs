@@ -1000,9 +1000,9 @@ public class CombatManager : MonoBehaviour {
 		}
 		
 		average = (int)(average / (float)UDPManager.uploadPerSecond.Count);
-		average = (int)(average / 1024);
-		lowest = (int)(lowest / 1024);
-		highest = (int)(highest / 1024);
+		average = average / 1024;
+		lowest = lowest / 1024;
+		highest = highest / 1024;
 		
 		postString += "Upload Avg: " + average + "KB/s\n";
 		postString += "Upload Min: " + lowest + "KB/s\n";
@@ -1022,9 +1022,9 @@ public class CombatManager : MonoBehaviour {
 		}
 		
 		average = (int)(average / (float)UDPManager.downloadPerSecond.Count);
-		average = (int)(average / 1024);
-		lowest = (int)(lowest / 1024);
-		highest = (int)(highest / 1024);
+		average = average / 1024;
+		lowest = lowest / 1024;
+		highest = highest / 1024;
 		
 		postString += "Download Avg: " + average + "KB/s\n";
 		postString += "Download Min: " + lowest + "KB/s\n";

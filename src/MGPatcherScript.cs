@@ -264,7 +264,7 @@ public class MGPatcherScript : MonoBehaviour
 
         string versionUrl = version_url + "/version.txt";
 
-        versionLocalPath = Path.Combine(_PATH, "version.txt").Replace("\\", "/").ToString();
+        versionLocalPath = Path.Combine(_PATH, "version.txt").Replace("\\", "/");
 
         Debug.Log("Downloading version.txt: " + versionUrl);
         WWW downloadFile = new WWW(versionUrl);

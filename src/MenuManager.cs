@@ -2118,14 +2118,14 @@ public class MenuManager : MonoBehaviour {
         for (int i = 0; i < friendlyScoreEntries.Length; i++){
 			GameObject entry = (GameObject)Instantiate(scoreEntryPrefab,Vector3.zero,Quaternion.identity);
 			entry.transform.SetParent(friendlyScorePanel,false);
-			RectTransform entryRT = entry.GetComponent<RectTransform>() as RectTransform;
+			RectTransform entryRT = entry.GetComponent<RectTransform>();
 			entryRT.anchoredPosition = new Vector2(0,-70 - i * 30);
             entryRT.sizeDelta = entry.GetComponent<RectTransform>().sizeDelta = new Vector3(-10,30);
 			friendlyScoreEntries[i] = entry.GetComponent<ScoreboardEntry>();
 
 			GameObject ppEntry = (GameObject)Instantiate(postGameEntryPrefab, Vector3.zero, Quaternion.identity); //prep the postgame screen
             ppEntry.transform.SetParent(friendlyPostGamePanel, false);
-            RectTransform ppEntryRT = ppEntry.GetComponent<RectTransform>() as RectTransform;
+            RectTransform ppEntryRT = ppEntry.GetComponent<RectTransform>();
             ppEntryRT.anchoredPosition = new Vector2(0, -70 - i * 30);
             ppEntryRT.sizeDelta = ppEntry.GetComponent<RectTransform>().sizeDelta = new Vector3(-10, 30);
             friendlyPostGameEntries[i] = ppEntry.GetComponent<ScoreboardEntry>();
@@ -2134,14 +2134,14 @@ public class MenuManager : MonoBehaviour {
 		for (int i = 0; i < enemyScoreEntries.Length; i++){
 			GameObject entry = (GameObject)Instantiate(scoreEntryPrefab,Vector3.zero,Quaternion.identity);
 			entry.transform.SetParent(enemyScorePanel,false);
-			RectTransform entryRT = entry.GetComponent<RectTransform>() as RectTransform;
+			RectTransform entryRT = entry.GetComponent<RectTransform>();
 			entryRT.anchoredPosition = new Vector2(0,-70 - i * 30);
             entryRT.sizeDelta = entry.GetComponent<RectTransform>().sizeDelta = new Vector3(-10,30);
 			enemyScoreEntries[i] = entry.GetComponent<ScoreboardEntry>();
 
 			GameObject ppEntry = (GameObject)Instantiate(postGameEntryPrefab, Vector3.zero, Quaternion.identity);
             ppEntry.transform.SetParent(enemyPostGamePanel, false);
-            RectTransform ppEntryRT = ppEntry.GetComponent<RectTransform>() as RectTransform;
+            RectTransform ppEntryRT = ppEntry.GetComponent<RectTransform>();
             ppEntryRT.anchoredPosition = new Vector2(0, -70 - i * 30);
             ppEntryRT.sizeDelta = ppEntry.GetComponent<RectTransform>().sizeDelta = new Vector3(-10, 30);
             enemyPostGameEntries[i] = ppEntry.GetComponent<ScoreboardEntry>();
@@ -2382,7 +2382,7 @@ public class MenuManager : MonoBehaviour {
 			GameObject equipBlock = (GameObject)Instantiate(equippableBlockPrefab, Vector3.zero, Quaternion.identity);
 			equipBlock.transform.SetParent(loadoutSelectionWeaponHub, false);
 			
-			EquippableBlock scriptHolder = equipBlock.GetComponent<EquippableBlock>() as EquippableBlock;
+			EquippableBlock scriptHolder = equipBlock.GetComponent<EquippableBlock>();
 			string tempName = loadoutMgr.weaponPrefabs[i].GetComponent<Equippable>().name;
 			Sprite tempThumbnail = loadoutMgr.weaponPrefabs[i].GetComponent<Equippable>().thumbnail;
 
@@ -2410,7 +2410,7 @@ public class MenuManager : MonoBehaviour {
 			button.onClick.AddListener(() => OnSelectedNewSlotButton(capturedIndex));
 
 			TooltipUI.TooltipData captureData = loadoutMgr.weaponPrefabs[i].GetComponent<Equippable>().tooltipData;
-			Tooltip newToolTip = equipBlock.AddComponent<Tooltip>() as Tooltip;
+			Tooltip newToolTip = equipBlock.AddComponent<Tooltip>();
 			newToolTip.myData = captureData;
 			
 			loadoutWeaponSelections[i] = scriptHolder;
@@ -2421,7 +2421,7 @@ public class MenuManager : MonoBehaviour {
 			GameObject equipBlock = (GameObject)Instantiate(equippableBlockPrefab, Vector3.zero, Quaternion.identity);
 			equipBlock.transform.SetParent(loadoutSelectionWeaponHub, false);
 			
-			EquippableBlock tempScriptHolder = equipBlock.GetComponent<EquippableBlock>() as EquippableBlock;
+			EquippableBlock tempScriptHolder = equipBlock.GetComponent<EquippableBlock>();
 			string tempName = "Coming Soon...";
 			Sprite tempThumbnail = comingSoonSprite;
 			
@@ -2446,7 +2446,7 @@ public class MenuManager : MonoBehaviour {
 			tempScriptHolder.noticeText.gameObject.SetActive(false);
 			
 			TooltipUI.TooltipData tempData = new TooltipUI.TooltipData("More weapons are coming soon!", TooltipUI.OffsetQuadrant.NW);
-			Tooltip tempToolTip = equipBlock.AddComponent<Tooltip>() as Tooltip;
+			Tooltip tempToolTip = equipBlock.AddComponent<Tooltip>();
 			tempToolTip.myData = tempData;
 		}
 		
@@ -2456,7 +2456,7 @@ public class MenuManager : MonoBehaviour {
 			GameObject equipBlock = (GameObject)Instantiate(equippableBlockPrefab, Vector3.zero, Quaternion.identity);
 			equipBlock.transform.SetParent(loadoutSelectionEquipmentHub, false);
 
-			EquippableBlock scriptHolder = equipBlock.GetComponent<EquippableBlock>() as EquippableBlock;
+			EquippableBlock scriptHolder = equipBlock.GetComponent<EquippableBlock>();
 			string tempName = loadoutMgr.equipmentPrefabs[i].GetComponent<Equippable>().name;
 			Sprite tempThumbnail = loadoutMgr.equipmentPrefabs[i].GetComponent<Equippable>().thumbnail;
 
@@ -2480,7 +2480,7 @@ public class MenuManager : MonoBehaviour {
 			button.onClick.AddListener(() => OnSelectedNewSlotButton(capturedIndex));
 			
 			TooltipUI.TooltipData captureData = loadoutMgr.equipmentPrefabs[i].GetComponent<Equippable>().tooltipData;
-			Tooltip newToolTip = equipBlock.AddComponent<Tooltip>() as Tooltip;
+			Tooltip newToolTip = equipBlock.AddComponent<Tooltip>();
 			newToolTip.myData = captureData;
 			
 			loadoutEquipmentSelections[i] = scriptHolder;
@@ -2491,7 +2491,7 @@ public class MenuManager : MonoBehaviour {
 			GameObject equipBlock = (GameObject)Instantiate(equippableBlockPrefab, Vector3.zero, Quaternion.identity);
 			equipBlock.transform.SetParent(loadoutSelectionEquipmentHub, false);
 			
-			EquippableBlock tempScriptHolder = equipBlock.GetComponent<EquippableBlock>() as EquippableBlock;
+			EquippableBlock tempScriptHolder = equipBlock.GetComponent<EquippableBlock>();
 			string tempName = "Coming Soon...";
 			Sprite tempThumbnail = comingSoonSprite;
 			
@@ -2516,7 +2516,7 @@ public class MenuManager : MonoBehaviour {
 			tempScriptHolder.noticeText.gameObject.SetActive(false);
 			
 			TooltipUI.TooltipData tempData = new TooltipUI.TooltipData("More equipment coming soon!", TooltipUI.OffsetQuadrant.NW);
-			Tooltip tempToolTip = equipBlock.AddComponent<Tooltip>() as Tooltip;
+			Tooltip tempToolTip = equipBlock.AddComponent<Tooltip>();
 			tempToolTip.myData = tempData;
 		}
 	}

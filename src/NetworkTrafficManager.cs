@@ -525,7 +525,7 @@ public class NetworkTrafficManager : MonoBehaviour
 		if(UDPManager.isServer == true)
 		{
 			Debug.Log("Server networktime initialized");
-			networktimeOffset = (float)Time.time;
+			networktimeOffset = Time.time;
 			networkTime = 0;
 			netSync.owner = 0;
 		}
@@ -1109,7 +1109,7 @@ public class NetworkTrafficManager : MonoBehaviour
                 }
                 else
                 {
-                    target.gameObject.SendMessage(receivedSnapshot.rpcUpdates[i].rpcName, (object)receivedSnapshot.rpcUpdates[i].rpcParams, SendMessageOptions.RequireReceiver);
+                    target.gameObject.SendMessage(receivedSnapshot.rpcUpdates[i].rpcName, receivedSnapshot.rpcUpdates[i].rpcParams, SendMessageOptions.RequireReceiver);
                 }
             }
         }

@@ -922,7 +922,7 @@ public class PlayerManager : Damageable
 
     public void OnServerSoftDamage ( byte[] softDamageBytes )
     {
-        Vector2 soft_Damage = (Vector2)NetworkSerializer.dVector2( softDamageBytes );
+        Vector2 soft_Damage = NetworkSerializer.dVector2( softDamageBytes );
 
         float previousSoftDamage = currentSoftDamage;
 

@@ -143,7 +143,7 @@ public class TelosUtilities : MonoBehaviour
 		// 1920×1080 reference on a 2560×1080 screen, 0.75 × 1.333 = 1, so the scaled size is
 		// 2560×1080.
 		float referenceAspectRatio = 16.0f / 9.0f;
-		float currentAspectRatio = (float)currentWidth / (float)currentHeight;
+		float currentAspectRatio = currentWidth / currentHeight;
 
 		scaleWidth *= (currentAspectRatio / referenceAspectRatio);
 
@@ -171,7 +171,7 @@ public class TelosUtilities : MonoBehaviour
 		float scaleHeight = canvasScaler.referenceResolution.y / currentHeight;
 
 		float referenceAspectRatio = 16.0f/9.0f;
-		float currentAspectRatio = (float)currentWidth / (float)currentHeight;
+		float currentAspectRatio = currentWidth / currentHeight;
 
 		scaleWidth *= (currentAspectRatio / referenceAspectRatio);
 
