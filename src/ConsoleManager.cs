@@ -653,8 +653,6 @@ public class ConsoleManager : MonoBehaviour
 	/// </summary>
 	public string ChangeMouseSensitivity(params string[] args)
 	{
-		float parsedX = 0.0f;
-		float parsedY = 0.0f;
 		if (args.Length == 1 && CheckValidFloat(args[0]))
 		{
 			// Only 1 arg - set both x and y to this

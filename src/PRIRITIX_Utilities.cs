@@ -129,8 +129,6 @@ public class PRIRITIX_Utilities : MonoBehaviour
 		string sourceString = sourceVersion.ToString();
 		string[] versionParts = sourceString.Split('.');
 		
-		string newString = string.Empty;
-		
 		if (versionParts.Length == 4)
 		{
 			string verString = string.Empty;

@@ -667,7 +667,6 @@ public class PlayerIKManager : MonoBehaviour
     /// </summary>
     void CalculateIK(int i)
     {
-        float arm_scale_distances_factor = 1;
         Transform H = upperLimbs[i];
         Transform K = lowerLimbs[i];
         Transform A = feet[i];

@@ -1957,9 +1957,6 @@ public class PlayerManager : Damageable
     /// <param name="accel">Accel.</param>
     float CompensateAcceleration(Vector3 direction, float accel)
     {
-        float maxSpeed = spiderSpeed;
-        float currentDirectionalVelocity = Vector3.Dot(currentVelocity, direction);
-
         // estimate angle between thrust vector and current movement
         float angleBetweenVectors = ( Mathf.Acos( Vector3.Dot( (direction * accel).normalized,
                                                                currentVelocity.normalized ) ) / Mathf.PI );
@@ -1972,8 +1969,6 @@ public class PlayerManager : Damageable
         float modifier = Mathf.Lerp( 1f, 6f, angleBetweenVectors );
 
         float adjustedAccel = accel * modifier;
-
-        float speedSquared = currentVelocity.sqrMagnitude;
 
         return adjustedAccel;
     }
@@ -2122,11 +2117,6 @@ public class PlayerManager : Damageable
 
         currentAlignmentPlane.Raycast(leftRay, out leftDist);
         currentAlignmentPlane.Raycast(rightRay, out rightDist);
-
-        float horizontalRotation = rightDist - leftDist;
-
-        float hDist = 0;
-        float vDist = 0;
 
         if ( leftDist > 0 )
         {
@@ -2660,8 +2650,6 @@ public class PlayerManager : Damageable
         float origMag = currentVelocity.magnitude;
         Vector3 newSum = sum.normalized * origMag;
 
-        Vector3 velDiff = currentVelocity - newSum;
-
         return currentVelocity - newSum;
     }
 
@@ -3041,12 +3029,6 @@ public class PlayerManager : Damageable
             finalBoostVelocity -= (Vector3.Dot( finalBoostVelocity, chasis.up ) * chasis.up);
         }
 
-        Vector3 delta = (finalBoostVelocity + newBoostVelocity) - currentVelocity;
-
-
-        // how close to expected boost speed?
-        float accuracy = delta.magnitude / boostStrength;
-
         // set the velocity to the sum of our boost velocity and our current velocity with all the side/fwd/bwd/up/down components removed
         currentVelocity = finalBoostVelocity + newBoostVelocity;
 
@@ -3366,8 +3348,6 @@ public class PlayerManager : Damageable
             return;
 
         isGrounded = false;
-
-        byte[] bytes = System.BitConverter.GetBytes( true );
 
         if ( UDPManager.isServer == true )
         {
@@ -3699,7 +3679,6 @@ public class PlayerManager : Damageable
         transitionStartTime = Time.time;
 
         GetComponent<AudioSource>().PlayOneShot(spiderInitiateLand);
-        bool shouldAbort = false;
 
         while (currentPlayerState == PlayerState.ZeroGravToNormGrav)
         {
@@ -4022,8 +4001,6 @@ public class PlayerManager : Damageable
             else // normal landing to land on 0 velocity over the precalculated time
             {
                 preventCrazyAccel = true;
-
-                Vector3 oldVelocity = currentVelocity;
 
                 Vector3 intendedImpulse = -currentValidSpiderSurface.up * averageForce;
 

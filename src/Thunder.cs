@@ -634,8 +634,6 @@ public class Thunder : Weapon
 		
 		isSpinning = true;
 
-		float shotDistance = Vector3.Distance(startPos, endPos);
-
 		StartCoroutine(AnimateLightning(ConvertPositionForFOV(startPos), endPos, 0));
 
 		float lightningFrameCount = 3f;
@@ -959,7 +957,6 @@ public class Thunder : Weapon
 			StartCoroutine(ChainSphereRoutine(hit.point, defaultChainSphereRadius));
 		}
 		
-		float shotDistance = Vector3.Distance(startPos, endPos);
 		isSpinning = true;
 		StartCoroutine(AnimateLightning(ConvertPositionForFOV(startPos), endPos, 0));
 

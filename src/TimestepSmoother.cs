@@ -45,7 +45,6 @@ public class TimestepSmoother : MonoBehaviour
         }
         else
         {
-            float networkTime = NetworkTrafficManager.networktimeOffset + NetworkTrafficManager.networkTime;
             // Fraction of the last gap between network updates; it passes 1 when the next update
             // is late.
             lerpFactor = (Time.time - lastNetworkPositionUpdateTimestamp) / networkPositionDeltaTime;

@@ -139,7 +139,6 @@ public class VGS : MonoBehaviour {
 	/// </summary>
 	private void CheckForCommand()
 	{
-		char[] inputChars = this.currentInputString.ToCharArray();
 		string commandKey = this.currentInputString.Substring(0, 2).ToLower();
 		for (int i = 0; i < this.vgsInputEntries.Length; i++)
 		{
