@@ -120,16 +120,16 @@ public class ChallengeManager : MonoBehaviour
     /// </summary>
     IEnumerator SetUpGuideURL()
     {
-        WWW ipFetchWWW = new WWW(currentChallenge.guideURL);
+        WWW guideWWW = new WWW(currentChallenge.guideURL);
 
-        if (ipFetchWWW == null)
+        if (guideWWW == null)
         {
             yield break;
         }
 
-        yield return ipFetchWWW;
+        yield return guideWWW;
 
-        string actualGuideURL = ipFetchWWW.text;
+        string actualGuideURL = guideWWW.text;
 
         if (actualGuideURL.Contains("http") == true)
         {

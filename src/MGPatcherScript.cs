@@ -120,11 +120,11 @@ public class MGPatcherScript : MonoBehaviour
 
     IEnumerator InitializePatcherRoutine(){
 
-        WWW ipFetchWWW = new WWW("http://patch.example/patchroot.txt");
-        if(ipFetchWWW == null) yield break;
-        yield return ipFetchWWW;
+        WWW patchRootWWW = new WWW("http://patch.example/patchroot.txt");
+        if(patchRootWWW == null) yield break;
+        yield return patchRootWWW;
 
-        patchUrlRoot = ipFetchWWW.text;    
+        patchUrlRoot = patchRootWWW.text;    
 
         Debug.Log("patchUrlRoot: " + patchUrlRoot);
 

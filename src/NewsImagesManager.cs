@@ -135,24 +135,24 @@ public class NewsImagesManager : MonoBehaviour
     {
         newsEntries = new List<NewsImageData>();
 
-        WWW ipFetchWWW = new WWW("http://patch.news-host.example/LauncherNews.txt");
+        WWW newsListWWW = new WWW("http://patch.news-host.example/LauncherNews.txt");
     
-        if (ipFetchWWW == null)
+        if (newsListWWW == null)
         {
             yield break;
         }
 
 
-        yield return ipFetchWWW;
+        yield return newsListWWW;
 
         // Splits on the newline character.
-        var ipTextChunks = ipFetchWWW.text.Split("\n"[0]);
+        var newsLines = newsListWWW.text.Split("\n"[0]);
 
        
 
-        for (int i = 0; i < ipTextChunks.Length; i++)
+        for (int i = 0; i < newsLines.Length; i++)
         {
-            var entryInfos = ipTextChunks[i].Split(new string[] { "[]" }, StringSplitOptions.None);
+            var entryInfos = newsLines[i].Split(new string[] { "[]" }, StringSplitOptions.None);
 
             // Lines with fewer than three parts, such as blank lines, are skipped.
             if (entryInfos.Length < 3)
@@ -165,7 +165,7 @@ public class NewsImagesManager : MonoBehaviour
             WWW www = new WWW(entryInfos[0]);
 
 
-            if (ipFetchWWW == null)
+            if (newsListWWW == null)
             {
                 yield break;
             }
@@ -195,8 +195,8 @@ public class NewsImagesManager : MonoBehaviour
 
         UpdateNewsText();
 
-        ipFetchWWW.Dispose();
-        ipFetchWWW = null;
+        newsListWWW.Dispose();
+        newsListWWW = null;
 
       
     }

@@ -104,10 +104,10 @@ public class UpdaterManager : MonoBehaviour
 	// Check For New Version.
 	IEnumerator CheckForNewVersion()
 	{
-	    WWW ipFetchWWW = new WWW("http://patch.game.example/LauncherVer.txt");
-	    if (ipFetchWWW == null) yield break;
-	    yield return ipFetchWWW;
-		string[] ver_URL = ipFetchWWW.text.Split("\n"[0]);
+	    WWW launcherVersionWWW = new WWW("http://patch.game.example/LauncherVer.txt");
+	    if (launcherVersionWWW == null) yield break;
+	    yield return launcherVersionWWW;
+		string[] ver_URL = launcherVersionWWW.text.Split("\n"[0]);
 		
 		if(ver_URL.Length > 1 && IsWebUrl(ver_URL[1]))
 		{
