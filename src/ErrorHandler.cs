@@ -5,24 +5,24 @@ using System;
 public class ErrorHandler : MonoBehaviour 
 {
 	public bool showErrors = false;
-	private Queue<Exception> eq;
+	private Queue<Exception> exceptionQueue;
 	private Exception currentEx = null;
 
 	/// <summary>
-	/// May be called off the main thread, so the queue is locked. Start must have run first, or eq
-	/// is null.
+	/// May be called off the main thread, so the queue is locked. Start must have run first, or the
+	/// queue is null.
 	/// </summary>
 	public void Add(Exception ex)
 	{
-		lock (eq)
+		lock (exceptionQueue)
 		{
-			eq.Enqueue(ex);
+			exceptionQueue.Enqueue(ex);
 		}
 	}
 
 	void Start () 
 	{
-		eq = new Queue<Exception>();
+		exceptionQueue = new Queue<Exception>();
 	}
 	/// <summary>
 	/// At most one queued exception is taken per frame.
@@ -30,11 +30,11 @@ public class ErrorHandler : MonoBehaviour
 	void Update () 
 	{
 		Exception ex = null;
-		lock (eq)
+		lock (exceptionQueue)
 		{
-			if (eq.Count > 0)
+			if (exceptionQueue.Count > 0)
 			{
-				ex = eq.Dequeue();
+				ex = exceptionQueue.Dequeue();
 			}
 		}
 		

@@ -40,9 +40,9 @@ public class Launcher : MonoBehaviour {
 		loadingPanel.SetActive(false);
 		
 		
-		TextAsset bData = (TextAsset)Resources.Load("BuildVersion", typeof(TextAsset));
-        if (bData != null) {
-        	llogic.version = bData.text;
+		TextAsset buildVersionAsset = (TextAsset)Resources.Load("BuildVersion", typeof(TextAsset));
+        if (buildVersionAsset != null) {
+        	llogic.version = buildVersionAsset.text;
         }
         
         
@@ -124,9 +124,9 @@ public class Launcher : MonoBehaviour {
 	public void StartUpdate(){
 		
 		//use threading to stop launcher from locking up while updating
-		Thread thred = new Thread(new ThreadStart( llogic.DownloadPatch ) );
+		Thread downloadThread = new Thread(new ThreadStart( llogic.DownloadPatch ) );
 		
-		thred.Start();
+		downloadThread.Start();
 		
 		
 	}

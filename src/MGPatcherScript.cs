@@ -13,7 +13,7 @@ public class MGPatcherScript : MonoBehaviour
     [HideInInspector]
     private string _PATH;
     private float Timer;
-    private bool keyser;
+    private bool versionDownloadPending;
     private bool StartUpdate;
     private ProgressPatch _PP;
     private MGUpdater _MGU;
@@ -234,9 +234,9 @@ public class MGPatcherScript : MonoBehaviour
             {
                 _PP.ProgressBar(100f);
             }
-            keyser = true;
+            versionDownloadPending = true;
         }
-        else if (keyser)
+        else if (versionDownloadPending)
         {
             try
             {
@@ -254,7 +254,7 @@ public class MGPatcherScript : MonoBehaviour
     }
     private IEnumerator DownloadVersion()
     {
-        keyser = false;
+        versionDownloadPending = false;
         if (current_version_string == string.Empty)
         {
             _PP.errorText(0, string.Empty);
@@ -339,7 +339,7 @@ public class MGPatcherScript : MonoBehaviour
             GameObject.Find("_Manager").SendMessage("OnFailedUpdate");
         }
 
-        keyser = false;
+        versionDownloadPending = false;
     }
 
     private IEnumerator DownloadPatch()

@@ -21,30 +21,30 @@ public class TelosUtilities : MonoBehaviour
 		// Radius grows with strength. For example, splashRadius 10, minSplashFactor 0.5 and
 		// strength 0.5 give a radius of 7.5; Mathf.Lerp clamps strength to 0..1.
 		var radius = Mathf.Lerp(splashPackage.minSplashFactor * splashPackage.splashRadius, splashPackage.splashRadius, splashPackage.damagePackage.strength);
-		Collider[] k = Physics.OverlapSphere(origin, radius, LayerManager.player);
-		Collider[] l = Physics.OverlapSphere(origin, radius, LayerManager.bulletBlocker);
-		Collider[] m = Physics.OverlapSphere(origin, radius, LayerManager.equipmentHitbox);
-		k = pbUtil.Concat<Collider>(k, l);
-		k = pbUtil.Concat<Collider>(k, m);
-		for (int j = 0; j < k.Length; j++)
+		Collider[] targets = Physics.OverlapSphere(origin, radius, LayerManager.player);
+		Collider[] bulletBlockers = Physics.OverlapSphere(origin, radius, LayerManager.bulletBlocker);
+		Collider[] equipment = Physics.OverlapSphere(origin, radius, LayerManager.equipmentHitbox);
+		targets = pbUtil.Concat<Collider>(targets, bulletBlockers);
+		targets = pbUtil.Concat<Collider>(targets, equipment);
+		for (int j = 0; j < targets.Length; j++)
 		{
-			bool flag = false;
+			bool blocked = false;
 			RaycastHit raycastHit;
 			// Only a hit outside the player layer blocks the splash, so players standing in
 			// between do not shield each other.
-			if (Physics.Linecast(origin, k[j].transform.position, out raycastHit, LayerManager.bulletCollisionsWithoutDynamics)
+			if (Physics.Linecast(origin, targets[j].transform.position, out raycastHit, LayerManager.bulletCollisionsWithoutDynamics)
 				&& raycastHit.transform.gameObject.layer != LayerManager.playerInt)
 			{
-				flag = true;
+				blocked = true;
 			}
 
-			if (!flag)
+			if (!blocked)
 			{
 				// The value is 1 at the origin and 0 at the radius. It can go negative when a
 				// collider overlaps the sphere but its pivot lies outside, and Lerp then clamps it
 				// to minSplashFactor. For example, distance 2.5 and radius 10 give 0.75, and with
 				// factor 0.5 that is 0.875 × the original strength.
-				var distanceStrength = 1 - (Vector3.Distance(origin, k[j].transform.position) / radius);
+				var distanceStrength = 1 - (Vector3.Distance(origin, targets[j].transform.position) / radius);
 				splashPackage.damagePackage.strength = originalStrength * Mathf.Lerp(splashPackage.minSplashFactor, 1, distanceStrength);
 				var splashData = new PlayerManager.DamageData(splashPackage.damagePackage, shooter.owner);
 
@@ -52,21 +52,21 @@ public class TelosUtilities : MonoBehaviour
 				// PlayerManager objects other than that victim are damaged.
 				if(victim == null)
 				{
-					k[j].SendMessage("OnLocalDamage", splashData, SendMessageOptions.DontRequireReceiver);
+					targets[j].SendMessage("OnLocalDamage", splashData, SendMessageOptions.DontRequireReceiver);
 				}
 				else
 				{
-                    PlayerManager component = k[j].gameObject.GetComponent<PlayerManager>();
+                    PlayerManager hitPlayer = targets[j].gameObject.GetComponent<PlayerManager>();
 
-					if (component != null)
+					if (hitPlayer != null)
 					{
 						//Server checks if the original victim was the splashDamageVictim. If so then do not damage twice
-						if (component == victim)
+						if (hitPlayer == victim)
 						{
 							continue;
 						}
 
-						component.OnLocalDamage(splashData);
+						hitPlayer.OnLocalDamage(splashData);
 					}
 				}
 
@@ -82,30 +82,30 @@ public class TelosUtilities : MonoBehaviour
 	{
 		//Hmm, radius lerp needs to match the damage lerp
 		var radius = Mathf.Lerp(splashPackage.minSplashFactor * splashPackage.splashRadius, splashPackage.splashRadius, splashPackage.damagePackage.strength);
-		Collider[] i = Physics.OverlapSphere(origin, radius, LayerManager.player);
-		for (int j = 0; j < i.Length; j++)
+		Collider[] players = Physics.OverlapSphere(origin, radius, LayerManager.player);
+		for (int j = 0; j < players.Length; j++)
 		{
-			bool flag = false;
+			bool blocked = false;
 			RaycastHit raycastHit;
-			if (Physics.Linecast(origin, i[j].transform.position, out raycastHit, LayerManager.bulletCollisionsWithoutDynamics)
+			if (Physics.Linecast(origin, players[j].transform.position, out raycastHit, LayerManager.bulletCollisionsWithoutDynamics)
 				&& raycastHit.transform.gameObject.layer != LayerManager.playerInt)
 			{
-				flag = true;
+				blocked = true;
 			}
 
-			if (!flag)
+			if (!blocked)
 			{
-				var distanceStrength = 1-(Vector3.Distance(origin, i[j].transform.position) / radius);
+				var distanceStrength = 1-(Vector3.Distance(origin, players[j].transform.position) / radius);
 				// Force runs from maxImpulse × minSplashFactor at the edge up to maxImpulse at the
 				// centre.
 				var forceStrength = Mathf.Lerp(splashPackage.maxImpulse * splashPackage.minSplashFactor, splashPackage.maxImpulse, distanceStrength);
 
 				// A target whose pivot is exactly at the origin gets a zero vector here, and so no
 				// push.
-				Vector3 normalized = (i[j].transform.position - origin).normalized;
+				Vector3 normalized = (players[j].transform.position - origin).normalized;
 				Vector3 direction = normalized * forceStrength;
 
-				i[j].SendMessage("AddExternalAreaImpulseForce", direction, SendMessageOptions.DontRequireReceiver);
+				players[j].SendMessage("AddExternalAreaImpulseForce", direction, SendMessageOptions.DontRequireReceiver);
 			}
 		}
 	}

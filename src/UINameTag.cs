@@ -106,15 +106,13 @@ public class UINameTag : FieldIcon
 			{
 				healthBarImage.enabled = true;
 			}
-			UnityEngine.UI.Text text = nameText;
 			bool visible = (isCurrentlyVisible = true);
 			background.enabled = visible;
-			text.enabled = visible;
+			nameText.enabled = visible;
 			if (commTextTimer > 0f)
 			{
-				UnityEngine.UI.Text text2 = commText;
 				visible = (commIconImage.enabled = true);
-				text2.enabled = visible;
+				commText.enabled = visible;
 			}
 		}
 	}
@@ -123,13 +121,12 @@ public class UINameTag : FieldIcon
 	{
 		if (isCurrentlyVisible)
 		{
-			UnityEngine.UI.Image image = healthBarImage;
 			bool visible = (commIconImage.enabled = false);
 			commText.enabled = visible;
 			isCurrentlyVisible = visible;
 			background.enabled = visible;
 			nameText.enabled = visible;
-			image.enabled = visible;
+			healthBarImage.enabled = visible;
 		}
 	}
 
@@ -141,16 +138,15 @@ public class UINameTag : FieldIcon
 
 	public override void UpdateScreenPosition(Vector3 newWorldPos)
 	{
-		Vector3 vector = newWorldPos;
 		// A negative z means the point is behind the camera, so the tag is parked at
 		// hiddenPosition rather than drawn at the projected x and y.
-		if (vector.z < 0f)
+		if (newWorldPos.z < 0f)
 		{
 			myRectTransform.anchoredPosition = hiddenPosition;
 		}
 		else
 		{
-			myRectTransform.anchoredPosition = new UnityEngine.Vector2(vector.x, vector.y);
+			myRectTransform.anchoredPosition = new UnityEngine.Vector2(newWorldPos.x, newWorldPos.y);
 		}
 	}
 

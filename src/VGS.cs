@@ -115,10 +115,10 @@ public class VGS : MonoBehaviour {
     /// </summary>
     private void CheckForCategory()
 	{
-		char[] array = this.currentInputString.ToLower().ToCharArray();
+		char[] typedChars = this.currentInputString.ToLower().ToCharArray();
 		for (int i = 0; i < this.vgsCategoryEntries.Length; i++)
 		{
-            if (array[0] == this.vgsCategoryEntries[i].key.ToLower().ToCharArray()[0])
+            if (typedChars[0] == this.vgsCategoryEntries[i].key.ToLower().ToCharArray()[0])
 			{
 				this.OpenCategory(i);
 				this.ShowCommandList();
@@ -127,7 +127,7 @@ public class VGS : MonoBehaviour {
 		}
 
 		// If two characters arrived in one frame, the command is resolved right away.
-		if (array.Length > 1)
+		if (typedChars.Length > 1)
 		{
 			this.CheckForCommand();
 		}
@@ -157,21 +157,21 @@ public class VGS : MonoBehaviour {
 	/// </summary>
 	private void ExecuteCommand(VGS.OutputEntry outputToExecute)
 	{
-        MenuManager.CommunicationEntry item = new MenuManager.CommunicationEntry();
+        MenuManager.CommunicationEntry communication = new MenuManager.CommunicationEntry();
         if (this.currentInputString.Substring(0, 1).ToUpper() == "G")
         {
-            item.isGlobal = true;
+            communication.isGlobal = true;
         }
         else
         {
-            item.isGlobal = false;
+            communication.isGlobal = false;
         }
-        item.message = outputToExecute.textOutput;
-        item.messageCommand = "V" + this.currentInputString.ToUpper();
-        item.senderName = CombatManager._localPlayerMgr.pilotName;
-        item.senderTeam = CombatManager._localPlayerMgr.playerTeam;
+        communication.message = outputToExecute.textOutput;
+        communication.messageCommand = "V" + this.currentInputString.ToUpper();
+        communication.senderName = CombatManager._localPlayerMgr.pilotName;
+        communication.senderTeam = CombatManager._localPlayerMgr.playerTeam;
 
-        NetworkTrafficManager.QueueLocalRPCUpdate(0, "OnClientCommunicationEvent", NetworkSerializer.sClass(item, typeof(MenuManager.CommunicationEntry)));
+        NetworkTrafficManager.QueueLocalRPCUpdate(0, "OnClientCommunicationEvent", NetworkSerializer.sClass(communication, typeof(MenuManager.CommunicationEntry)));
 	}
 
     /// <summary>
@@ -206,15 +206,15 @@ public class VGS : MonoBehaviour {
 		string text = this.currentCategoryEntry.title + ":";
         for (int i = 0; i < this.vgsInputEntries.Length; i++)
         {
-            char[] array = this.vgsInputEntries[i].keyString.ToCharArray();
-            if (array[0] == this.currentCategoryEntry.key.ToCharArray()[0])
+            char[] keyChars = this.vgsInputEntries[i].keyString.ToCharArray();
+            if (keyChars[0] == this.currentCategoryEntry.key.ToCharArray()[0])
             {
-                string arg = array[1].ToString().ToUpper();
+                string commandLetter = keyChars[1].ToString().ToUpper();
                 text = string.Concat(new object[]
                 {
                     text,
                     "\n",
-                    arg,
+                    commandLetter,
                     " : ",
                     this.vgsOutputEntries[this.vgsInputEntries[i].id].textOutput
                 });

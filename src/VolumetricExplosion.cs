@@ -16,13 +16,13 @@ public class VolumetricExplosion : MonoBehaviour
     private void Update()
 	{
 		// 6.2831855 is 2π, so one full cycle takes loopduration seconds.
-		float num = Mathf.Sin(Time.time / this.loopduration * 6.2831855f) * 0.5f + 0.25f;
-		float num2 = Mathf.Sin((Time.time / this.loopduration + 0.333333343f) * 2f * Mathf.PI) * 0.5f + 0.25f;
-		float num3 = Mathf.Sin((Time.time / this.loopduration + 0.6666667f) * 2f * Mathf.PI) * 0.5f + 0.25f;
-		float num4 = 1f / (num + num2 + num3);
-		num *= num4;
-		num2 *= num4;
-		num3 *= num4;
-		base.GetComponent<Renderer>().material.SetVector("_ChannelFactor", new Vector4(num, num2, num3, 0f));
+		float redWeight = Mathf.Sin(Time.time / this.loopduration * 6.2831855f) * 0.5f + 0.25f;
+		float greenWeight = Mathf.Sin((Time.time / this.loopduration + 0.333333343f) * 2f * Mathf.PI) * 0.5f + 0.25f;
+		float blueWeight = Mathf.Sin((Time.time / this.loopduration + 0.6666667f) * 2f * Mathf.PI) * 0.5f + 0.25f;
+		float normalizer = 1f / (redWeight + greenWeight + blueWeight);
+		redWeight *= normalizer;
+		greenWeight *= normalizer;
+		blueWeight *= normalizer;
+		base.GetComponent<Renderer>().material.SetVector("_ChannelFactor", new Vector4(redWeight, greenWeight, blueWeight, 0f));
 	}
 }

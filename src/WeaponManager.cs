@@ -118,8 +118,8 @@ public class WeaponManager : MonoBehaviour
 
         NetSyncer primaryWeaponSyncer = this.currentEquip[0].GetComponent<NetSyncer>();
         NetSyncer secondaryWeaponSyncer = this.currentEquip[1].GetComponent<NetSyncer>();
-        NetSyncer equipeS3Syncer = this.currentEquip[2].GetComponent<NetSyncer>();
-        NetSyncer equipS4Syncer = this.currentEquip[3].GetComponent<NetSyncer>();
+        NetSyncer equipmentSlot3Syncer = this.currentEquip[2].GetComponent<NetSyncer>();
+        NetSyncer equipmentSlot4Syncer = this.currentEquip[3].GetComponent<NetSyncer>();
 
         int owner = this.playerMgr.netSyncer.owner;
 
@@ -129,16 +129,16 @@ public class WeaponManager : MonoBehaviour
         secondaryWeaponSyncer.id = this.mySyncerIds[1];
         secondaryWeaponSyncer.owner = owner;
 
-        equipeS3Syncer.id = this.mySyncerIds[2];
-        equipeS3Syncer.owner = owner;
+        equipmentSlot3Syncer.id = this.mySyncerIds[2];
+        equipmentSlot3Syncer.owner = owner;
 
-        equipS4Syncer.id = this.mySyncerIds[3];
-        equipS4Syncer.owner = owner;
+        equipmentSlot4Syncer.id = this.mySyncerIds[3];
+        equipmentSlot4Syncer.owner = owner;
 
         NetworkTrafficManager.AddNetSyncer(primaryWeaponSyncer);
         NetworkTrafficManager.AddNetSyncer(secondaryWeaponSyncer);
-        NetworkTrafficManager.AddNetSyncer(equipeS3Syncer);
-        NetworkTrafficManager.AddNetSyncer(equipS4Syncer);
+        NetworkTrafficManager.AddNetSyncer(equipmentSlot3Syncer);
+        NetworkTrafficManager.AddNetSyncer(equipmentSlot4Syncer);
 
         this.currentEquip[0].SetActive(true);
         this.currentEquip[1].SetActive(true);
@@ -163,8 +163,8 @@ public class WeaponManager : MonoBehaviour
 
         NetSyncer primaryWeaponSyncer = this.currentEquip[0].GetComponent<NetSyncer>();
         NetSyncer secondaryWeaponSyncer = this.currentEquip[1].GetComponent<NetSyncer>();
-        NetSyncer equipeS3Syncer = this.currentEquip[2].GetComponent<NetSyncer>();
-        NetSyncer equipS4Syncer = this.currentEquip[3].GetComponent<NetSyncer>();
+        NetSyncer equipmentSlot3Syncer = this.currentEquip[2].GetComponent<NetSyncer>();
+        NetSyncer equipmentSlot4Syncer = this.currentEquip[3].GetComponent<NetSyncer>();
 
         int owner = this.playerMgr.netSyncer.owner;
 
@@ -174,11 +174,11 @@ public class WeaponManager : MonoBehaviour
         secondaryWeaponSyncer.id = this.mySyncerIds[1];
         secondaryWeaponSyncer.owner = owner;
 
-        equipeS3Syncer.id = this.mySyncerIds[2];
-        equipeS3Syncer.owner = owner;
+        equipmentSlot3Syncer.id = this.mySyncerIds[2];
+        equipmentSlot3Syncer.owner = owner;
 
-        equipS4Syncer.id = this.mySyncerIds[3];
-        equipS4Syncer.owner = owner;
+        equipmentSlot4Syncer.id = this.mySyncerIds[3];
+        equipmentSlot4Syncer.owner = owner;
 
         this.currentEquip[0].SetActive(true);
         this.currentEquip[1].SetActive(true);
@@ -573,7 +573,7 @@ public class WeaponManager : MonoBehaviour
 
     private void BroadcastWeaponSelectStatus(int newWeapon)
     {
-        byte[] isSelecting = BitConverter.GetBytes(newWeapon);
+        byte[] selectionBytes = BitConverter.GetBytes(newWeapon);
        
         NetSyncer parentNetSyncer = this.gameObject.transform.root.gameObject.GetComponent<NetSyncer>();
         // An id of -1 means the root syncer is not registered, so nothing is sent.
@@ -581,34 +581,34 @@ public class WeaponManager : MonoBehaviour
         {
             return;
         }
-        NetworkTrafficManager.QueueLocalRPCUpdate(parentNetSyncer.id, "SetSelection", isSelecting);
+        NetworkTrafficManager.QueueLocalRPCUpdate(parentNetSyncer.id, "SetSelection", selectionBytes);
     }
 
     public void EnableRenderers(GameObject target)
     {
-        Renderer[] array = target.GetComponentsInChildren<Renderer>();
-        for (int i = 0; i < array.Length; i++)
+        Renderer[] renderers = target.GetComponentsInChildren<Renderer>();
+        for (int i = 0; i < renderers.Length; i++)
         {
-            array[i].enabled = true;
+            renderers[i].enabled = true;
         }
-        AudioSource[] array2 = target.GetComponentsInChildren<AudioSource>();
-        for (int j = 0; j < array2.Length; j++)
+        AudioSource[] audioSources = target.GetComponentsInChildren<AudioSource>();
+        for (int j = 0; j < audioSources.Length; j++)
         {
-            array2[j].enabled = true;
+            audioSources[j].enabled = true;
         }
     }
 
     public void DisableRenderers(GameObject target)
     {
-        Renderer[] componentsInChildren = target.GetComponentsInChildren<Renderer>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        Renderer[] renderers = target.GetComponentsInChildren<Renderer>();
+        for (int i = 0; i < renderers.Length; i++)
         {
-            componentsInChildren[i].enabled = false;
+            renderers[i].enabled = false;
         }
-        AudioSource[] componentsInChildren2 = target.GetComponentsInChildren<AudioSource>();
-        for (int j = 0; j < componentsInChildren2.Length; j++)
+        AudioSource[] audioSources = target.GetComponentsInChildren<AudioSource>();
+        for (int j = 0; j < audioSources.Length; j++)
         {
-            componentsInChildren2[j].enabled = false;
+            audioSources[j].enabled = false;
         }
     }
 }

@@ -12,71 +12,71 @@ public class ZoneTester : MonoBehaviour
     /// </summary>
     public static bool CheckNormGravZone(Vector3 pointToCheck)
     {
-            float num = 1f;
+            float stepPastHit = 1f;
             lastHitPositions = new List<Vector3>();
-            Vector3 vector = Vector3.one * 10000f;
-            Vector3 vector2 = vector;
-            Vector3 normalized = (pointToCheck - vector).normalized;
-            Vector3 vector3 = Vector3.zero;
-            int num2 = 0;
-            while (vector2 != pointToCheck)
+            Vector3 farPoint = Vector3.one * 10000f;
+            Vector3 currentPoint = farPoint;
+            Vector3 direction = (pointToCheck - farPoint).normalized;
+            Vector3 lastHitPoint = Vector3.zero;
+            int crossings = 0;
+            while (currentPoint != pointToCheck)
             {
                 RaycastHit hit;
-                if (Physics.Linecast(vector2, pointToCheck, out hit, LayerManager.normGravZoneVolume))
+                if (Physics.Linecast(currentPoint, pointToCheck, out hit, LayerManager.normGravZoneVolume))
                 {
                     lastHitPositions.Add(hit.point);
                     UnityEngine.Debug.Log(hit.point + " Hit on the way IN: " + hit.collider.gameObject.name);
-                    if (vector3 == hit.point)
+                    if (lastHitPoint == hit.point)
                     {
                         UnityEngine.Debug.Log("Hit same point");
                     }
                     else
                     {
-                        num2++;
+                        crossings++;
                     }
                     // Steps 1 unit past each hit so the next linecast does not hit the same
                     // surface again.
-                    vector2 = hit.point + normalized * num;
-                    vector3 = hit.point;
+                    currentPoint = hit.point + direction * stepPastHit;
+                    lastHitPoint = hit.point;
                 }
                 else
                 {
-                    vector2 = pointToCheck;
+                    currentPoint = pointToCheck;
                 }
             }
-            vector3 = Vector3.zero;
+            lastHitPoint = Vector3.zero;
             // The return pass counts exit faces that a linecast starting outside the collider does
             // not report.
-            while (vector2 != vector)
+            while (currentPoint != farPoint)
             {
                 RaycastHit hit2;
-                if (Physics.Linecast(vector2, vector, out hit2, LayerManager.normGravZoneVolume))
+                if (Physics.Linecast(currentPoint, farPoint, out hit2, LayerManager.normGravZoneVolume))
                 {
                     UnityEngine.Debug.Log(hit2.point + " Hit on the way OUT: " + hit2.collider.gameObject.name);
                     lastHitPositions.Add(hit2.point);
-                    if (vector3 == hit2.point)
+                    if (lastHitPoint == hit2.point)
                     {
                         UnityEngine.Debug.Log("Hit same point");
                     }
                     else
                     {
-                        num2++;
+                        crossings++;
                     }
-                    vector2 = hit2.point + -normalized * num;
-                    vector3 = hit2.point;
+                    currentPoint = hit2.point + -direction * stepPastHit;
+                    lastHitPoint = hit2.point;
                 }
                 else
                 {
-                    vector2 = vector;
+                    currentPoint = farPoint;
                 }
             }
             // Crossings come in pairs when the point is outside: 2 gives false, 3 gives true.
-            if (num2 % 2 == 0)
+            if (crossings % 2 == 0)
             {
                 return false;
             }
 
-            if (num2 % 2 == 1)
+            if (crossings % 2 == 1)
             {
                 return true;
             }
