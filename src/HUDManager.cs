@@ -435,11 +435,11 @@ public class HUDManager : MonoBehaviour {
 	
 		// Copy before reversing so activeAlerts keeps oldest-first order, which the index-0 expiry
 		// and the cap rely on; the display shows newest on top.
-		List<Alert> revertedAlerts = new List<Alert>(activeAlerts);
-		revertedAlerts.Reverse();
+		List<Alert> reversedAlerts = new List<Alert>(activeAlerts);
+		reversedAlerts.Reverse();
 
-		for (int i = 0; i < revertedAlerts.Count; i++) {
-			finalOutput += revertedAlerts[i].alertString + "\n";
+		for (int i = 0; i < reversedAlerts.Count; i++) {
+			finalOutput += reversedAlerts[i].alertString + "\n";
 		}
 		alertText.text = finalOutput;
 	}
@@ -1456,17 +1456,17 @@ public class HUDManager : MonoBehaviour {
 			}
 		}
 		
-		Flag friendlyFlag = null;
-		Flag enemyFlag = null;
+		Flag teamOneFlag = null;
+		Flag teamTwoFlag = null;
 
-		friendlyFlag = combatMgr.activeTeamOneFlag;
-		enemyFlag = combatMgr.activeTeamTwoFlag;
+		teamOneFlag = combatMgr.activeTeamOneFlag;
+		teamTwoFlag = combatMgr.activeTeamTwoFlag;
 
 		Vector3 offscreenPos = new Vector3(300,300,0);
 
 		// Flag markers show only in the game state with both flags present; otherwise every flag
 		// icon and label is hidden.
-		if (friendlyFlag == null || enemyFlag == null || combatMgr.currentGameState != CombatManager.GameState.game) {
+		if (teamOneFlag == null || teamTwoFlag == null || combatMgr.currentGameState != CombatManager.GameState.game) {
 			teamOneFlagFieldIcon.HideVisuals();
 			teamOneFlagMarkIcon.HideVisuals();
 			teamOneFlagStandFieldIcon.HideVisuals();

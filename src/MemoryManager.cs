@@ -3,7 +3,7 @@ using System;
 
 public class MemoryManager : MonoBehaviour {
   WeakReference weakRef;
-  float timeSinceLastGC;
+  float lastGCTime;
 
   void Update() {
     if(weakRef == null) {
@@ -12,15 +12,14 @@ public class MemoryManager : MonoBehaviour {
       weakRef = new WeakReference(1f);
     }
     else if(!weakRef.IsAlive) {
-      // timeSinceLastGC holds the time of the previous detected collection, so this is the
-      // interval between two collections.
-      var elapsed = Time.time - timeSinceLastGC;
+      // The time since the previous detected collection: the interval between two collections.
+      var elapsed = Time.time - lastGCTime;
       if(elapsed < 1f) {        
         Debug.Log("GCed " + elapsed);
       }
 
       // Detection lags by up to one frame, so intervals are measured in frame-time granularity.
-      timeSinceLastGC = Time.time;
+      lastGCTime = Time.time;
       weakRef = new WeakReference(0f);
     }
   }

@@ -160,9 +160,9 @@ public class NetworkTrafficManager : MonoBehaviour
 		}
 	}
 	
-	public static void RemoveNetSyncer(NetSyncer newNetSyncer)
+	public static void RemoveNetSyncer(NetSyncer netSyncerToRemove)
 	{
-		netSyncers.Remove(newNetSyncer);
+		netSyncers.Remove(netSyncerToRemove);
 	}
 
     void TrackBandwidth(bool isUpload, int size)
@@ -1159,8 +1159,7 @@ public class NetworkTrafficManager : MonoBehaviour
                     {
                         if(target.gameObject.layer == LayerManager.playerInt)
                         {
-                            Quaternion tmpRad = Quaternion.Euler(receivedRotation.x, receivedRotation.y, receivedRotation.z);
-                            target.rotation = tmpRad;
+                            target.rotation = Quaternion.Euler(receivedRotation.x, receivedRotation.y, receivedRotation.z);
                             target.gameObject.SendMessage("UpdatePivot", receivedRotation.w);
                         }
                         else
@@ -1337,7 +1336,7 @@ public class NetworkTrafficManager : MonoBehaviour
 		}
 		
 		int ownerToCheck = GetClientIndexByNetworkPlayer(targetPlayer.udpConnection);
-		netSyncers.RemoveAll(NetSyncer => NetSyncer.owner == ownerToCheck);
+		netSyncers.RemoveAll(syncer => syncer.owner == ownerToCheck);
 
         connectedClients.Remove(targetPlayer);
 	}
@@ -1959,8 +1958,7 @@ public class NetworkTrafficManager : MonoBehaviour
 	                    {
 	                        if (target.gameObject.layer == LayerManager.playerInt)
 	                        {
-	                            Quaternion tmpRad = Quaternion.Euler(receivedRotation.x, receivedRotation.y, receivedRotation.z);
-	                            target.rotation = tmpRad;
+	                            target.rotation = Quaternion.Euler(receivedRotation.x, receivedRotation.y, receivedRotation.z);
 	                            target.gameObject.SendMessage("UpdatePivot", receivedRotation.w);
 	                        }
 	                        else
@@ -2409,9 +2407,9 @@ public class NetworkTrafficManager : MonoBehaviour
 			lastSnapshotConfirmed = -1;
 		}
 
-	    public ClientInfo(UdpConnection newNetworkPlayer, int newId) //Usually used for udplib
+	    public ClientInfo(UdpConnection newUdpConnection, int newId) //Usually used for udplib
 	    {
-	        udpConnection = newNetworkPlayer;
+	        udpConnection = newUdpConnection;
 			lastSnapshotConfirmed = -1;
 			id = newId;
 	    }

@@ -456,14 +456,14 @@ public class Projectile : MonoBehaviour
         {
             // The normal is always zero here, so the splash effect gets a random rotation and
             // SetEffectScale is not sent.
-            Quaternion explosionNormal = Random.rotation;
+            Quaternion explosionRotation = Random.rotation;
 
             if (hit.normal != Vector3.zero)
             {
-                explosionNormal = Quaternion.LookRotation(hit.normal);
+                explosionRotation = Quaternion.LookRotation(hit.normal);
             }
 
-            GameObject tempExp = Instantiate(splashExplosion, hit.point, explosionNormal) as GameObject;
+            GameObject tempExp = Instantiate(splashExplosion, hit.point, explosionRotation) as GameObject;
             Destroy(tempExp, 1f);
         }
 
