@@ -1,4 +1,4 @@
-// The demo scene (U1-U4): `--scene Demo <Type> [<Type>...]` builds an empty scene with a camera and puts each named
+// The demo scene: `--scene Demo <Type> [<Type>...]` builds an empty scene with a camera and puts each named
 // script of the game alone on its own GameObject (named after the type), as a saved demo scene would hold it: its
 // references filled by SceneTools.Fill, plus the few inspector values below that it needs to act. An asset or plain
 // class is made and its fields printed. `--scene Demo Library` calls the library classes nothing in the game calls.
@@ -183,7 +183,7 @@ public static partial class Scenes
 		return text;
 	}
 
-	// U2/U3: the library classes nothing in the game calls, called once; the coroutine runners print each step.
+	// The library classes nothing in the game calls, called once; the coroutine runners print each step.
 	static void Library()
 	{
 		IFloat a = IFloat.Create(1.5f), b = IFloat.Create(2);

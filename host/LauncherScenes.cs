@@ -15,7 +15,7 @@ public static partial class Scenes
 	/// <summary>Where the in-game updater (Launchie) finds versions.txt, &lt;version&gt;.zip and &lt;version&gt;_notes.txt.</summary>
 	public const string UpdaterUrl = "http://patch.example/updater";
 
-	// The launcher build: UpdaterManager, the patcher and its progress display on _Manager; the news panel (L1, L2, G20).
+	// The launcher build: UpdaterManager, the patcher and its progress display on _Manager; the news panel.
 	static void BuildLauncher()
 	{
 		RegisterPatcherDatabase();
@@ -42,7 +42,7 @@ public static partial class Scenes
 		news.activeNewsText = (Text)UI("NewsText", news.transform, typeof(Text));
 	}
 
-	// The downloader build: MGDownloader and its progress display (L3).
+	// The downloader build: MGDownloader and its progress display.
 	static void BuildDownloader()
 	{
 		RegisterPatcherDatabase();
@@ -55,7 +55,7 @@ public static partial class Scenes
 		progress.pathText = (Text)UI("PathText", canvas, typeof(Text));
 	}
 
-	// The in-game updater: Launcher with LaunchieLogicAoT and a LaunchieGUI window (L4).
+	// The in-game updater: Launcher with LaunchieLogicAoT and a LaunchieGUI window.
 	static void BuildUpdater()
 	{
 		// The build's own assets; an update extracts new ones into the data folder.

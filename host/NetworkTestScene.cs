@@ -1,4 +1,4 @@
-// The network test scene: NetworkTesting's UDP echo panel (N1), with the Sys object that starts the log and the
+// The network test scene: NetworkTesting's UDP echo panel, with the Sys object that starts the log and the
 // config files, as the saved test scene would hold them. Its buttons are host verbs:
 // `click NetworkTesting OnStartServerButton | OnJoinAsClientButton | OnSendDataButton | OnDisconnectButton`.
 using UnityEngine;
@@ -27,7 +27,7 @@ public static partial class Scenes
 
 	public const string NetworkTestPlayerScene = "NetworkTestPlayer";
 
-	// N2: the game scene whose local "Player" also carries NetworkTestPlayer (WASD moves it when this peer owns it).
+	// The game scene whose local "Player" also carries NetworkTestPlayer (WASD moves it when this peer owns it).
 	// MenuManager.SpawnPlayer gives it its network identity; NetworkTrafficManager carries its position to the others,
 	// where the player prefab's TimestepSmoother takes UpdateNetworkPosition.
 	static void BuildNetworkTestPlayer()

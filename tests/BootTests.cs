@@ -1,4 +1,4 @@
-// G1 boot and role: the game scene started as server, test client and client; Sys's choice of build type
+// Boot and role: the game scene started as server, test client and client; Sys's choice of build type
 // (BuildType resource, then arguments) and the config file each role writes with its defaults.
 using System;
 using System.Collections.Generic;
@@ -22,7 +22,7 @@ public class BootTests
 			host.WaitFor(@"Version: 1\.0\.0\.0");
 			host.WaitFor("Starting server at 127.0.0.1:" + port);
 			host.WaitFor("Server networktime initialized");
-			// Up to here: every Awake and Start (the master-server registration after it is G2's).
+			// Up to here: every Awake and Start (the master-server registration after it is the dedicated server test's).
 			Assert.Empty(host.Lines.TakeWhile(l => l != "Server networktime initialized").Where(l => l.StartsWith("[Exception]")));
 			host.Send("quit");
 			Assert.True(host.WaitForExit(20));

@@ -1,4 +1,4 @@
-// G21 cameras and lighting: CameraComposer's states on play and respawn with the respawn view, CinemaCam's
+// Cameras and lighting: CameraComposer's states on play and respawn with the respawn view, CinemaCam's
 // free camera key, and the console's fov, shadows, showfps, hdr and niceshaders reaching their targets.
 using UnityEngine;
 using Xunit;

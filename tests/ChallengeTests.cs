@@ -1,4 +1,4 @@
-// G14 challenges: offline and expo play through the challenge list to a finish time, the leaderboard
+// Challenges: offline and expo play through the challenge list to a finish time, the leaderboard
 // stand-in (submit, personal best, scores), the gate rules (order, checkpoints, drones, restart), and the
 // server running challenges in intermission.
 using System;
@@ -77,7 +77,7 @@ public class ChallengeTests
 	}
 
 	[Fact]
-	public void G14_Offline_RaceFromList_BeatDrone_FinishTimeShown()
+	public void Offline_RaceFromList_BeatDrone_FinishTimeShown()
 	{
 		Sys.accountId = -1;
 		using (GameWorld w = Offline())
@@ -115,7 +115,7 @@ public class ChallengeTests
 	}
 
 	[Fact]
-	public void G14_Expo_LessonSubmitsTime_PersonalBestReadBack_DialogContinueAndRetry()
+	public void Expo_LessonSubmitsTime_PersonalBestReadBack_DialogContinueAndRetry()
 	{
 		string dir = TempFolder.Create("challenge-servers");
 		using (ChildProcess servers = ChildProcess.StartServers(dir, dir))
@@ -259,7 +259,7 @@ public class ChallengeTests
 	// The server (child process, challenge intermission on, challenges rotated every 8 s) and this test's
 	// client: challenge mode reaches the client, its time is reported and ranked, the rotation and m.challenge.
 	[Fact]
-	public void G14_Server_ChallengeIntermission_ClientReportsTime_RotationAndToggle()
+	public void Server_ChallengeIntermission_ClientReportsTime_RotationAndToggle()
 	{
 		string dir = TempFolder.Create("challenge-server");
 		Directory.CreateDirectory(Path.Combine(dir, "cfg"));

@@ -1,4 +1,4 @@
-// Issue 3: ConfigManager over the INIParser replacement (defaults written, then read back), and AdminManager.IsAdmin.
+// ConfigManager over the INIParser replacement (defaults written, then read back), and AdminManager.IsAdmin.
 using System.IO;
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// U1 (IXTENORConfig through its example component Test) and U3 (PRIRITIX_Utilities, TelosUtilities, MemoryManager).
+// IXTENORConfig through its example component Test, and PRIRITIX_Utilities, TelosUtilities, MemoryManager.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,7 +29,7 @@ public class EngineHostedTests
 	}
 
 	[Fact]
-	public void U1_TestComponent_LoadsGameConfigThenUserFileThenString()
+	public void TestComponent_LoadsGameConfigThenUserFileThenString()
 	{
 		ResetConfig();
 		using (new GameWorld())
@@ -48,7 +48,7 @@ public class EngineHostedTests
 	}
 
 	[Fact]
-	public void U1_BadLinesAreLoggedOrSkipped()
+	public void BadLinesAreLoggedOrSkipped()
 	{
 		ResetConfig();
 		using (GameWorld w = new GameWorld())
@@ -83,7 +83,7 @@ public class EngineHostedTests
 	}
 
 	[Fact]
-	public void U3_VersionComparison_WithAndWithoutLastPart()
+	public void VersionComparison_WithAndWithoutLastPart()
 	{
 		Assert.True(PRIRITIX_Utilities.CheckIfUpToDate("1.241.31.5", "1.241.31.5"));
 		Assert.False(PRIRITIX_Utilities.CheckIfUpToDate("1.241.31.5", "1.241.31.6"));
@@ -100,7 +100,7 @@ public class EngineHostedTests
 	}
 
 	[Fact]
-	public void U3_TimerStringsAndCurves()
+	public void TimerStringsAndCurves()
 	{
 		Assert.Equal("02:05", PRIRITIX_Utilities.FormatTimerToSeconds(125.7f));
 		Assert.Equal("--:--", PRIRITIX_Utilities.FormatTimerToSeconds(-1f));
@@ -119,7 +119,7 @@ public class EngineHostedTests
 	}
 
 	[Fact]
-	public void U3_SpriteSheetAndCasts()
+	public void SpriteSheetAndCasts()
 	{
 		using (GameWorld w = new GameWorld())
 		{
@@ -164,7 +164,7 @@ public class EngineHostedTests
 	}
 
 	[Fact]
-	public void U3_AreaDamageAndImpulse_ReachTheDamageablesInRangeAndInSight()
+	public void AreaDamageAndImpulse_ReachTheDamageablesInRangeAndInSight()
 	{
 		using (new GameWorld())
 		{
@@ -225,7 +225,7 @@ public class EngineHostedTests
 	}
 
 	[Fact]
-	public void U3_ScreenMaths_CrosshairDistanceAndFieldIcons()
+	public void ScreenMaths_CrosshairDistanceAndFieldIcons()
 	{
 		using (new GameWorld())
 		{
@@ -243,7 +243,7 @@ public class EngineHostedTests
 	}
 
 	[Fact]
-	public void U3_MemoryManager_LogsTwoCollectionsWithinASecond()
+	public void MemoryManager_LogsTwoCollectionsWithinASecond()
 	{
 		using (GameWorld w = new GameWorld())
 		{

@@ -1,4 +1,4 @@
-// G11 equipment (Healer, Shield, Grapple, SpeedGateDeployer) and G12 deployables: offline play in the game scene
+// Equipment (Healer, Shield, Grapple, SpeedGateDeployer) and deployables: offline play in the game scene
 // for each item and the rules, and a server with test clients for a speed gate placed, synced, used and removed.
 using System.IO;
 using System.Text.RegularExpressions;
@@ -179,7 +179,7 @@ public class EquipmentTests
 		}
 	}
 
-	// G12 online: a speed gate placed by one test client builds on every side and reaches a late joiner; a teammate
+	// Online: a speed gate placed by one test client builds on every side and reaches a late joiner; a teammate
 	// flying through is boosted and its owner told; the owner aims at it and removes it, and gets the charge back.
 	// Pilots are steered by the positions they show, each move followed by the brake until they stand still.
 	[Fact]

@@ -1,4 +1,4 @@
-// G7 fly and walk: the pilot in offline play (the Play Offline button, then Escape out of the challenge list
+// Fly and walk: the pilot in offline play (the Play Offline button, then Escape out of the challenge list
 // respawns it), moved by the movement keys through InputManager and PlayerManager under the engine's plain physics.
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// U3: helpers in the build (console command registry, layers, files, line reader, coroutine runners).
+// Helpers in the build (console command registry, layers, files, line reader, coroutine runners).
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Issue 3: Inheritance.CalculateInheritance, the shooter's velocity a shot takes with it.
+// Inheritance.CalculateInheritance, the shooter's velocity a shot takes with it.
 using UnityEngine;
 using Xunit;
 

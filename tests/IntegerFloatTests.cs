@@ -1,4 +1,4 @@
-// U2: fixed-point maths (IntegerFloat's IFloat, IVector2, IVector3).
+// Fixed-point maths (IntegerFloat's IFloat, IVector2, IVector3).
 using System;
 using IntegerFloat;
 using UnityEngine;

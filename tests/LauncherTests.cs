@@ -1,4 +1,4 @@
-// L1-L4 and G20: the launcher, downloader and in-game updater scenes in-process, against the stand-in servers
+// The launcher, downloader and in-game updater scenes in-process, against the stand-in servers
 // serving the patch and news hosts' files that each test writes.
 using System;
 using System.Collections.Generic;
@@ -107,7 +107,7 @@ public class LauncherTests : IDisposable
 	string VerTxt(string dataFolder) { return File.ReadAllText(world.File(Path.Combine("Client", dataFolder, "Ver.txt"))); }
 
 	[Fact]
-	public void L1_NewLauncherVersion_ShowsTheUpdatePrompt()
+	public void NewLauncherVersion_ShowsTheUpdatePrompt()
 	{
 		PatchHost("1.0.0.0\n", "1.0.1");
 		Start(Scenes.Launcher);
@@ -122,7 +122,7 @@ public class LauncherTests : IDisposable
 	}
 
 	[Fact]
-	public void L2_SameLauncherVersion_PatchesTheClientInTurn_ThenContinueStartsIt()
+	public void SameLauncherVersion_PatchesTheClientInTurn_ThenContinueStartsIt()
 	{
 		PatchHost("1.0.0.0\n1.0.0.1\n1.0.0.2\n");
 		Start(Scenes.Launcher);
@@ -144,7 +144,7 @@ public class LauncherTests : IDisposable
 	}
 
 	[Fact]
-	public void L2_ChainStartsAtTheClientsVersion()
+	public void ChainStartsAtTheClientsVersion()
 	{
 		PatchHost("1.0.0.0\n1.0.0.1\n");
 		Start(Scenes.Launcher);
@@ -171,7 +171,7 @@ public class LauncherTests : IDisposable
 	}
 
 	[Fact]
-	public void L2_FailedPatch_IsReported()
+	public void FailedPatch_IsReported()
 	{
 		PatchHost("1.0.0.0\n1.0.0.1\n1.0.0.2\n");
 		Start(Scenes.Launcher);
@@ -199,7 +199,7 @@ public class LauncherTests : IDisposable
 	}
 
 	[Fact]
-	public void L3_Downloader_InstallsTheStartPatchIntoTheChosenFolder()
+	public void Downloader_InstallsTheStartPatchIntoTheChosenFolder()
 	{
 		Put("patch.example/Win/x64/start_version_1_0_0_0.patch", Zip("Game_Data/Ver.txt", "1.0.0.0"));
 		Start(Scenes.Downloader);
@@ -224,7 +224,7 @@ public class LauncherTests : IDisposable
 	}
 
 	[Fact]
-	public void L4_Updater_ShowsNotes_DownloadsAndExtracts_SetsTheVersion()
+	public void Updater_ShowsNotes_DownloadsAndExtracts_SetsTheVersion()
 	{
 		Start(null);
 		UpdaterHost("1.0.0.0", "1.0.0.0\n1.0.0.1\n");
@@ -243,7 +243,7 @@ public class LauncherTests : IDisposable
 	}
 
 	[Fact]
-	public void L4_UpToDate_LaunchLoadsTheGame()
+	public void UpToDate_LaunchLoadsTheGame()
 	{
 		Start(null);
 		UpdaterHost("1.0.0.1", "1.0.0.0\n1.0.0.1\n");
@@ -259,7 +259,7 @@ public class LauncherTests : IDisposable
 	}
 
 	[Fact]
-	public void L4_ServerBuild_LaunchesByItself_OnTheMainThread()
+	public void ServerBuild_LaunchesByItself_OnTheMainThread()
 	{
 		Start(null);
 		UpdaterHost("1.0.0.1", "1.0.0.1\n");
@@ -278,7 +278,7 @@ public class LauncherTests : IDisposable
 	}
 
 	[Fact]
-	public void G20_News_FetchedCycledAndLinked()
+	public void News_FetchedCycledAndLinked()
 	{
 		PatchHost("1.0.0.0\n", "9.9.9");
 		Put("patch.news-host.example/LauncherNews.txt",

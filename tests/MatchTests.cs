@@ -1,4 +1,4 @@
-// G8 teams and ready-up, G13 the flag match, G19 the HUD: a server and two test clients as child processes; the scene
+// Teams and ready-up, the flag match, the HUD: a server and two test clients as child processes; the scene
 // in-process as the server, pilots joined as it joins a client and moved onto the flags; in-process as a client.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
-// The game scene's menus through MenuManager: G5 login, G4 server browser, G15 chat and quick voice, G16 console,
-// G17 settings and bindings, G18 reports; then console bad values, chat team filter, version filter, m.log admin check.
+// The game scene's menus through MenuManager: login, server browser, chat and quick voice, console,
+// settings and bindings, reports; then console bad values, chat team filter, version filter, m.log admin check.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -75,7 +75,7 @@ public class MenusTests
 	}
 
 	[Fact]
-	public void G5_Login_EmptyFields_LicenceRefusal_Register_ForgotPassword()
+	public void Login_EmptyFields_LicenceRefusal_Register_ForgotPassword()
 	{
 		string dir = TempFolder.Create("menus-login");
 		using (ChildProcess servers = ChildProcess.StartServers(dir, Path.Combine(dir, "up")))
@@ -106,7 +106,7 @@ public class MenusTests
 	// A LAN server and a master-server-listed server; the browser (behind the login: the test's own call logs in)
 	// lists each and joins the picked one; the console connects too.
 	[Fact]
-	public void G4_ServerBrowser_LanAndMasterLists_PickAndConnect()
+	public void ServerBrowser_LanAndMasterLists_PickAndConnect()
 	{
 		string dir = TempFolder.Create("menus-browser");
 		int lanPort = ChildProcess.FreeUdpPort(), listedPort = ChildProcess.FreeUdpPort();
@@ -142,7 +142,7 @@ public class MenusTests
 	// Two test clients on team one (one changes team in the escape menu): global and team chat typed by one,
 	// a quick-voice line keyed by the other, relayed by the server.
 	[Fact]
-	public void G15_ChatAndQuickVoice_RelayedToAllAndTeam()
+	public void ChatAndQuickVoice_RelayedToAllAndTeam()
 	{
 		string dir = TempFolder.Create("menus-chat");
 		using (ChildProcess server = StartServer(Path.Combine(dir, "server"), null, 65432, true))
@@ -169,7 +169,7 @@ public class MenusTests
 	// The feedback panel (bug, then suggestion; from the escape menu) and the console's bug/feedback reach the mailer
 	// and the log upload; m.log makes the test server save its log.
 	[Fact]
-	public void G18_BugAndFeedbackReports_ServerSavesLog()
+	public void BugAndFeedbackReports_ServerSavesLog()
 	{
 		string dir = TempFolder.Create("menus-reports");
 		string serverDir = Path.Combine(dir, "server");
@@ -200,7 +200,7 @@ public class MenusTests
 	}
 
 	[Fact]
-	public void G16_Console_TildeOpens_CommandsDoTheirJob()
+	public void Console_TildeOpens_CommandsDoTheirJob()
 	{
 		using (GameWorld w = ClientWithConsole())
 		{
@@ -272,7 +272,7 @@ public class MenusTests
 	}
 
 	[Fact]
-	public void G17_SettingsApplyAndSave_KeyBindingSavedAndUsed_ResetToDefaults()
+	public void SettingsApplyAndSave_KeyBindingSavedAndUsed_ResetToDefaults()
 	{
 		using (GameWorld w = PlainClient())
 		{

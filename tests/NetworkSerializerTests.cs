@@ -1,4 +1,4 @@
-// Issue 3: NetworkSerializer, the byte codecs of RPC parameters.
+// NetworkSerializer, the byte codecs of RPC parameters.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// N1: the network test scene's UDP echo panel (NetworkTesting over UdpKit), server and client as two host processes.
+// The network test scene's UDP echo panel (NetworkTesting over UdpKit), server and client as two host processes.
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;

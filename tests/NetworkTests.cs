@@ -1,5 +1,6 @@
-// G2, G3, G6, N2 with the host as child processes (test clients always join 127.0.0.1:65432); then the rules under them
-// (catch-up order, resend on a gap, version check, connection limit) in one process against a bare UdpKit peer.
+// The dedicated server, a test client joining and leaving, two clients replicating, the test player: the host as
+// child processes (test clients always join 127.0.0.1:65432); then the rules under them (catch-up order, resend on a
+// gap, version check, connection limit) in one process against a bare UdpKit peer.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,9 +55,9 @@ public class NetworkTests
 	const string Moved = @"^Player\(Clone\) active=True position=\((?!-?1000\.0, -?1000\.0, -1000\.0)";
 
 	[Fact]
-	public void G2_Server_RegistersAfterIpLookup_MatchStartsAtMinimumPlayers()
+	public void Server_RegistersAfterIpLookup_MatchStartsAtMinimumPlayers()
 	{
-		string root = TempFolder.Create("net-g2");
+		string root = TempFolder.Create("net-server");
 		int port = 41020;
 		WaitPortFree(port);
 		using (ChildProcess servers = ChildProcess.StartServers(root, Path.Combine(root, "uploads")))
@@ -80,9 +81,9 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void G3_TestClient_JoinsAndSpawnsOnBothSides_LeavingDestroysItsPlayer()
+	public void TestClient_JoinsAndSpawnsOnBothSides_LeavingDestroysItsPlayer()
 	{
-		string root = TempFolder.Create("net-g3");
+		string root = TempFolder.Create("net-join");
 		using (ChildProcess server = Server(root, LocalPort))
 		{
 			using (ChildProcess client = Host(root, "client", "client"))
@@ -105,9 +106,9 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void G6_TwoClients_SeeEachOtherMoveUnderLoss_AndLeave()
+	public void TwoClients_SeeEachOtherMoveUnderLoss_AndLeave()
 	{
-		string root = TempFolder.Create("net-g6");
+		string root = TempFolder.Create("net-replication");
 		using (ChildProcess server = Server(root, LocalPort))
 		using (ChildProcess one = Host(root, "one", "client"))
 		using (ChildProcess two = Host(root, "two", "client"))
@@ -131,7 +132,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void G6_PacketLossKick()
+	public void PacketLossKick()
 	{
 		string root = TempFolder.Create("net-kick");
 		int port = 41021;
@@ -146,9 +147,9 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void N2_TestPlayer_WasdMoveReachesTheOtherClient()
+	public void TestPlayer_WasdMoveReachesTheOtherClient()
 	{
-		string root = TempFolder.Create("net-n2");
+		string root = TempFolder.Create("net-test-player");
 		using (ChildProcess server = Server(root, LocalPort))
 		using (ChildProcess mover = Host(root, "mover", "--scene", "NetworkTestPlayer", "client"))
 		using (ChildProcess watcher = Host(root, "watcher", "client"))

@@ -1,4 +1,4 @@
-// Issue 3: ScoringManager, the server's match rewards and post-game scores.
+// ScoringManager, the server's match rewards and post-game scores.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// G5, server side: AccountManager's login against the stand-in account service (a licence check that
+// Login, server side: AccountManager's login against the stand-in account service (a licence check that
 // always refuses), reached through the WWW redirect.
 using System;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// G9 loadout and burst, G10 weapons: a server and two test clients (the test client joins 127.0.0.1:65432, as
+// Loadout and burst, weapons: a server and two test clients (the test client joins 127.0.0.1:65432, as
 // the code has it) for the loadout sync and a kill; then the rules in-process: the server's damage packages,
 // soft damage and team-fire filter, and the exp a client spends on loadout changes, burst levels and respawns.
 using System;

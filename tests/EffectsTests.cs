@@ -1,9 +1,9 @@
-// U4: effects, demos and dev tests that nothing in src calls, run as components under the engine stand-in (one test per family).
+// Effects, demos and dev tests that nothing in src calls, run as components under the engine stand-in (one test per family).
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-public class U4EffectsTests
+public class EffectsTests
 {
 	static void Near(Vector3 expected, Vector3 actual)
 	{
