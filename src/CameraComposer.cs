@@ -107,10 +107,10 @@ public class CameraComposer : MonoBehaviour {
 		ToggleCameras(camerasToActivate, true);
 	}
 	
-	void ToggleCameras(Camera[] camerasToActivate, bool newState) {
-		for(int i=0; i<camerasToActivate.Length; i++) {
-			camerasToActivate[i].enabled = newState;
-			camerasToActivate[i].targetTexture = null;
+	void ToggleCameras(Camera[] cameras, bool newState) {
+		for(int i=0; i<cameras.Length; i++) {
+			cameras[i].enabled = newState;
+			cameras[i].targetTexture = null;
 		}
 	}
 	

@@ -21,27 +21,27 @@ public class ChallengeListItem : ServerListItem {
 	/// A null challenge shows "None" with an empty type line, and it is still stored, so the click
 	/// callback can receive an item that has no challenge.
 	/// </summary>
-	public void SetData(ChallengeInfo newServerInfo, MenuManager.MenuManagerSetChallengeCallback menuMgrCallback)
+	public void SetData(ChallengeInfo newChallengeInfo, MenuManager.MenuManagerSetChallengeCallback menuMgrCallback)
 	{
-		if(newServerInfo != null)
+		if(newChallengeInfo != null)
 		{
 			//For tutorial challenges, prefix with label
-			if(newServerInfo.challenge.challengeType == Challenge.ChallengeType.tutorial)
+			if(newChallengeInfo.challenge.challengeType == Challenge.ChallengeType.tutorial)
 			{
-				serverNameText.text = "Tutorial: " + newServerInfo.challenge.challengeName;
+				serverNameText.text = "Tutorial: " + newChallengeInfo.challenge.challengeName;
 			}
 			else
 			{
-				serverNameText.text = newServerInfo.challenge.challengeName;
+				serverNameText.text = newChallengeInfo.challenge.challengeName;
 			}
-			playerCountText.text = newServerInfo.challenge.challengeType.ToString().ToUpper();
+			playerCountText.text = newChallengeInfo.challenge.challengeType.ToString().ToUpper();
 		}
 		else
 		{	//no challenge
 			serverNameText.text = "None";
 			playerCountText.text = string.Empty;
 		}
-		challengeInfo = newServerInfo;
+		challengeInfo = newChallengeInfo;
 		joinCallback = menuMgrCallback;
 	}
 

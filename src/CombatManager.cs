@@ -1175,26 +1175,26 @@ public class CombatManager : MonoBehaviour {
 		}
 	
 		if (targetFlag.isDepositing) {
-			float deltaPerSecond = ((Time.deltaTime / flagDepositDuration));
+			float deltaThisFrame = ((Time.deltaTime / flagDepositDuration));
 			
 			if (targetFlag.currentStatus == Flag.status.away) {
 				// Deposit at the reduced rate
-				deltaPerSecond *= droppedFlagDepositModifier;
+				deltaThisFrame *= droppedFlagDepositModifier;
 			} else if (targetFlag.currentStatus == Flag.status.held) { 
-				targetFlag.TrackSeepingForScore(deltaPerSecond);		
+				targetFlag.TrackSeepingForScore(deltaThisFrame);		
 			}
 
-			targetFlag.pointValue -= deltaPerSecond;
+			targetFlag.pointValue -= deltaThisFrame;
 			if (targetFlag.teamId == 1) {
 				teamOneStageSoftDamage = targetFlag.pointValue;
-				teamOneStageProgress -= deltaPerSecond;
+				teamOneStageProgress -= deltaThisFrame;
 				if (teamOneStageProgress <= 0f) {
 					targetFlag.StopDepositing();
 					OnWin(opposingFlag.teamId);
 				}
 			} else if (targetFlag.teamId == 2) {
 				teamTwoStageSoftDamage = targetFlag.pointValue;
-				teamTwoStageProgress -= deltaPerSecond;
+				teamTwoStageProgress -= deltaThisFrame;
 				if (teamTwoStageProgress <= 0f) {
 					targetFlag.StopDepositing();
 					OnWin(opposingFlag.teamId);
@@ -1235,8 +1235,8 @@ public class CombatManager : MonoBehaviour {
 						if (targetFlag.pointValue > teamOneStageProgress){  // if your team has dropped below the flag's value, we should stop the flag from soaking
 							if (targetFlag.isSoaking) targetFlag.StopSoaking();
 						} else {  // otherwise let the flag soak
-							float deltaPerSecond = ((maxDataFlagScoreValue - dataFlagScoreValue)/ timeToSoakMax) * Time.deltaTime;
-							targetFlag.pointValue += deltaPerSecond;
+							float deltaThisFrame = ((maxDataFlagScoreValue - dataFlagScoreValue)/ timeToSoakMax) * Time.deltaTime;
+							targetFlag.pointValue += deltaThisFrame;
 							BroadcastNewProgressValues();
 							if (!targetFlag.isSoaking) targetFlag.StartSoaking();
 						}
@@ -1244,8 +1244,8 @@ public class CombatManager : MonoBehaviour {
 						if (targetFlag.pointValue > teamTwoStageProgress){  // if your team has dropped below the flag's value, we should stop the flag from soaking
 							if (targetFlag.isSoaking) targetFlag.StopSoaking();
 						} else {  // otherwise let the flag soak		
-							float deltaPerSecond = ((maxDataFlagScoreValue - dataFlagScoreValue)/ timeToSoakMax) * Time.deltaTime;
-							targetFlag.pointValue += deltaPerSecond;
+							float deltaThisFrame = ((maxDataFlagScoreValue - dataFlagScoreValue)/ timeToSoakMax) * Time.deltaTime;
+							targetFlag.pointValue += deltaThisFrame;
 							BroadcastNewProgressValues();
 							if (!targetFlag.isSoaking) targetFlag.StartSoaking();
 						}

@@ -157,17 +157,17 @@ public class Deployable : Damageable {
     }
 
     public override void OnLocalDamage(PlayerManager.DamageData newDamage) {
-		float healAmount = PRIRITIX_Utilities.GetVariableDamage(newDamage, myType);
+		float damageAmount = PRIRITIX_Utilities.GetVariableDamage(newDamage, myType);
 		
         if (UDPManager.isServer == false && team != CombatManager._localPlayerMgr.playerTeam && newDamage.damagePackage.equipmentDamage > 0)
         {
             myDeployer.QueueRemoteRPC(new Deployer.RemoteRPCInfo(id, "OnClientDamage", NetworkSerializer.sClass(newDamage, typeof(PlayerManager.DamageData))));
 			
-			HUDManager.DamageTextInfo newDamageInfo = new HUDManager.DamageTextInfo(transform.position,healAmount,HUDManager.DamageTextInfo.DamageTypes.equipment);
+			HUDManager.DamageTextInfo newDamageInfo = new HUDManager.DamageTextInfo(transform.position,damageAmount,HUDManager.DamageTextInfo.DamageTypes.equipment);
 			myDeployer.weaponMgr.playerMgr.hudMgr.OnDamageText(newDamageInfo);
         } else if (UDPManager.isServer == false && team == CombatManager._localPlayerMgr.playerTeam && newDamage.damagePackage.equipmentDamage < 0) {
             myDeployer.QueueRemoteRPC(new Deployer.RemoteRPCInfo(id, "OnClientDamage", NetworkSerializer.sClass(newDamage, typeof(PlayerManager.DamageData))));
-			HUDManager.DamageTextInfo newDamageInfo = new HUDManager.DamageTextInfo(transform.position,healAmount,HUDManager.DamageTextInfo.DamageTypes.healEquipment);
+			HUDManager.DamageTextInfo newDamageInfo = new HUDManager.DamageTextInfo(transform.position,damageAmount,HUDManager.DamageTextInfo.DamageTypes.healEquipment);
 			myDeployer.weaponMgr.playerMgr.hudMgr.OnDamageText(newDamageInfo);
         }
     }

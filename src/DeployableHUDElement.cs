@@ -10,7 +10,6 @@ public class DeployableHUDElement : MonoBehaviour {
     public RectTransform rectT;
     private Material healthBarMat;
     public AnimationCurve highlightAnimationCurve;
-    Color brightestColor;
     public float highlightDuration = 1f;
     bool isHighlighting;
     private void Start() {
@@ -40,7 +39,6 @@ public class DeployableHUDElement : MonoBehaviour {
         }
     }
     IEnumerator HighlightRoutine(Color newHighlightColor) {
-        Color brightestColor = PRIRITIX_Utilities.ColorWithAlpha(newHighlightColor, 0.7f);
         Color lowestColor = PRIRITIX_Utilities.ColorWithAlpha(newHighlightColor, 0f);
         isHighlighting = true;
         highlightImage.color = lowestColor;

@@ -461,29 +461,29 @@ public class Grapple : Equipment {
         previousClawPosition = claw.transform.position;
 
         Vector3 dirFuturePosClawToFuturePosPlayer = futurePosClaw - futurePosPlayer;
-        float distanceBtwFucture = Vector3.Distance(futurePosClaw, futurePosPlayer);
+        float futureDistance = Vector3.Distance(futurePosClaw, futurePosPlayer);
 
         // Divides by the predicted claw-to-player distance, so this assumes the two future
         // positions never coincide.
-        Vector3 normDirOfClawFromPlayer = (1 / distanceBtwFucture) * dirFuturePosClawToFuturePosPlayer;
+        Vector3 normDirOfClawFromPlayer = (1 / futureDistance) * dirFuturePosClawToFuturePosPlayer;
         float dotPlayerVelocityMagnitudeAndGrapple = Vector3.Dot(clawDifference - weaponMgr.playerMgr.currentVelocity, normDirOfClawFromPlayer);
 
         // Positive when the predicted span is longer than the allowed rope length, so the rope
         // only pulls back once it is stretched past slack.
-        float strandForce = distanceBtwFucture - currentGrappleDistance;
+        float strandForce = futureDistance - currentGrappleDistance;
 
         // Sum of the relative closing speed along the rope and the overshoot, both in units per
         // fixed step.
-        float Force = dotPlayerVelocityMagnitudeAndGrapple + strandForce;
-        float fFabs = Force;
+        float correction = dotPlayerVelocityMagnitudeAndGrapple + strandForce;
+        float appliedCorrection = correction;
 
         // If the player and claw are already closing in, the rope is slack and applies no
         // correction.
         if (futureClawDistFromPlayer < currClawDistFromPlayer) {
-            fFabs = 0;
+            appliedCorrection = 0;
         }
 
-        Vector3 forceToClamp = normDirOfClawFromPlayer * fFabs;
+        Vector3 forceToClamp = normDirOfClawFromPlayer * appliedCorrection;
 
         Vector3 playerVelocity = weaponMgr.playerMgr.currentVelocity;
 

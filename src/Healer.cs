@@ -141,16 +141,16 @@ public class Healer : Equipment {
                 //healee is dead
                 if (CombatManager._damageables[i].currentHP < 0) continue;
 
-                float currentFactor = TelosUtilities.GetDistanceFromCrosshair(weaponMgr.playerMgr.normCam, CombatManager._damageables[i].visualTransform.position, HUDManager._canvasScaler);
+                float crosshairDistance = TelosUtilities.GetDistanceFromCrosshair(weaponMgr.playerMgr.normCam, CombatManager._damageables[i].visualTransform.position, HUDManager._canvasScaler);
 
-                if (currentFactor < beamTargetingRadius && CombatManager._damageables[i] == lastActiveTarget) {
+                if (crosshairDistance < beamTargetingRadius && CombatManager._damageables[i] == lastActiveTarget) {
                     currentDamageableFound = true;
                 }
 
                 if (currentHealerStatus == HealerStatus.healingBeamAttempt && lastActiveTarget != null)  continue;
 
-                if (currentFactor < closestDamageableDistance) {
-                    closestDamageableDistance = currentFactor;
+                if (crosshairDistance < closestDamageableDistance) {
+                    closestDamageableDistance = crosshairDistance;
                     newTarget = CombatManager._damageables[i];
                 }
             }
@@ -180,19 +180,19 @@ public class Healer : Equipment {
                 DisengageHealBeamTarget();
                 return;
             }
-            float currentFactor = TelosUtilities.GetDistanceFromCrosshair(weaponMgr.playerMgr.normCam, currentTarget.visualTransform.position, HUDManager._canvasScaler);
+            float crosshairDistance = TelosUtilities.GetDistanceFromCrosshair(weaponMgr.playerMgr.normCam, currentTarget.visualTransform.position, HUDManager._canvasScaler);
 
-            if (currentFactor > beamTargetingRadius) {
+            if (crosshairDistance > beamTargetingRadius) {
                 DisengageHealBeamTarget();
             }
-            latestAccuracyFactor = Mathf.Clamp01(1 - (currentFactor / beamTargetingRadius));
+            latestAccuracyFactor = Mathf.Clamp01(1 - (crosshairDistance / beamTargetingRadius));
         }
     }
 
     void CalculateAccuracyFactor() {
         if (currentTarget != null) {
-            float currentFactor = TelosUtilities.GetDistanceFromCrosshair(weaponMgr.playerMgr.normCam, currentTarget.visualTransform.position, HUDManager._canvasScaler);
-            latestAccuracyFactor = Mathf.Clamp01(1 - (currentFactor / beamTargetingRadius));
+            float crosshairDistance = TelosUtilities.GetDistanceFromCrosshair(weaponMgr.playerMgr.normCam, currentTarget.visualTransform.position, HUDManager._canvasScaler);
+            latestAccuracyFactor = Mathf.Clamp01(1 - (crosshairDistance / beamTargetingRadius));
         }
     }
 

@@ -648,10 +648,8 @@ public class PlayerManager : Damageable
         // deal out soft damage
         if ( newDamage.damagePackage.softDamage > 0 )
         {
-            float value1 = newDamage.damagePackage.softDamage;
-            float value2 = newDamage.damagePackage.softDamageRecoveryTime;
-            currentSoftDamage += value1;
-            currentSoftDamageRecoveryTime += value2;
+            currentSoftDamage += newDamage.damagePackage.softDamage;
+            currentSoftDamageRecoveryTime += newDamage.damagePackage.softDamageRecoveryTime;
 
             byte[] newSoftDamageBytes = NetworkSerializer.sVector2( new Vector2( currentSoftDamage, currentSoftDamageRecoveryTime ) );
             OnServerSoftDamage( newSoftDamageBytes );
@@ -757,10 +755,8 @@ public class PlayerManager : Damageable
         // deal out soft damage
         if ( damageData.damagePackage.softDamage > 0 )
         {
-            float value1 = damageData.damagePackage.softDamage;
-            float value2 = damageData.damagePackage.softDamageRecoveryTime;
-            currentSoftDamage += value1;
-            currentSoftDamageRecoveryTime += value2;
+            currentSoftDamage += damageData.damagePackage.softDamage;
+            currentSoftDamageRecoveryTime += damageData.damagePackage.softDamageRecoveryTime;
 
             byte[] newSoftDamageBytes = NetworkSerializer.sVector2( new Vector2( currentSoftDamage, currentSoftDamageRecoveryTime ) );
             NetworkTrafficManager.QueueRPCUpdateForClients( netSyncer.id, "OnServerSoftDamage", newSoftDamageBytes );
@@ -991,15 +987,15 @@ public class PlayerManager : Damageable
         bool wasPowered = NetworkSerializer.dBool( boolBytes );
         GameObject deathEffect = Instantiate( deathEffectPrefab, transform.position, transform.rotation ) as GameObject;
 
-        float done = 0;
+        float gibGravity = 0;
         if ( currentPlayerState == PlayerState.NormGrav )
-            done = 1;
+            gibGravity = 1;
 
-        Quaternion c =  new Quaternion(currentVelocity.x, currentVelocity.y, currentVelocity.z, done );
+        Quaternion packedVelocity =  new Quaternion(currentVelocity.x, currentVelocity.y, currentVelocity.z, gibGravity );
         if ( wasPowered )
-            deathEffect.SendMessage("ExplodeBurst", c);
+            deathEffect.SendMessage("ExplodeBurst", packedVelocity);
         else
-            deathEffect.SendMessage("Explode", c);
+            deathEffect.SendMessage("Explode", packedVelocity);
 
         // move out of the way, we have to wait for the server to move us.
         if ( !isMine )
@@ -2054,11 +2050,11 @@ public class PlayerManager : Damageable
                 currentPlayerState = PlayerState.NormGrav;
             return;
         }
-        float val = 0.7f;
-        if (transitionTimer < val)
+        float rollCorrectionEnd = 0.7f;
+        if (transitionTimer < rollCorrectionEnd)
         {
             chasis.Rotate(new Vector3(0, 0, 
-                Mathf.Lerp(0, rotationCorrection.x, transitionTimer / val)));
+                Mathf.Lerp(0, rotationCorrection.x, transitionTimer / rollCorrectionEnd)));
         }
         else
         {
@@ -3877,16 +3873,16 @@ public class PlayerManager : Damageable
         }
 
         // get normalized dot between surface normal and velocity normal
-        float getGoodDot = Vector3.Dot( -currentValidSpiderSurface.up, currentVelocity );
+        float approachSpeed = Vector3.Dot( -currentValidSpiderSurface.up, currentVelocity );
         float lerpStep = 0;
 
-        if (getGoodDot <= 0) // not moving towards valid surface, force duration
+        if (approachSpeed <= 0) // not moving towards valid surface, force duration
         {
             lerpStep = gDist * 1.5f;
         }
         else // see if we can reach it in a similar time to gDist, and with our current speed
         {
-            float sDist = correctionDistance / getGoodDot;
+            float sDist = correctionDistance / approachSpeed;
 
             lerpStep = Mathf.Min( gDist, sDist );
         }

@@ -149,20 +149,20 @@ public class TimestepSmoother : MonoBehaviour
     {
         if (!isNetworked)
         {
-            rendererT.transform.position = transform.transform.position + (transform.GetComponent<Rigidbody>().velocity * lerpFactor * Time.fixedDeltaTime);
+            rendererT.transform.position = transform.position + (transform.GetComponent<Rigidbody>().velocity * lerpFactor * Time.fixedDeltaTime);
 
             if (rotation)
             {
-                rendererT.transform.rotation = transform.transform.rotation * Quaternion.Euler(transform.GetComponent<Rigidbody>().angularVelocity * lerpFactor * Time.fixedDeltaTime * 60f);
+                rendererT.transform.rotation = transform.rotation * Quaternion.Euler(transform.GetComponent<Rigidbody>().angularVelocity * lerpFactor * Time.fixedDeltaTime * 60f);
             }
         }
         else
         {
-            rendererT.transform.position = transform.transform.position + ((networkVelocity) * lerpFactor * networkPositionDeltaTime);
+            rendererT.transform.position = transform.position + ((networkVelocity) * lerpFactor * networkPositionDeltaTime);
             
             if (rotation)
             {
-                rendererT.transform.rotation = transform.transform.rotation * ScaleRotation(networkAngularVelocity, lerpFactor * networkRotationDeltaTime * 60f);
+                rendererT.transform.rotation = transform.rotation * ScaleRotation(networkAngularVelocity, lerpFactor * networkRotationDeltaTime * 60f);
             }
         }
     }

@@ -51,40 +51,40 @@ namespace IntegerFloat
             }
             if (f.Value == 0L)
             {
-                // Iterating on zero keeps halving the guess until it reaches zero, and f / num
+                // Iterating on zero keeps halving the guess until it reaches zero, and f / guess
                 // would then divide by zero.
                 return (IFloat)0;
             }
             // Newton's method starting from (f + 1) / 2, each step averaging the guess with f
             // divided by it. For f = 4 the guess goes 2.5, 2.05, 2.0006.
-            IFloat num = (f + iOne) >> 1;
+            IFloat guess = (f + iOne) >> 1;
             for (int i = 0; i < NumberOfIterations; i++)
             {
-                num = (num + (f / num)) >> 1;
+                guess = (guess + (f / guess)) >> 1;
             }
             // The input is non-negative, so a negative result can only come from wrapped
             // arithmetic.
-            if (num.Value < 0L)
+            if (guess.Value < 0L)
             {
                 throw new ArithmeticException("Overflow");
             }
-            return num;
+            return guess;
         }
 
         public static IFloat Sqrt(IFloat f)
         {
             // Larger inputs start farther from their root and get more steps: 8 up to 400, 12
             // above 400, 16 above 4000.
-            byte num = 8;
+            byte iterations = 8;
             if (f.Value > (400L * FACTOR))
             {
-                num = SHIFT_AMOUNT;
+                iterations = 12;
             }
             if (f.Value > (4000L * FACTOR))
             {
-                num = 0x10;
+                iterations = 16;
             }
-            return Sqrt(f, num);
+            return Sqrt(f, iterations);
         }
 
         public bool IsZero()
