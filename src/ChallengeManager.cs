@@ -120,16 +120,16 @@ public class ChallengeManager : MonoBehaviour
     /// </summary>
     IEnumerator SetUpGuideURL()
     {
-        WWW ipFetchWWW = new WWW(currentChallenge.guideURL);
+        WWW guideWWW = new WWW(currentChallenge.guideURL);
 
-        if (ipFetchWWW == null)
+        if (guideWWW == null)
         {
             yield break;
         }
 
-        yield return ipFetchWWW;
+        yield return guideWWW;
 
-        string actualGuideURL = ipFetchWWW.text;
+        string actualGuideURL = guideWWW.text;
 
         if (actualGuideURL.Contains("http") == true)
         {
@@ -508,7 +508,7 @@ public class ChallengeManager : MonoBehaviour
         string finalString = string.Empty;
         for (int i = 0; i < currentCheckpointTimes.Count; i++)
         {
-            finalString += currentCheckpointTimes[i].ToString();
+            finalString += currentCheckpointTimes[i].ToString(System.Globalization.CultureInfo.InvariantCulture);
             if (i != currentCheckpointTimes.Count - 1)
             {
                 finalString += ",";

@@ -1000,9 +1000,9 @@ public class CombatManager : MonoBehaviour {
 		}
 		
 		average = (int)(average / (float)UDPManager.uploadPerSecond.Count);
-		average = (int)(average / 1024);
-		lowest = (int)(lowest / 1024);
-		highest = (int)(highest / 1024);
+		average = average / 1024;
+		lowest = lowest / 1024;
+		highest = highest / 1024;
 		
 		postString += "Upload Avg: " + average + "KB/s\n";
 		postString += "Upload Min: " + lowest + "KB/s\n";
@@ -1022,9 +1022,9 @@ public class CombatManager : MonoBehaviour {
 		}
 		
 		average = (int)(average / (float)UDPManager.downloadPerSecond.Count);
-		average = (int)(average / 1024);
-		lowest = (int)(lowest / 1024);
-		highest = (int)(highest / 1024);
+		average = average / 1024;
+		lowest = lowest / 1024;
+		highest = highest / 1024;
 		
 		postString += "Download Avg: " + average + "KB/s\n";
 		postString += "Download Min: " + lowest + "KB/s\n";
@@ -1175,26 +1175,26 @@ public class CombatManager : MonoBehaviour {
 		}
 	
 		if (targetFlag.isDepositing) {
-			float deltaPerSecond = ((Time.deltaTime / flagDepositDuration));
+			float deltaThisFrame = ((Time.deltaTime / flagDepositDuration));
 			
 			if (targetFlag.currentStatus == Flag.status.away) {
 				// Deposit at the reduced rate
-				deltaPerSecond *= droppedFlagDepositModifier;
+				deltaThisFrame *= droppedFlagDepositModifier;
 			} else if (targetFlag.currentStatus == Flag.status.held) { 
-				targetFlag.TrackSeepingForScore(deltaPerSecond);		
+				targetFlag.TrackSeepingForScore(deltaThisFrame);		
 			}
 
-			targetFlag.pointValue -= deltaPerSecond;
+			targetFlag.pointValue -= deltaThisFrame;
 			if (targetFlag.teamId == 1) {
 				teamOneStageSoftDamage = targetFlag.pointValue;
-				teamOneStageProgress -= deltaPerSecond;
+				teamOneStageProgress -= deltaThisFrame;
 				if (teamOneStageProgress <= 0f) {
 					targetFlag.StopDepositing();
 					OnWin(opposingFlag.teamId);
 				}
 			} else if (targetFlag.teamId == 2) {
 				teamTwoStageSoftDamage = targetFlag.pointValue;
-				teamTwoStageProgress -= deltaPerSecond;
+				teamTwoStageProgress -= deltaThisFrame;
 				if (teamTwoStageProgress <= 0f) {
 					targetFlag.StopDepositing();
 					OnWin(opposingFlag.teamId);
@@ -1235,8 +1235,8 @@ public class CombatManager : MonoBehaviour {
 						if (targetFlag.pointValue > teamOneStageProgress){  // if your team has dropped below the flag's value, we should stop the flag from soaking
 							if (targetFlag.isSoaking) targetFlag.StopSoaking();
 						} else {  // otherwise let the flag soak
-							float deltaPerSecond = ((maxDataFlagScoreValue - dataFlagScoreValue)/ timeToSoakMax) * Time.deltaTime;
-							targetFlag.pointValue += deltaPerSecond;
+							float deltaThisFrame = ((maxDataFlagScoreValue - dataFlagScoreValue)/ timeToSoakMax) * Time.deltaTime;
+							targetFlag.pointValue += deltaThisFrame;
 							BroadcastNewProgressValues();
 							if (!targetFlag.isSoaking) targetFlag.StartSoaking();
 						}
@@ -1244,8 +1244,8 @@ public class CombatManager : MonoBehaviour {
 						if (targetFlag.pointValue > teamTwoStageProgress){  // if your team has dropped below the flag's value, we should stop the flag from soaking
 							if (targetFlag.isSoaking) targetFlag.StopSoaking();
 						} else {  // otherwise let the flag soak		
-							float deltaPerSecond = ((maxDataFlagScoreValue - dataFlagScoreValue)/ timeToSoakMax) * Time.deltaTime;
-							targetFlag.pointValue += deltaPerSecond;
+							float deltaThisFrame = ((maxDataFlagScoreValue - dataFlagScoreValue)/ timeToSoakMax) * Time.deltaTime;
+							targetFlag.pointValue += deltaThisFrame;
 							BroadcastNewProgressValues();
 							if (!targetFlag.isSoaking) targetFlag.StartSoaking();
 						}
@@ -1641,9 +1641,8 @@ public class CombatManager : MonoBehaviour {
 		if (UDPManager.isServer == true) {
 			for (int i=0; i < _players.Count; i++) {
 				Collider pCollider =_players[i].physicalCollider;
-				bool haxVal = newVal;
-				_players[i].hitbox.collider.enabled = haxVal;
-				pCollider.enabled = haxVal;
+				_players[i].hitbox.collider.enabled = newVal;
+				pCollider.enabled = newVal;
 			}
 			
 		} else {
@@ -1652,14 +1651,12 @@ public class CombatManager : MonoBehaviour {
 					if (_localPlayerMgr != _players[i]) {			
 						if (_players[i].team == _localPlayerMgr.team ) {
 							Collider pCollider =_players[i].physicalCollider;
-							bool haxVal = false;
-							_players[i].hitbox.collider.enabled = haxVal;
-							pCollider.enabled = haxVal;
+							_players[i].hitbox.collider.enabled = false;
+							pCollider.enabled = false;
 						} else {
 							Collider pCollider =_players[i].physicalCollider;
-							bool haxVal = newVal;
-							_players[i].hitbox.collider.enabled = haxVal;
-							pCollider.enabled = haxVal;
+							_players[i].hitbox.collider.enabled = newVal;
+							pCollider.enabled = newVal;
 						}
 						_players[i].isPainted = !newVal;
 					}

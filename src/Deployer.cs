@@ -375,8 +375,8 @@ public class Deployer : Equippable
 		newDeployable.SetTeam(newDeployInfo.team);
 		newDeployable.myDeployer = this;
 
-		//no build time for this deployer
-		if (newDeployable.buildTime == 0)
+		//no build time for this deployer, or a catch-up copy that stands built
+		if (newDeployable.buildTime == 0 || newDeployInfo.skipBuilder)
 		{
 			newDeployInfo.skipBuilder = true;
 		}
@@ -534,6 +534,12 @@ public class Deployer : Equippable
 					deadDeployable = activeDeployables[i];
 				}
 			}
+		}
+
+		// A death for an id not in the list (one already removed) returns no charge.
+		if (deadDeployable == null)
+		{
+			return;
 		}
 
 		activeDeployables.Remove(deadDeployable);

@@ -111,7 +111,6 @@ public class Grapple : Equipment {
 
     public void NetworkGrappleClawHit(byte [] clawHitPointBytes) {
 
-        bool we_are_server = true;
 
         // The owner already applied the hit locally. Ignoring the echo avoids running it twice.
         if (weaponMgr.playerMgr.isMine) {
@@ -124,7 +123,7 @@ public class Grapple : Equipment {
         OnGrappleClawHit(hit);
 
         // On the server, the hit received from the owner is forwarded to all clients.
-        if (UDPManager.isServer == we_are_server) {
+        if (UDPManager.isServer == true) {
             NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "NetworkGrappleClawHit", clawHitPointBytes);
         }
 
@@ -144,7 +143,7 @@ public class Grapple : Equipment {
         claw.transform.parent = null;
 
         if (weaponMgr.playerMgr.isMine) {
-            claw.gameObject.layer = 0;
+            claw.gameObject.layer = LayerManager.defaultLayer;
         }
 
         grappleLineRenderer.enabled = true;
@@ -219,7 +218,6 @@ public class Grapple : Equipment {
     }
 
     public void ShootGrappleNetwork( byte[] posRot) {
-        bool we_are_server = true;
 
         if (netSyncer.owner == NetworkTrafficManager.localId) {
             return;
@@ -229,7 +227,7 @@ public class Grapple : Equipment {
 
         StartCoroutine(ShootGrappleNetwork(grappleInfo));
 
-        if (UDPManager.isServer == we_are_server) {
+        if (UDPManager.isServer == true) {
             NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "ShootGrappleNetwork", posRot);
         }
     }
@@ -321,7 +319,7 @@ public class Grapple : Equipment {
         claw.transform.parent = null;
 
         if (weaponMgr.playerMgr.isMine) {
-            claw.gameObject.layer = 0;
+            claw.gameObject.layer = LayerManager.defaultLayer;
         }
 
         if (weaponMgr.playerMgr.isMine) {
@@ -463,29 +461,29 @@ public class Grapple : Equipment {
         previousClawPosition = claw.transform.position;
 
         Vector3 dirFuturePosClawToFuturePosPlayer = futurePosClaw - futurePosPlayer;
-        float distanceBtwFucture = Vector3.Distance(futurePosClaw, futurePosPlayer);
+        float futureDistance = Vector3.Distance(futurePosClaw, futurePosPlayer);
 
         // Divides by the predicted claw-to-player distance, so this assumes the two future
         // positions never coincide.
-        Vector3 normDirOfClawFromPlayer = (1 / distanceBtwFucture) * dirFuturePosClawToFuturePosPlayer;
+        Vector3 normDirOfClawFromPlayer = (1 / futureDistance) * dirFuturePosClawToFuturePosPlayer;
         float dotPlayerVelocityMagnitudeAndGrapple = Vector3.Dot(clawDifference - weaponMgr.playerMgr.currentVelocity, normDirOfClawFromPlayer);
 
         // Positive when the predicted span is longer than the allowed rope length, so the rope
         // only pulls back once it is stretched past slack.
-        float strandForce = distanceBtwFucture - currentGrappleDistance;
+        float strandForce = futureDistance - currentGrappleDistance;
 
         // Sum of the relative closing speed along the rope and the overshoot, both in units per
         // fixed step.
-        float Force = dotPlayerVelocityMagnitudeAndGrapple + strandForce;
-        float fFabs = Force;
+        float correction = dotPlayerVelocityMagnitudeAndGrapple + strandForce;
+        float appliedCorrection = correction;
 
         // If the player and claw are already closing in, the rope is slack and applies no
         // correction.
         if (futureClawDistFromPlayer < currClawDistFromPlayer) {
-            fFabs = 0;
+            appliedCorrection = 0;
         }
 
-        Vector3 forceToClamp = normDirOfClawFromPlayer * fFabs;
+        Vector3 forceToClamp = normDirOfClawFromPlayer * appliedCorrection;
 
         Vector3 playerVelocity = weaponMgr.playerMgr.currentVelocity;
 
@@ -564,14 +562,13 @@ public class Grapple : Equipment {
     }
 
     public void ResetGrappleNetwork() {
-        bool we_are_server = true;
 
         if (netSyncer.owner == NetworkTrafficManager.localId) {
             return;
         }
         ResetGrapple();
 
-        if (UDPManager.isServer == we_are_server) {
+        if (UDPManager.isServer == true) {
             NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "ResetGrappleNetwork");
         }
 

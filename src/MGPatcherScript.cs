@@ -13,7 +13,7 @@ public class MGPatcherScript : MonoBehaviour
     [HideInInspector]
     private string _PATH;
     private float Timer;
-    private bool keyser;
+    private bool versionDownloadPending;
     private bool StartUpdate;
     private ProgressPatch _PP;
     private MGUpdater _MGU;
@@ -120,11 +120,11 @@ public class MGPatcherScript : MonoBehaviour
 
     IEnumerator InitializePatcherRoutine(){
 
-        WWW ipFetchWWW = new WWW("http://patch.example/patchroot.txt");
-        if(ipFetchWWW == null) yield break;
-        yield return ipFetchWWW;
+        WWW patchRootWWW = new WWW("http://patch.example/patchroot.txt");
+        if(patchRootWWW == null) yield break;
+        yield return patchRootWWW;
 
-        patchUrlRoot = ipFetchWWW.text;    
+        patchUrlRoot = patchRootWWW.text;    
 
         Debug.Log("patchUrlRoot: " + patchUrlRoot);
 
@@ -234,9 +234,9 @@ public class MGPatcherScript : MonoBehaviour
             {
                 _PP.ProgressBar(100f);
             }
-            keyser = true;
+            versionDownloadPending = true;
         }
-        else if (keyser)
+        else if (versionDownloadPending)
         {
             try
             {
@@ -254,7 +254,7 @@ public class MGPatcherScript : MonoBehaviour
     }
     private IEnumerator DownloadVersion()
     {
-        keyser = false;
+        versionDownloadPending = false;
         if (current_version_string == string.Empty)
         {
             _PP.errorText(0, string.Empty);
@@ -264,7 +264,7 @@ public class MGPatcherScript : MonoBehaviour
 
         string versionUrl = version_url + "/version.txt";
 
-        versionLocalPath = Path.Combine(_PATH, "version.txt").Replace("\\", "/").ToString();
+        versionLocalPath = Path.Combine(_PATH, "version.txt").Replace("\\", "/");
 
         Debug.Log("Downloading version.txt: " + versionUrl);
         WWW downloadFile = new WWW(versionUrl);
@@ -339,7 +339,7 @@ public class MGPatcherScript : MonoBehaviour
             GameObject.Find("_Manager").SendMessage("OnFailedUpdate");
         }
 
-        keyser = false;
+        versionDownloadPending = false;
     }
 
     private IEnumerator DownloadPatch()
@@ -382,6 +382,11 @@ public class MGPatcherScript : MonoBehaviour
                         }
                     }
                     yield return null;
+                }
+                if (!string.IsNullOrEmpty(downloadFile.error))
+                {
+                    _PP.errorText(2, downloadFile.error);
+                    break;
                 }
                 if (downloadFile.isDone)
                 {
@@ -435,7 +440,9 @@ public class MGPatcherScript : MonoBehaviour
                         if (current_version_string == last_version_string)
                         {
                             LoadGameScene();
+                            yield break;
                         }
+                        break;
                     }
                 }
             }

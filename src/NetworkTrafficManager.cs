@@ -42,6 +42,7 @@ public class NetworkTrafficManager : MonoBehaviour
 	public List<int> receivedSequenceIds;
 	private bool freePassPacketLossUsed;
 	private int nextSnapshotIdFromServer;
+	private int pendingPieceSequenceId = -1;
 	private List<Snapshot> snapshotBacklog;
 	private List<Snapshot> failedSnapshotsToResend;
 	// End
@@ -159,9 +160,9 @@ public class NetworkTrafficManager : MonoBehaviour
 		}
 	}
 	
-	public static void RemoveNetSyncer(NetSyncer newNetSyncer)
+	public static void RemoveNetSyncer(NetSyncer netSyncerToRemove)
 	{
-		netSyncers.Remove(newNetSyncer);
+		netSyncers.Remove(netSyncerToRemove);
 	}
 
     void TrackBandwidth(bool isUpload, int size)
@@ -202,6 +203,12 @@ public class NetworkTrafficManager : MonoBehaviour
 			if(newSnapshot.sequenceId == receivedCatchupId)
 			{
 				ReceiveServerSnapshot(newSnapshot);
+				return;
+			}
+			
+			if(newSnapshot.sequenceId == pendingPieceSequenceId)
+			{
+				ReceiveSnapshotPiece(newSnapshot);
 				return;
 			}
 			
@@ -260,6 +267,11 @@ public class NetworkTrafficManager : MonoBehaviour
 				if(snapshotBacklog != null)
 				{
 					ReceiveServerSnapshot(newSnapshot);
+
+					if(newSnapshot.rpcUpdates != null && newSnapshot.rpcUpdates.Count == maxRPCfromBuffer)
+					{
+						pendingPieceSequenceId = newSnapshot.sequenceId;
+					}
 
 					int currentSequence = 0;
 
@@ -340,6 +352,16 @@ public class NetworkTrafficManager : MonoBehaviour
 		snapshotBacklog.Sort(delegate(Snapshot x, Snapshot y) {
 			return x.sequenceId.CompareTo(y.sequenceId);
 		});
+	}
+	
+	private void ReceiveSnapshotPiece(Snapshot piece)
+	{
+		if(piece.rpcUpdates == null || piece.rpcUpdates.Count < maxRPCfromBuffer)
+		{
+			pendingPieceSequenceId = -1;
+		}
+		receivedSnapshot = piece;
+		UnpackSnapshotFromServer();
 	}
 	
 	public void OnClientRequestResend(PackageWithHeader pkgWithHeader)
@@ -503,7 +525,7 @@ public class NetworkTrafficManager : MonoBehaviour
 		if(UDPManager.isServer == true)
 		{
 			Debug.Log("Server networktime initialized");
-			networktimeOffset = (float)Time.time;
+			networktimeOffset = Time.time;
 			networkTime = 0;
 			netSync.owner = 0;
 		}
@@ -1087,7 +1109,7 @@ public class NetworkTrafficManager : MonoBehaviour
                 }
                 else
                 {
-                    target.gameObject.SendMessage(receivedSnapshot.rpcUpdates[i].rpcName, (object)receivedSnapshot.rpcUpdates[i].rpcParams, SendMessageOptions.RequireReceiver);
+                    target.gameObject.SendMessage(receivedSnapshot.rpcUpdates[i].rpcName, receivedSnapshot.rpcUpdates[i].rpcParams, SendMessageOptions.RequireReceiver);
                 }
             }
         }
@@ -1135,10 +1157,9 @@ public class NetworkTrafficManager : MonoBehaviour
                 {
                     if (FindNetSyncer(receivedSnapshot.rotationUpdates[i].netSyncerId).owner != localId)
                     {
-                        if(target.gameObject.layer == 8)
+                        if(target.gameObject.layer == LayerManager.playerInt)
                         {
-                            Quaternion tmpRad = Quaternion.Euler(receivedRotation.x, receivedRotation.y, receivedRotation.z);
-                            target.rotation = tmpRad;
+                            target.rotation = Quaternion.Euler(receivedRotation.x, receivedRotation.y, receivedRotation.z);
                             target.gameObject.SendMessage("UpdatePivot", receivedRotation.w);
                         }
                         else
@@ -1315,7 +1336,7 @@ public class NetworkTrafficManager : MonoBehaviour
 		}
 		
 		int ownerToCheck = GetClientIndexByNetworkPlayer(targetPlayer.udpConnection);
-		netSyncers.RemoveAll(NetSyncer => NetSyncer.owner == ownerToCheck);
+		netSyncers.RemoveAll(syncer => syncer.owner == ownerToCheck);
 
         connectedClients.Remove(targetPlayer);
 	}
@@ -1935,10 +1956,9 @@ public class NetworkTrafficManager : MonoBehaviour
 	                    Transform target = FindNetTransform(clientSnapshotsToUnpack[i].rotationUpdates[j].netSyncerId);
 	                    if (target != null)
 	                    {
-	                        if (target.gameObject.layer == 8)
+	                        if (target.gameObject.layer == LayerManager.playerInt)
 	                        {
-	                            Quaternion tmpRad = Quaternion.Euler(receivedRotation.x, receivedRotation.y, receivedRotation.z);
-	                            target.rotation = tmpRad;
+	                            target.rotation = Quaternion.Euler(receivedRotation.x, receivedRotation.y, receivedRotation.z);
 	                            target.gameObject.SendMessage("UpdatePivot", receivedRotation.w);
 	                        }
 	                        else
@@ -2387,9 +2407,9 @@ public class NetworkTrafficManager : MonoBehaviour
 			lastSnapshotConfirmed = -1;
 		}
 
-	    public ClientInfo(UdpConnection newNetworkPlayer, int newId) //Usually used for udplib
+	    public ClientInfo(UdpConnection newUdpConnection, int newId) //Usually used for udplib
 	    {
-	        udpConnection = newNetworkPlayer;
+	        udpConnection = newUdpConnection;
 			lastSnapshotConfirmed = -1;
 			id = newId;
 	    }

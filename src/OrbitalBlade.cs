@@ -650,6 +650,7 @@ public class OrbitalBlade : Weapon {
 
     private IEnumerator ResetBlade()
     {
+        currentOrbitalBladeState = OrbitalBladeState.cooldown;
         bladeBlinker.enabled = false;
         Destroy(currentBlinkerHub);
         GetComponent<AudioSource>().pitch = 1f;
@@ -710,6 +711,11 @@ public class OrbitalBlade : Weapon {
     }
     private void ChargeExplosion()
     {
+        if (currentTarget == null)
+        {
+            StartCoroutine(ResetBlade());
+            return;
+        }
         float aimFactor = crosshairAimFactor = GetAimFactor(currentTarget.visualTransform.gameObject);
 		float chargeDurationValue = chargeDuration.remoteVal(weaponMgr.playerMgr.burstMgr);
         if ( aimFactor > 0)
@@ -1082,7 +1088,7 @@ public class OrbitalBlade : Weapon {
         for (int i = 0; i < weaponMgr.playerMgr.bodyRenderers.Length; i++)
         {
             GameObject newArtifact = Instantiate(weaponMgr.playerMgr.bodyRenderers[i].gameObject, weaponMgr.playerMgr.bodyRenderers[i].transform.position, weaponMgr.playerMgr.bodyRenderers[i].transform.rotation) as GameObject;
-            newArtifact.layer = 0;
+            newArtifact.layer = LayerManager.defaultLayer;
             newArtifact.transform.localScale = weaponMgr.playerMgr.bodyRenderers[i].transform.lossyScale;
             artifactRenderers[i] = newArtifact.GetComponent<Renderer>();
             newArtifact.GetComponent<Renderer>().material = artifactM;

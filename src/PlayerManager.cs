@@ -648,10 +648,8 @@ public class PlayerManager : Damageable
         // deal out soft damage
         if ( newDamage.damagePackage.softDamage > 0 )
         {
-            float value1 = newDamage.damagePackage.softDamage;
-            float value2 = newDamage.damagePackage.softDamageRecoveryTime;
-            currentSoftDamage += value1;
-            currentSoftDamageRecoveryTime += value2;
+            currentSoftDamage += newDamage.damagePackage.softDamage;
+            currentSoftDamageRecoveryTime += newDamage.damagePackage.softDamageRecoveryTime;
 
             byte[] newSoftDamageBytes = NetworkSerializer.sVector2( new Vector2( currentSoftDamage, currentSoftDamageRecoveryTime ) );
             OnServerSoftDamage( newSoftDamageBytes );
@@ -757,10 +755,8 @@ public class PlayerManager : Damageable
         // deal out soft damage
         if ( damageData.damagePackage.softDamage > 0 )
         {
-            float value1 = damageData.damagePackage.softDamage;
-            float value2 = damageData.damagePackage.softDamageRecoveryTime;
-            currentSoftDamage += value1;
-            currentSoftDamageRecoveryTime += value2;
+            currentSoftDamage += damageData.damagePackage.softDamage;
+            currentSoftDamageRecoveryTime += damageData.damagePackage.softDamageRecoveryTime;
 
             byte[] newSoftDamageBytes = NetworkSerializer.sVector2( new Vector2( currentSoftDamage, currentSoftDamageRecoveryTime ) );
             NetworkTrafficManager.QueueRPCUpdateForClients( netSyncer.id, "OnServerSoftDamage", newSoftDamageBytes );
@@ -777,7 +773,7 @@ public class PlayerManager : Damageable
         NetworkTrafficManager.QueueRPCUpdateForClients( netSyncer.id, "OnServerDamage", newHealthBytes );
 
         // send damage direction indicator
-        if ( healthDelta > 0 )
+        if ( healthDelta > 0 && NetworkTrafficManager.FindPlayerNetSyncerWithOwner( damageData.shooter ) != null )
         {
             Vector3 posOfSource = NetworkTrafficManager.FindPlayerNetSyncerWithOwner( damageData.shooter ).transform.position;
             DamageIndicatorPackage damageIndicatorPackage = new DamageIndicatorPackage( posOfSource, (float)healthDelta / 100 );
@@ -840,7 +836,7 @@ public class PlayerManager : Damageable
         if ( newDamage != null )
         {
             var source = NetworkTrafficManager.GetClientFromOwner( newDamage.shooter );
-            if ( source.team != playerTeam )
+            if ( source != null && source.team != playerTeam )
             {
                 var netSourceSyncer = NetworkTrafficManager.FindPlayerNetSyncerWithOwner( newDamage.shooter );
 
@@ -864,7 +860,7 @@ public class PlayerManager : Damageable
         GameObject.Find( "_Manager" ).SendMessage( "UpdateScores" );
 
         string eventText = "";
-        if ( newDamage != null )
+        if ( newDamage != null && NetworkTrafficManager.GetClientFromOwner( newDamage.shooter ) != null )
             eventText = NetworkTrafficManager.GetClientFromOwner( newDamage.shooter ).pilotName + " KILLED " + NetworkTrafficManager.GetClientFromOwner( netSyncer.owner ).pilotName;
         else
             eventText = NetworkTrafficManager.GetClientFromOwner( netSyncer.owner ).pilotName + " died";
@@ -922,7 +918,7 @@ public class PlayerManager : Damageable
 
     public void OnServerSoftDamage ( byte[] softDamageBytes )
     {
-        Vector2 soft_Damage = (Vector2)NetworkSerializer.dVector2( softDamageBytes );
+        Vector2 soft_Damage = NetworkSerializer.dVector2( softDamageBytes );
 
         float previousSoftDamage = currentSoftDamage;
 
@@ -991,15 +987,15 @@ public class PlayerManager : Damageable
         bool wasPowered = NetworkSerializer.dBool( boolBytes );
         GameObject deathEffect = Instantiate( deathEffectPrefab, transform.position, transform.rotation ) as GameObject;
 
-        float done = 0;
+        float gibGravity = 0;
         if ( currentPlayerState == PlayerState.NormGrav )
-            done = 1;
+            gibGravity = 1;
 
-        Quaternion c =  new Quaternion(currentVelocity.x, currentVelocity.y, currentVelocity.z, done );
+        Quaternion packedVelocity =  new Quaternion(currentVelocity.x, currentVelocity.y, currentVelocity.z, gibGravity );
         if ( wasPowered )
-            deathEffect.SendMessage("ExplodeBurst", c);
+            deathEffect.SendMessage("ExplodeBurst", packedVelocity);
         else
-            deathEffect.SendMessage("Explode", c);
+            deathEffect.SendMessage("Explode", packedVelocity);
 
         // move out of the way, we have to wait for the server to move us.
         if ( !isMine )
@@ -1957,9 +1953,6 @@ public class PlayerManager : Damageable
     /// <param name="accel">Accel.</param>
     float CompensateAcceleration(Vector3 direction, float accel)
     {
-        float maxSpeed = spiderSpeed;
-        float currentDirectionalVelocity = Vector3.Dot(currentVelocity, direction);
-
         // estimate angle between thrust vector and current movement
         float angleBetweenVectors = ( Mathf.Acos( Vector3.Dot( (direction * accel).normalized,
                                                                currentVelocity.normalized ) ) / Mathf.PI );
@@ -1972,8 +1965,6 @@ public class PlayerManager : Damageable
         float modifier = Mathf.Lerp( 1f, 6f, angleBetweenVectors );
 
         float adjustedAccel = accel * modifier;
-
-        float speedSquared = currentVelocity.sqrMagnitude;
 
         return adjustedAccel;
     }
@@ -2059,11 +2050,11 @@ public class PlayerManager : Damageable
                 currentPlayerState = PlayerState.NormGrav;
             return;
         }
-        float val = 0.7f;
-        if (transitionTimer < val)
+        float rollCorrectionEnd = 0.7f;
+        if (transitionTimer < rollCorrectionEnd)
         {
             chasis.Rotate(new Vector3(0, 0, 
-                Mathf.Lerp(0, rotationCorrection.x, transitionTimer / val)));
+                Mathf.Lerp(0, rotationCorrection.x, transitionTimer / rollCorrectionEnd)));
         }
         else
         {
@@ -2122,11 +2113,6 @@ public class PlayerManager : Damageable
 
         currentAlignmentPlane.Raycast(leftRay, out leftDist);
         currentAlignmentPlane.Raycast(rightRay, out rightDist);
-
-        float horizontalRotation = rightDist - leftDist;
-
-        float hDist = 0;
-        float vDist = 0;
 
         if ( leftDist > 0 )
         {
@@ -2660,8 +2646,6 @@ public class PlayerManager : Damageable
         float origMag = currentVelocity.magnitude;
         Vector3 newSum = sum.normalized * origMag;
 
-        Vector3 velDiff = currentVelocity - newSum;
-
         return currentVelocity - newSum;
     }
 
@@ -3041,12 +3025,6 @@ public class PlayerManager : Damageable
             finalBoostVelocity -= (Vector3.Dot( finalBoostVelocity, chasis.up ) * chasis.up);
         }
 
-        Vector3 delta = (finalBoostVelocity + newBoostVelocity) - currentVelocity;
-
-
-        // how close to expected boost speed?
-        float accuracy = delta.magnitude / boostStrength;
-
         // set the velocity to the sum of our boost velocity and our current velocity with all the side/fwd/bwd/up/down components removed
         currentVelocity = finalBoostVelocity + newBoostVelocity;
 
@@ -3366,8 +3344,6 @@ public class PlayerManager : Damageable
             return;
 
         isGrounded = false;
-
-        byte[] bytes = System.BitConverter.GetBytes( true );
 
         if ( UDPManager.isServer == true )
         {
@@ -3699,7 +3675,6 @@ public class PlayerManager : Damageable
         transitionStartTime = Time.time;
 
         GetComponent<AudioSource>().PlayOneShot(spiderInitiateLand);
-        bool shouldAbort = false;
 
         while (currentPlayerState == PlayerState.ZeroGravToNormGrav)
         {
@@ -3898,16 +3873,16 @@ public class PlayerManager : Damageable
         }
 
         // get normalized dot between surface normal and velocity normal
-        float getGoodDot = Vector3.Dot( -currentValidSpiderSurface.up, currentVelocity );
+        float approachSpeed = Vector3.Dot( -currentValidSpiderSurface.up, currentVelocity );
         float lerpStep = 0;
 
-        if (getGoodDot <= 0) // not moving towards valid surface, force duration
+        if (approachSpeed <= 0) // not moving towards valid surface, force duration
         {
             lerpStep = gDist * 1.5f;
         }
         else // see if we can reach it in a similar time to gDist, and with our current speed
         {
-            float sDist = correctionDistance / getGoodDot;
+            float sDist = correctionDistance / approachSpeed;
 
             lerpStep = Mathf.Min( gDist, sDist );
         }
@@ -4022,8 +3997,6 @@ public class PlayerManager : Damageable
             else // normal landing to land on 0 velocity over the precalculated time
             {
                 preventCrazyAccel = true;
-
-                Vector3 oldVelocity = currentVelocity;
 
                 Vector3 intendedImpulse = -currentValidSpiderSurface.up * averageForce;
 
@@ -4198,22 +4171,20 @@ public class PlayerManager : Damageable
 
     public void SetJumpChargeTrue ()
     {
-        bool serv = UDPManager.isServer == true;
         if ( isMine == false )
             jumpCharging = true;
 
-        if ( serv )
+        if ( UDPManager.isServer == true )
         {
             NetworkTrafficManager.QueueRPCUpdateForClients( netSyncer.id, "SetJumpChargeTrue" );
         }
     }
     public void SetJumpChargeFalse()
     {
-        bool serv = UDPManager.isServer == true;
         if ( isMine == false )
             jumpCharging = false;
 
-        if ( serv )
+        if ( UDPManager.isServer == true )
         {
             NetworkTrafficManager.QueueRPCUpdateForClients( netSyncer.id, "SetJumpChargeFalse" );
         }

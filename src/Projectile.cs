@@ -24,6 +24,8 @@ public class Projectile : MonoBehaviour
 
     public bool hasCheckedClose = false;
 
+    private bool hasExploded = false;
+
     [System.Serializable]
     public class ProjectileData
     {
@@ -308,6 +310,12 @@ public class Projectile : MonoBehaviour
     /// </summary>
     public virtual void Explode(RaycastHit hit = new RaycastHit())
     {
+        if (hasExploded)
+        {
+            return;
+        }
+        hasExploded = true;
+
         if (hit.transform != null)
         {
             if (owner != null)
@@ -348,11 +356,11 @@ public class Projectile : MonoBehaviour
             hit.point = transform.position;
             hit.normal = Vector3.zero;
 
-            if (owner.owner == NetworkTrafficManager.localId)
+            if (owner != null && owner.owner == NetworkTrafficManager.localId)
             {
                 BroadcastLocalExplosionForRemotePlayers();
             }
-            else
+            else if (owner != null)
             {
                 myData.sourceEquippable.gameObject.SendMessage("ProjectileReportedStaticExplosion", this, SendMessageOptions.DontRequireReceiver);
             }
@@ -448,14 +456,14 @@ public class Projectile : MonoBehaviour
         {
             // The normal is always zero here, so the splash effect gets a random rotation and
             // SetEffectScale is not sent.
-            Quaternion explosionNormal = Random.rotation;
+            Quaternion explosionRotation = Random.rotation;
 
             if (hit.normal != Vector3.zero)
             {
-                explosionNormal = Quaternion.LookRotation(hit.normal);
+                explosionRotation = Quaternion.LookRotation(hit.normal);
             }
 
-            GameObject tempExp = Instantiate(splashExplosion, hit.point, explosionNormal) as GameObject;
+            GameObject tempExp = Instantiate(splashExplosion, hit.point, explosionRotation) as GameObject;
             Destroy(tempExp, 1f);
         }
 

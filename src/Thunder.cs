@@ -361,7 +361,6 @@ public class Thunder : Weapon
 
 	public override void PrimaryFireStart()
 	{
-		bool isFunction = true;
 		if (!canFire)
 			return;
 		
@@ -400,10 +399,9 @@ public class Thunder : Weapon
 		List<GameObject> thunderVictims = new List<GameObject>();
 		int victimCount = 0;
 		
-		// The length is the camera hit distance plus a small margin, so the pierce stops at the
-		// first non-dynamic surface. When the camera ray hit nothing, viewHit.distance is 0 and
-		// the ray finds almost nothing, even though leakedHit points far away.
-		RaycastHit[] hits = Physics.RaycastAll(startPos, (leakedHit - startPos).normalized, viewHit.distance + 0.001f, LayerManager.bulletCollisions.value);
+		// The length is the distance to leakedHit plus a small margin, so the pierce stops at the
+		// first non-dynamic surface, or reaches far out when the camera ray hit nothing.
+		RaycastHit[] hits = Physics.RaycastAll(startPos, (leakedHit - startPos).normalized, Vector3.Distance(startPos, leakedHit) + 0.001f, LayerManager.bulletCollisions.value);
 		for (int i = 0; i < hits.Length; i++)
 		{
 			if (hits[i].transform.root != weaponMgr.playerMgr.transform)
@@ -419,7 +417,7 @@ public class Thunder : Weapon
 				if (hits[i].collider.gameObject.tag == "Player")
 				{
 					bool? didHit = CombatManager.DidHitEnemy(weaponMgr.playerMgr, hits[i]);
-					if (didHit == isFunction)
+					if (didHit == true)
 					{
 						victimCount++;
 					}
@@ -427,7 +425,7 @@ public class Thunder : Weapon
 				else if (hits[i].collider.gameObject.tag == "Equipment")
 				{
 					bool? didHit = CombatManager.DidHitEnemyDeployable(weaponMgr.playerMgr, hits[i]);
-					if (didHit == isFunction)
+					if (didHit == true)
 					{
 						victimCount++;
 					}
@@ -545,14 +543,13 @@ public class Thunder : Weapon
 	/// </summary>
 	public void NetworkLightningShot(byte[] thunderShotBytes)
 	{
-		bool isFunction = true;
 		if (weaponMgr.playerMgr.isMine)
 			return;
 		
 		ThunderShot receivedShot = (ThunderShot)NetworkSerializer.dClass(thunderShotBytes, typeof(ThunderShot));
 		
 		StartCoroutine(ShotRoutine(receivedShot.startPos, receivedShot.endPos));
-		if (UDPManager.isServer == isFunction)
+		if (UDPManager.isServer == true)
 		{
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "NetworkLightningShot", thunderShotBytes);
 		}
@@ -564,14 +561,13 @@ public class Thunder : Weapon
 	/// </summary>
 	public void NetworkThunderParticles()
 	{
-		bool isFunction = true;
 		if (weaponMgr.playerMgr.isMine)
 			return;
 		
 		SetUpStaticParticles(currentStartPos, currentEndPos);
 		hasLatentThunder = true;
 		
-		if (UDPManager.isServer == isFunction)
+		if (UDPManager.isServer == true)
 		{
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "NetworkThunderParticles");
 		}
@@ -579,7 +575,6 @@ public class Thunder : Weapon
 	
 	public void NetworkThunderParticlesColor(byte[] colorBoolBytes)
 	{
-		bool isFunction = true;
 		if (weaponMgr.playerMgr.isMine)
 			return;
 		
@@ -593,7 +588,7 @@ public class Thunder : Weapon
 			staticParticles.startColor = staticParticlesIdleColor;
 		}
 		
-		if (UDPManager.isServer == isFunction)
+		if (UDPManager.isServer == true)
 		{
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "NetworkThunderParticlesColor", colorBoolBytes);
 		}
@@ -601,12 +596,11 @@ public class Thunder : Weapon
 	
 	public void NetworkThunderShot()
 	{
-		bool isFunction = true;
 		if (weaponMgr.playerMgr.isMine)
 			return;
 		
 		StartCoroutine(ThunderRoutine());
-		if (UDPManager.isServer == isFunction)
+		if (UDPManager.isServer == true)
 		{
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "NetworkThunderShot");
 		}
@@ -624,7 +618,6 @@ public class Thunder : Weapon
 	/// </summary>
 	IEnumerator ShotRoutine(Vector3 startPos, Vector3 endPos)
 	{
-		bool isFunction = true;
 		currentStartPos = startPos;
 		currentEndPos = endPos;
 		
@@ -633,15 +626,13 @@ public class Thunder : Weapon
 		canFire = false;
 		
 		// The server has no local listener, so it plays no sound.
-		if (UDPManager.isServer != isFunction)
+		if (UDPManager.isServer != true)
 		{
 			rayAudio.transform.position = PRIRITIX_Utilities.GetClosestPointOnLine(currentStartPos, currentEndPos, CombatManager._localPlayerMgr.visualTransform.position);
 			rayAudio.PlayOneShot(lightningShotSfx);
 		}
 		
 		isSpinning = true;
-
-		float shotDistance = Vector3.Distance(startPos, endPos);
 
 		StartCoroutine(AnimateLightning(ConvertPositionForFOV(startPos), endPos, 0));
 
@@ -679,7 +670,6 @@ public class Thunder : Weapon
 	/// </summary>
 	bool CheckForThunderHit()
 	{
-		bool isFunction = true;
 		// check hitbox
 		List<GameObject> thunderVictims = new List<GameObject>();
 		
@@ -711,7 +701,7 @@ public class Thunder : Weapon
 					if (hits[j].collider.gameObject.tag == "Player")
 					{
 						bool? didHitPlayer = CombatManager.DidHitEnemy(weaponMgr.playerMgr, hits[j]);
-						if (didHitPlayer == isFunction)
+						if (didHitPlayer == true)
 						{
 							foundEnemy = true;
 						}
@@ -719,7 +709,7 @@ public class Thunder : Weapon
 					else if (hits[j].collider.gameObject.tag == "Equipment")
 					{
 						bool? didHitDeployable = CombatManager.DidHitEnemyDeployable(weaponMgr.playerMgr, hits[j]);
-						if (didHitDeployable == isFunction)
+						if (didHitDeployable == true)
 						{
 							foundEnemy = true;
 						}
@@ -741,7 +731,7 @@ public class Thunder : Weapon
 				if (originHits[j].collider.gameObject.tag == "Player")
 				{
 					bool? didHitPlayer = CombatManager.DidHitEnemy(weaponMgr.playerMgr, originHits[j]);
-					if (didHitPlayer == isFunction)
+					if (didHitPlayer == true)
 					{
 						foundEnemy = true;
 					}
@@ -749,7 +739,7 @@ public class Thunder : Weapon
 				else if (originHits[j].collider.gameObject.tag == "Equipment")
 				{
 					bool? didHitDeployable = CombatManager.DidHitEnemyDeployable(weaponMgr.playerMgr, originHits[j]);
-					if (didHitDeployable == isFunction)
+					if (didHitDeployable == true)
 					{
 						foundEnemy = true;
 					}
@@ -767,13 +757,12 @@ public class Thunder : Weapon
 	/// </summary>
 	IEnumerator ThunderRoutine()
 	{
-		bool isFunction = true;
 		hasLatentThunder = false;
 		float shotDistance = Vector3.Distance(currentStartPos, currentEndPos);
 		staticParticles.Stop();
 		
 		// The sound plays only on clients, at the point on the beam closest to the local player.
-		if (UDPManager.isServer != isFunction)
+		if (UDPManager.isServer != true)
 		{
 			rayAudio.transform.position = PRIRITIX_Utilities.GetClosestPointOnLine(currentStartPos, currentEndPos, CombatManager._localPlayerMgr.visualTransform.position);
 			rayAudio.PlayOneShot(thunderShotSfx);
@@ -821,7 +810,7 @@ public class Thunder : Weapon
 						if (secondaryHits[j].collider.gameObject.tag == "Player")
 						{
 							bool? didHitPlayer = CombatManager.DidHitEnemy(weaponMgr.playerMgr, secondaryHits[j]);
-							if (didHitPlayer == isFunction)
+							if (didHitPlayer == true)
 							{
 								didHit = true;
 							}
@@ -829,7 +818,7 @@ public class Thunder : Weapon
 						else if (secondaryHits[j].collider.gameObject.tag == "Equipment")
 						{
 							bool? didHitDeployable = CombatManager.DidHitEnemyDeployable(weaponMgr.playerMgr, secondaryHits[j]);
-							if (didHitDeployable == isFunction)
+							if (didHitDeployable == true)
 							{
 								didHit = true;
 							}
@@ -851,7 +840,7 @@ public class Thunder : Weapon
 						if (hits[i].collider.gameObject.tag == "Player")
 						{
 							bool? didHitPlayer = CombatManager.DidHitEnemy(weaponMgr.playerMgr, hits[i]);
-							if (didHitPlayer == isFunction)
+							if (didHitPlayer == true)
 							{
 								didHit = true;
 							}
@@ -859,7 +848,7 @@ public class Thunder : Weapon
 						else if (hits[i].collider.gameObject.tag == "Equipment")
 						{
 							bool? didHitDeployable = CombatManager.DidHitEnemyDeployable(weaponMgr.playerMgr, hits[i]);
-							if (didHitDeployable == isFunction)
+							if (didHitDeployable == true)
 							{
 								didHit = true;
 							}
@@ -911,11 +900,10 @@ public class Thunder : Weapon
 	/// </summary>
 	IEnumerator ChainShotRoutine()
 	{
-		bool isFunction = true;
 		// Firing is locked for 2 seconds whatever shotCooldown is.
 		StartCoroutine(CanFireCooldown(2f, false));
 		victimTransforms = new List<Transform>();
-		if (UDPManager.isServer != isFunction)
+		if (UDPManager.isServer != true)
 		{
 			rayAudio.transform.position = PRIRITIX_Utilities.GetClosestPointOnLine(currentStartPos, currentEndPos, CombatManager._localPlayerMgr.visualTransform.position);
 			rayAudio.PlayOneShot(lightningShotSfx);
@@ -929,16 +917,18 @@ public class Thunder : Weapon
 		// Extends the end one unit past the hit point along the barrel-to-hit direction, so the
 		// drawn beam reaches into the target rather than stopping at its surface.
 		Vector3 endPos = startPos + ((hit.point - startPos).normalized * (hit.distance + 1f));
+		if (hit.collider == null)
+		{
+			endPos = weaponMgr.viewCamera.transform.position + weaponMgr.viewCamera.transform.forward * 99999f;
+		}
 
 		ThunderShot newShot = new ThunderShot(startPos, endPos);
 		
-		// No null check here: if the camera ray hits nothing, hit.collider is null and this line
-		// throws. The stored exp and charger were already cleared in ChainShot, so the charge is
-		// lost.
-		if (hit.collider.gameObject.tag == "Player")
+		// If the camera ray hits nothing, the beam is drawn to a far point and no sphere is left.
+		if (hit.collider != null && hit.collider.gameObject.tag == "Player")
 		{
 			bool? didHit = CombatManager.DidHitEnemy(weaponMgr.playerMgr, hit);
-			if (didHit == isFunction)
+			if (didHit == true)
 			{
 
 				if (weaponMgr.playerMgr.isMine)
@@ -957,17 +947,16 @@ public class Thunder : Weapon
 				StartCoroutine(ChainSphereRoutine(hit.point, defaultChainSphereRadius));
 			}
 		}
-		else if (hit.collider.gameObject.tag == "Equipment")
+		else if (hit.collider != null && hit.collider.gameObject.tag == "Equipment")
 		{
 			StartCoroutine(ChainSphereRoutine(hit.collider.gameObject.transform.position, defaultChainSphereRadius));
 		}
 		
-		else
+		else if (hit.collider != null)
 		{
 			StartCoroutine(ChainSphereRoutine(hit.point, defaultChainSphereRadius));
 		}
 		
-		float shotDistance = Vector3.Distance(startPos, endPos);
 		isSpinning = true;
 		StartCoroutine(AnimateLightning(ConvertPositionForFOV(startPos), endPos, 0));
 
@@ -980,14 +969,13 @@ public class Thunder : Weapon
 	
 	public void NetworkAnimateLightning(byte[] dataBytes)
 	{
-		bool isFunction = true;
 		if (weaponMgr.playerMgr.isMine)
 			return;
 		
 		ThunderShot receivedShot = (ThunderShot)NetworkSerializer.dClass(dataBytes, typeof(ThunderShot));
 		
 		StartCoroutine(AnimateLightning(receivedShot.startPos, receivedShot.endPos, 0));
-		if (UDPManager.isServer == isFunction)
+		if (UDPManager.isServer == true)
 		{
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "NetworkAnimateLightning", dataBytes);
 		}
@@ -995,14 +983,13 @@ public class Thunder : Weapon
 	
 	public void NetworkChainSphereRoutine(byte[] posBytes)
 	{
-		bool isFunction = true;
 		
 		if (weaponMgr.playerMgr.isMine)
 			return;
 		
 		StartCoroutine(ChainSphereRoutine(NetworkSerializer.dVector3(posBytes), defaultChainSphereRadius));
 		
-		if (UDPManager.isServer == isFunction)
+		if (UDPManager.isServer == true)
 		{
 			NetworkTrafficManager.QueueRPCUpdateForClients(netSyncer.id, "NetworkChainSphereRoutine", posBytes);
 		}

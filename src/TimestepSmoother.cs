@@ -45,7 +45,6 @@ public class TimestepSmoother : MonoBehaviour
         }
         else
         {
-            float networkTime = NetworkTrafficManager.networktimeOffset + NetworkTrafficManager.networkTime;
             // Fraction of the last gap between network updates; it passes 1 when the next update
             // is late.
             lerpFactor = (Time.time - lastNetworkPositionUpdateTimestamp) / networkPositionDeltaTime;
@@ -126,9 +125,9 @@ public class TimestepSmoother : MonoBehaviour
             
             if (player != null)
             {
-                // Divides by the fixed step, not the frame time: 0.1 units moved with a 0.02 step
+                // Divides by the frame time: 0.1 units moved in a 0.02 s frame
                 // gives 5.
-                player.currentVelocity = (rendererT.transform.position - lastrendererTPosition) / (Time.fixedDeltaTime);
+                player.currentVelocity = (rendererT.transform.position - lastrendererTPosition) / (Time.deltaTime);
                 player.currentAcceleration = player.currentVelocity - player.lastVelocity;
                 player.lastVelocity = player.currentVelocity;
             }
@@ -150,24 +149,34 @@ public class TimestepSmoother : MonoBehaviour
     {
         if (!isNetworked)
         {
-            rendererT.transform.position = transform.transform.position + (transform.GetComponent<Rigidbody>().velocity * lerpFactor * Time.fixedDeltaTime);
+            rendererT.transform.position = transform.position + (transform.GetComponent<Rigidbody>().velocity * lerpFactor * Time.fixedDeltaTime);
 
             if (rotation)
             {
-                rendererT.transform.rotation = transform.transform.rotation * Quaternion.Euler(transform.GetComponent<Rigidbody>().angularVelocity * lerpFactor * Time.fixedDeltaTime * 60f);
+                rendererT.transform.rotation = transform.rotation * Quaternion.Euler(transform.GetComponent<Rigidbody>().angularVelocity * lerpFactor * Time.fixedDeltaTime * 60f);
             }
         }
         else
         {
-            rendererT.transform.position = transform.transform.position + ((networkVelocity) * lerpFactor * networkPositionDeltaTime);
+            rendererT.transform.position = transform.position + ((networkVelocity) * lerpFactor * networkPositionDeltaTime);
             
             if (rotation)
             {
-                rendererT.transform.rotation = transform.transform.rotation * Quaternion.Euler(networkAngularVelocity.eulerAngles * lerpFactor * networkRotationDeltaTime * 60f);
+                rendererT.transform.rotation = transform.rotation * ScaleRotation(networkAngularVelocity, lerpFactor * networkRotationDeltaTime * 60f);
             }
         }
     }
 	
+    private static Quaternion ScaleRotation(Quaternion q, float scale)
+    {
+        float angle;
+        Vector3 axis;
+        q.ToAngleAxis(out angle, out axis);
+        if (angle > 180f)
+            angle -= 360f;
+        return Quaternion.AngleAxis(angle * scale, axis);
+    }
+
     // these are called when the smartPhysics component receives network updates
     public void UpdateNetworkPosition(Vector3 newPos) 
     {
@@ -177,14 +186,14 @@ public class TimestepSmoother : MonoBehaviour
         // by zero.
         if (Time.time == lastNetworkPositionUpdateTimestamp)
         {
-            networkVelocity = previousPosition - transform.position;
+            networkVelocity = transform.position - previousPosition;
             
             previousPosition = transform.position;
             lastNetworkPositionUpdateTimestamp = Time.time;
         }
         else
         {
-            networkVelocity = previousPosition - transform.position;
+            networkVelocity = transform.position - previousPosition;
             networkPositionDeltaTime = Time.time - lastNetworkPositionUpdateTimestamp;
             previousPosition = transform.position;
             lastNetworkPositionUpdateTimestamp = Time.time;

@@ -1,4 +1,4 @@
-// G11 equipment (Healer, Shield, Grapple, SpeedGateDeployer) and G12 deployables: offline play in the game scene
+// Equipment (Healer, Shield, Grapple, SpeedGateDeployer) and deployables: offline play in the game scene
 // for each item and the rules, and a server with test clients for a speed gate placed, synced, used and removed.
 using System.IO;
 using System.Text.RegularExpressions;
@@ -173,10 +173,13 @@ public class EquipmentTests
 			Assert.True(gate == null);
 			Assert.Empty(d.activeDeployables);
 			Assert.Equal(1, d.currentClip);
+			// A late joiner's copy (catch-up, skipBuilder) stands built at once.
+			d.Deploy(new Deployer.DeployInfo(d.barrelT.position, p.team, 5, "P's Speed Gate", true));
+			Assert.True(d.activeDeployables[0].gameObject.activeSelf);
 		}
 	}
 
-	// G12 online: a speed gate placed by one test client builds on every side and reaches a late joiner; a teammate
+	// Online: a speed gate placed by one test client builds on every side and reaches a late joiner; a teammate
 	// flying through is boosted and its owner told; the owner aims at it and removes it, and gets the charge back.
 	// Pilots are steered by the positions they show, each move followed by the brake until they stand still.
 	[Fact]

@@ -1,4 +1,4 @@
-// G9 loadout and burst, G10 weapons: a server and two test clients (the test client joins 127.0.0.1:65432, as
+// Loadout and burst, weapons: a server and two test clients (the test client joins 127.0.0.1:65432, as
 // the code has it) for the loadout sync and a kill; then the rules in-process: the server's damage packages,
 // soft damage and team-fire filter, and the exp a client spends on loadout changes, burst levels and respawns.
 using System;
@@ -189,6 +189,10 @@ public class WeaponsRulesTests
 			Assert.Equal(1, NetworkTrafficManager.GetClientFromOwner(2).kills);
 			Assert.Equal(1, NetworkTrafficManager.GetClientFromOwner(1).deaths);
 			Assert.False(pilot.canDamage);
+			// A kill by a shooter who has left (no client, no pilot) still counts the death.
+			pilot.canDamage = true;
+			Hit(pilot, 9, 200f);
+			Assert.Equal(2, NetworkTrafficManager.GetClientFromOwner(1).deaths);
 		}
 	}
 
@@ -303,6 +307,18 @@ public class WeaponsRulesTests
 			wall.transform.position = pilot.transform.position + pilot.transform.forward * 100f;
 			wall.GetComponent<BoxCollider>().size = new Vector3(200f, 200f, 2f);
 			world.Frames(1);
+			pilot.weaponMgr.currentEquip[1].SendMessage("PrimaryFireStart");
+			Assert.Equal(70, target.currentHealth);
+		}
+	}
+
+	[Fact]
+	public void Thunder_BoltHitsAnEnemyWithOpenSkyBehind()
+	{
+		using (GameWorld world = new GameWorld(Scenes.Game))
+		{
+			PlayerManager target;
+			PlayerManager pilot = Range(world, 1, 2, 60f, out target);
 			pilot.weaponMgr.currentEquip[1].SendMessage("PrimaryFireStart");
 			Assert.Equal(70, target.currentHealth);
 		}

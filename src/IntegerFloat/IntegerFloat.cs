@@ -18,7 +18,7 @@ namespace IntegerFloat
         {
             IFloat num;
             // Rounds to the nearest step: 0.1 becomes 410, which reads back as about 0.1001.
-            num.Value = (int)Math.Round((double)(FloatValue * 4096f));
+            num.Value = (long)Math.Round((double)(FloatValue * 4096f));
             return num;
         }
 
@@ -26,7 +26,7 @@ namespace IntegerFloat
         {
             IFloat num;
             // Shifting by 12 multiplies by 4096, so 3 becomes 12288.
-            num.Value = IntValue << SHIFT_AMOUNT;
+            num.Value = (long)IntValue << SHIFT_AMOUNT;
             return num;
         }
 
@@ -51,40 +51,40 @@ namespace IntegerFloat
             }
             if (f.Value == 0L)
             {
-                // Iterating on zero keeps halving the guess until it reaches zero, and f / num
+                // Iterating on zero keeps halving the guess until it reaches zero, and f / guess
                 // would then divide by zero.
                 return (IFloat)0;
             }
             // Newton's method starting from (f + 1) / 2, each step averaging the guess with f
             // divided by it. For f = 4 the guess goes 2.5, 2.05, 2.0006.
-            IFloat num = (f + iOne) >> 1;
+            IFloat guess = (f + iOne) >> 1;
             for (int i = 0; i < NumberOfIterations; i++)
             {
-                num = (num + (f / num)) >> 1;
+                guess = (guess + (f / guess)) >> 1;
             }
             // The input is non-negative, so a negative result can only come from wrapped
             // arithmetic.
-            if (num.Value < 0L)
+            if (guess.Value < 0L)
             {
                 throw new ArithmeticException("Overflow");
             }
-            return num;
+            return guess;
         }
 
         public static IFloat Sqrt(IFloat f)
         {
             // Larger inputs start farther from their root and get more steps: 8 up to 400, 12
             // above 400, 16 above 4000.
-            byte num = 8;
+            byte iterations = 8;
             if (f.Value > (400L * FACTOR))
             {
-                num = SHIFT_AMOUNT;
+                iterations = 12;
             }
             if (f.Value > (4000L * FACTOR))
             {
-                num = 0x10;
+                iterations = 16;
             }
-            return Sqrt(f, num);
+            return Sqrt(f, iterations);
         }
 
         public bool IsZero()
@@ -361,12 +361,12 @@ namespace IntegerFloat
 
         public static IVector3 operator +(IVector3 one, IVector3 other)
         {
-            return Create((IFloat) (one.X + other.X), (IFloat) (one.Y + other.Y), (IFloat) (one.Z + other.Z));
+            return Create((one.X + other.X), (one.Y + other.Y), (one.Z + other.Z));
         }
 
         public static IVector3 operator -(IVector3 one, IVector3 other)
         {
-            return Create((IFloat) (one.X - other.X), (IFloat) (one.Y - other.Y), (IFloat) (one.Z - other.Z));
+            return Create((one.X - other.X), (one.Y - other.Y), (one.Z - other.Z));
         }
 
         public static IVector3 operator *(IVector3 aIVector, int bInt)
