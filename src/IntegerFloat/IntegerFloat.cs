@@ -361,12 +361,12 @@ namespace IntegerFloat
 
         public static IVector3 operator +(IVector3 one, IVector3 other)
         {
-            return Create((one.X + other.X), (one.Y + other.Y), (one.Z + other.Z));
+            return Create(one.X + other.X, one.Y + other.Y, one.Z + other.Z);
         }
 
         public static IVector3 operator -(IVector3 one, IVector3 other)
         {
-            return Create((one.X - other.X), (one.Y - other.Y), (one.Z - other.Z));
+            return Create(one.X - other.X, one.Y - other.Y, one.Z - other.Z);
         }
 
         public static IVector3 operator *(IVector3 aIVector, int bInt)
