@@ -1456,7 +1456,7 @@ public class CombatManager : MonoBehaviour {
 			} 
 		}
 		
-		if (teamTwoStage != TeamStage.stage3 && teamTwoStageProgress <= 0f ) {
+		if (teamTwoStage != TeamStage.stage3 && teamTwoStageProgress <= 0f && activeTeamTwoFlag.currentStatus == Flag.status.home ) {
 			if (teamTwoStage == TeamStage.stage1){
 				BroadcastAdvanceToStage2(2);
 			} else if (teamTwoStage == TeamStage.stage2){

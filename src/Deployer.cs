@@ -325,9 +325,17 @@ public class Deployer : Equippable
 		}
 	}
 
+	// The remote RPCs a client sends (QueueRemoteRPC on a client): the server runs no other name a client gives.
+	static readonly string[] clientRemoteRPCNames = { "BroadcastUse", "NetworkPlayFireEffect", "OnClientDamage", "OnSlowPlayer", "ServerDeconstruct", "TellTargeterToEngage" };
+
 	public virtual void ExecuteRemoteRPC(byte[] remoteRPCInfoBytes)
 	{
 		RemoteRPCInfo rPCInfo = NetworkSerializer.dClass(remoteRPCInfoBytes, typeof(RemoteRPCInfo)) as RemoteRPCInfo;
+		if (UDPManager.isServer == true && System.Array.IndexOf(clientRemoteRPCNames, rPCInfo.methodName) < 0)
+		{
+			Debug.LogError("Remote RPC with a name no client sends, discard RPC " + rPCInfo.methodName);
+			return;
+		}
 
 		for (int i = 0; i < activeDeployables.Count; i++)
 		{

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Threading;
 using System;
+using System.Collections.Generic;
 
 public class Launcher : MonoBehaviour {
 
@@ -20,7 +21,11 @@ public class Launcher : MonoBehaviour {
 	public Status currentStatus;
 	
 	bool isServer = false;
-	volatile bool launchRequested = false;
+	
+	// The updater calls the setters below on its worker threads; Unity takes UI changes on the main thread only, so
+	// those calls wait there for Update.
+	Thread mainThread;
+	readonly Queue<Action> mainThreadCalls = new Queue<Action>();
 	
 	public enum Status{
 		checking,
@@ -36,6 +41,7 @@ public class Launcher : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 	
+		mainThread = Thread.CurrentThread;
 		launcherPanel.SetActive(true);
 		loadingPanel.SetActive(false);
 		
@@ -82,21 +88,30 @@ public class Launcher : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 	
-		if(launchRequested){
-			launchRequested = false;
-			OnButtonLaunch();
+		lock(mainThreadCalls){
+			while(mainThreadCalls.Count > 0) mainThreadCalls.Dequeue()();
 		}
 	}
 	
 	
+	bool OffMainThread(Action call){
+		
+		if(Thread.CurrentThread == mainThread) return false;
+		lock(mainThreadCalls){ mainThreadCalls.Enqueue(call); }
+		return true;
+		
+	}
+	
 	public void SetStatusText(string newText){
 		
+		if(OffMainThread(() => SetStatusText(newText))) return;
 		textStatus.text = newText;
 		
 	}
 	
 	public void SetProgressText(string newText){
 		
+		if(OffMainThread(() => SetProgressText(newText))) return;
 		textProgress.text = newText;
 		
 	}
@@ -133,12 +148,14 @@ public class Launcher : MonoBehaviour {
 	
 	public void SetUpdateProgress(double newProgress){
 			
+		if(OffMainThread(() => SetUpdateProgress(newProgress))) return;
 		progressSlider.value = (float)newProgress / 100f;
 		
 	}
 	
 	public void SetStatus(Status newStatus){
 		
+		if(OffMainThread(() => SetStatus(newStatus))) return;
 		if(newStatus == Status.checking){
 				
 			buttonUpdate.interactable = false;
@@ -171,8 +188,7 @@ public class Launcher : MonoBehaviour {
 			buttonUpdate.interactable = false;
 			buttonLaunch.interactable = true;
 			
-			// SetStatus runs on the updater's worker thread: the launch waits for the next Update on the main thread.
-			if(isServer){ launchRequested = true; }
+			if(isServer){ OnButtonLaunch(); }
 			
 		}else if(newStatus == Status.error){
 				

@@ -73,6 +73,27 @@ public class NetworkTrafficManager : MonoBehaviour
 	
 	public MenuManager menuMgr;
 	public static List<RPCUpdate> rpcBuffer;
+	// The RPCs a client sends (QueueLocalRPCUpdate and the resend request): the server runs no other name a client gives.
+	static readonly HashSet<string> clientRPCNames = new HashSet<string> {
+		"AddRemoteExternalAreaImpulseForce", "AdminAttemptToBeginMatch", "AdminAttemptToEndMatch", "AdminAttemptToSaveLog",
+		"AdminToggleChallengeMode", "BuyBurstLevelNetwork", "ChangeName", "ClientNameReport", "DbugRelay",
+		"DisableBurstNetwork", "EnableBurstNetwork", "ExecuteRemoteRPC", "HaltBurstNetwork", "NetworkAbortCharge",
+		"NetworkAnimateLightning", "NetworkBeginCharging", "NetworkChainSphereRoutine", "NetworkChangeLoadout",
+		"NetworkChargeBladeExplosion", "NetworkDeploy", "NetworkDisableBeam", "NetworkExplode", "NetworkExplodeProjectile",
+		"NetworkFire", "NetworkFireSynchronizedRocket", "NetworkFireToggle", "NetworkGrappleClawHit", "NetworkLightningShot",
+		"NetworkNormGravBoost", "NetworkOnReload", "NetworkOrbFire", "NetworkOverheatToSmg", "NetworkResetBlade",
+		"NetworkResetTeleportOrb", "NetworkSecondaryExplosion", "NetworkSemiToSmg", "NetworkSetTarget", "NetworkSmgToOverheat",
+		"NetworkSmgToSemi", "NetworkSpawnHealEffect", "NetworkStab", "NetworkTeleport", "NetworkTeleportPlayer",
+		"NetworkThunderParticles", "NetworkThunderParticlesColor", "NetworkThunderShot", "NetworkZeroGravBoost",
+		"OnClientCommunicationEvent", "OnClientDamage", "OnClientDrop", "OnClientEventNotification",
+		"OnClientRequestHealPoints", "OnClientRequestResend", "OnClientRequestSpawn", "OnClientRequestTeam",
+		"OnClientSpentExp", "OnClientUpdateReadyStatus", "OnFullAutoToggleOff", "OnNetworkSpiderToZeroGrav",
+		"OnNetworkZeroGravToNormGrav", "OnNetworkZeroGravToSpider", "OnNewClientTime", "OnSaveLogForBugReport", "OnSpawn",
+		"OnThrow", "OnThrusterStatusUpdate", "ReceiveNewInheritancePkg", "ReinitializeWeapons", "RequestPlayerSpawn",
+		"ResetGrappleNetwork", "ResetWeapons", "ServerChallengeReset", "SetIsGrounded", "SetIsNotGrounded",
+		"SetIsNotGroundedJump", "SetJumpChargeFalse", "SetJumpChargeTrue", "SetLight", "SetSelection", "SubmitTeamChange",
+		"UpdateStatusNetwork"
+	};
 	public UDPManager udpMgr;
 
     //Server
@@ -1838,6 +1859,10 @@ public class NetworkTrafficManager : MonoBehaviour
 					{
 
 						Debug.LogError("RPC update for object with invalid netsyncer id -1, discard RPC " + clientSnapshotsToUnpack[i].rpcUpdates[j].rpcName);
+					}
+					else if(!clientRPCNames.Contains(clientSnapshotsToUnpack[i].rpcUpdates[j].rpcName))
+					{
+						Debug.LogError("RPC update with a name no client sends, discard RPC " + clientSnapshotsToUnpack[i].rpcUpdates[j].rpcName);
 					}
 					else
 					{

@@ -12,7 +12,7 @@ public class ZoneTester : MonoBehaviour
     /// </summary>
     public static bool CheckNormGravZone(Vector3 pointToCheck)
     {
-            float stepPastHit = 1f;
+            float stepPastHit = 0.01f;
             lastHitPositions = new List<Vector3>();
             Vector3 farPoint = Vector3.one * 10000f;
             Vector3 currentPoint = farPoint;
@@ -34,8 +34,8 @@ public class ZoneTester : MonoBehaviour
                     {
                         crossings++;
                     }
-                    // Steps 1 unit past each hit so the next linecast does not hit the same
-                    // surface again.
+                    // Steps just past each hit so the next linecast does not hit the same
+                    // surface again, and misses no face close behind it.
                     currentPoint = hit.point + direction * stepPastHit;
                     lastHitPoint = hit.point;
                 }

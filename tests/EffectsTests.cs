@@ -226,6 +226,12 @@ public class EffectsTests
 			Assert.False(ZoneTester.CheckNormGravZone(new Vector3(-20, -20, -20)));
 			Assert.Equal(2, ZoneTester.lastHitPositions.Count);
 			Assert.False(ZoneTester.CheckNormGravZone(new Vector3(0, 0, 40)));
+			// A thin zone whose face lies within a unit before the zone's own face on the line does not hide that face.
+			GameObject slab = new GameObject("slab");
+			slab.AddComponent<BoxCollider>().size = new Vector3(100, 100, 0.3f);
+			slab.transform.position = new Vector3(0, 0, 5.35f);
+			slab.layer = LayerManager.normGravZoneVolumeInt;
+			Assert.True(ZoneTester.CheckNormGravZone(new Vector3(1, 2, 3)));
 
 			CubeMapGenerator cubeMap = GameWorld.Add<CubeMapGenerator>();
 			Input.HostPressKey(KeyCode.K, 0.05f);

@@ -176,6 +176,12 @@ public class EquipmentTests
 			// A late joiner's copy (catch-up, skipBuilder) stands built at once.
 			d.Deploy(new Deployer.DeployInfo(d.barrelT.position, p.team, 5, "P's Speed Gate", true));
 			Assert.True(d.activeDeployables[0].gameObject.activeSelf);
+			// On a server, a client's remote RPC runs only under a name that clients send: removing the gate is not one.
+			UDPManager.isServer = true;
+			d.ExecuteRemoteRPC(NetworkSerializer.sClass(new Deployer.RemoteRPCInfo(5, "KillDeployable"), typeof(Deployer.RemoteRPCInfo)));
+			UDPManager.isServer = null;
+			w.Frames(2);
+			Assert.Single(d.activeDeployables);
 		}
 	}
 

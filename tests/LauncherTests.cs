@@ -234,9 +234,15 @@ public class LauncherTests : IDisposable
 		Assert.StartsWith("Update available: 1.0.0.1", launcher.textStatus.text);
 		Assert.Equal("1.0.0.0", launcher.textVersion.text);
 		Assert.True(launcher.buttonUpdate.interactable);
+		ThreadText status = new GameObject("StatusProbe").AddComponent<ThreadText>();
+		launcher.textStatus = status;
 		launcher.buttonUpdate.Press();
 		Assert.True(RunUntil(() => EngineLoop.QuitRequested));
+		EngineLoop.Frame(); // the frame the quit is asked in runs to its end
 		Assert.Equal(Launcher.Status.rebooting, launcher.currentStatus);
+		// The worker thread's status is shown from the main thread, the only one where Unity's UI takes it.
+		Assert.StartsWith("Unpacking 1.0.0.1", status.text);
+		Assert.Equal(Thread.CurrentThread.ManagedThreadId, status.setOn);
 		Assert.Equal("1.0.0.1", File.ReadAllText(Path.Combine(Application.dataPath, "BuildVersion.txt")));
 		Assert.True(File.Exists(Path.Combine(Application.dataPath, "new.bin")));
 		Assert.NotNull(Logged("Launchie: update finished at version 1.0.0.1"));
@@ -275,6 +281,13 @@ public class LauncherTests : IDisposable
 	{
 		public int disabledOn;
 		void OnDisable() { if (disabledOn == 0) disabledOn = Thread.CurrentThread.ManagedThreadId; }
+	}
+
+	// Notes the thread its text was last set on.
+	class ThreadText : Text
+	{
+		public int setOn;
+		public override string text { get { return base.text; } set { setOn = Thread.CurrentThread.ManagedThreadId; base.text = value; } }
 	}
 
 	[Fact]

@@ -167,13 +167,19 @@ public class MatchTests
 			peers[client.id] = peer;
 			Frames(2);
 			PlayerManager pilot = NetworkTrafficManager.FindPlayerNetSyncerWithOwner(client.id).GetComponent<PlayerManager>();
-			NetworkTrafficManager.Snapshot request = new NetworkTrafficManager.Snapshot();
-			request.sequenceId = 1;
-			request.rpcUpdates.Add(new NetworkTrafficManager.RPCUpdate(0, "OnClientRequestTeam", NetworkSerializer.sVector3(new Vector3(pilot.netSyncer.id, team, 0))));
-			links[peer].Send(request);
-			Assert.True(Until(() => client.lastSnapshotConfirmed == 1));
-			Frames(2);
+			Send(pilot, 1, new NetworkTrafficManager.RPCUpdate(0, "OnClientRequestTeam", NetworkSerializer.sVector3(new Vector3(pilot.netSyncer.id, team, 0))));
 			return pilot;
+		}
+
+		// The pilot's client sends a snapshot holding the RPC; the server confirms it.
+		public void Send(PlayerManager pilot, int sequenceId, NetworkTrafficManager.RPCUpdate rpc)
+		{
+			NetworkTrafficManager.Snapshot snapshot = new NetworkTrafficManager.Snapshot();
+			snapshot.sequenceId = sequenceId;
+			snapshot.rpcUpdates.Add(rpc);
+			links[peers[pilot.netSyncer.owner]].Send(snapshot);
+			Assert.True(Until(() => NetworkTrafficManager.GetClientFromOwner(pilot.netSyncer.owner).lastSnapshotConfirmed == sequenceId));
+			Frames(2);
 		}
 
 		// The client leaves: its link closes and the server's own OnUdpPlayerDisconnected cleans up after it.
@@ -225,6 +231,12 @@ public class MatchTests
 			PlayerManager ann = s.Join(1), bob = s.Join(2);
 			s.StartMatch();
 			CombatManager c = s.Combat;
+			// No stage passes while its flag is out, for either team.
+			s.Move(ann, c.activeTeamTwoFlag.transform.position);
+			c.teamTwoStageProgress = 0f;
+			s.Frames(2);
+			Assert.Equal(CombatManager.TeamStage.stage1, c.teamTwoStage);
+			c.teamTwoStageProgress = 1f;
 			Flag[] enemyFlags = { c.teamTwoFlag_stage1, c.teamTwoFlag_stage2 };
 			for (int stage = 0; stage < 2; stage++)
 			{
@@ -256,7 +268,8 @@ public class MatchTests
 			Assert.Equal(Flag.status.held, c.teamTwoFlag_stage3.currentStatus);
 			s.Move(ann, c.activeTeamOneFlag.standPos + Vector3.forward * 20f);
 			for (int i = 0; i < 200 && c.currentGameState != CombatManager.GameState.intermission; i++) s.Frames(1);
-			s.Frames(10);
+			// The RPCs queued meanwhile go out a few a snapshot.
+			for (int i = 0; i < 200 && !(s.Rpcs.Contains("Win 1") && s.Rpcs.Contains("OnReceivePostGameData")); i++) s.Frames(1);
 			Assert.Contains("Win 1", s.Rpcs);
 			Assert.Contains("OnReceivePostGameData", s.Rpcs);
 			Assert.Equal(Flag.status.inactive, c.teamTwoFlag_stage3.currentStatus);
@@ -381,6 +394,9 @@ public class MatchTests
 			s.Leave(p[4]);
 			s.Leave(p[5]);
 			s.StartMatch();
+			// A client's RPC runs on the server only under a name that clients send: ending the match is not one.
+			s.Send(p[6], 2, new NetworkTrafficManager.RPCUpdate(0, "GameTimeOut"));
+			Assert.Equal(CombatManager.GameState.game, s.Combat.currentGameState);
 			for (int i = 1; i <= 4; i++) NetworkTrafficManager.GetClientFromOwner(p[i - 1].netSyncer.owner).score = 1000 * i;
 			NetworkTrafficManager.GetClientFromOwner(p[6].netSyncer.owner).score = 500;
 			s.Combat.AttemptToEndMatch();
