@@ -231,7 +231,7 @@ public class MatchTests
 			PlayerManager ann = s.Join(1), bob = s.Join(2);
 			s.StartMatch();
 			CombatManager c = s.Combat;
-			// No stage passes while its flag is out, for either team.
+			// Team two passes no stage while its flag is out, as team one.
 			s.Move(ann, c.activeTeamTwoFlag.transform.position);
 			c.teamTwoStageProgress = 0f;
 			s.Frames(2);
